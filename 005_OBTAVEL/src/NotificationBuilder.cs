@@ -1,0 +1,80 @@
+namespace OBTAVEL
+{
+    using UnityEngine;
+    using OBTAVEL;
+    using System;
+
+    /// <summary>
+    /// Notification builder. Use it by Unity Event (@Awake).
+    /// </summary>
+    [AddComponentMenu("Miscellaneous/Notification Builder")]
+    public class NotificationBuilder : MonoBehaviour
+    {
+        [Serializable]
+        public class LocalizedNotify
+        {
+            public Languages.Language lang;
+            public string title;
+            public string message;
+        }
+
+        public string prefsIndicatorName;
+        public bool awakeBuild = true;
+        public NativeNotifications.Builder info;
+        public LocalizedNotify[] localizedText;
+
+        protected void Awake()
+        {
+            // Delays scheduling by three seconds after startup.
+            if (awakeBuild)
+                DelayedCallHandler.Invoke(this, Build, 3f, false, true);
+        }
+
+        public void Build()
+        {
+            // A repeating notification is only scheduled once per device: the prefs key is written
+            // before scheduling and blocks any later call.
+            if ((info.repeatRate != 0) && !string.IsNullOrEmpty(prefsIndicatorName))
+            {
+                if (PlayerPrefs.HasKey(prefsIndicatorName))
+                    return;
+
+                PlayerPrefs.SetString(prefsIndicatorName, "1");
+            }
+
+            var userLocale = Languages.GetLanguage();
+            var lt = SelectText(userLocale);
+
+            if (lt == null)
+            {
+                Debug.LogError("NotificationBuilder: localized text for " + userLocale + " not found.");
+                return;
+            }
+
+            TimeSpan dayOffset = TimeSpan.FromDays(1);
+            var todayMidnight = DateTime.Today + dayOffset;
+            // Here the serialized targetTime is read as minutes after the next midnight, e.g. 600
+            // gives 10:00 tomorrow, and is then replaced by the real epoch time.
+            info.TargetTime(todayMidnight + TimeSpan.FromMinutes(info.targetTime));
+            info.title = lt.title;
+            info.message = lt.message;
+            info.Build();
+        }
+
+        //Get locale notification
+        public LocalizedNotify SelectText(Languages.Language lang)
+        {
+            for (int pos = 0; pos < localizedText.Length; pos++)
+            {
+                if (localizedText[pos].lang == lang)
+                    return localizedText[pos];
+            }
+
+            var main = Languages.GetMainLanguage();
+            if (lang != main)
+                return SelectText(main);
+            else
+                return null;
+        }
+    }
+}

@@ -61,7 +61,7 @@ namespace OBTAVEL.Audio
 		}
 
 		/// internal Play call
-		internal PlayingSound Play(AudioHandler handler, bool firstOnly)
+		internal PlayingSound Play(SoundHandler handler, bool firstOnly)
 		{
 			if(!src)
 			{

@@ -1,0 +1,175 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+// The Unity player's part: startup in Unity's order, scene builders, the frame loop and the
+// commands read one a line from stdin or a script.
+public static class Program
+{
+	public const string FirstScene = "MainMenu";
+
+	static readonly Dictionary<OBTAVEL.Scenes, Action> builders = new Dictionary<OBTAVEL.Scenes, Action>
+	{
+		{ OBTAVEL.Scenes.MainMenu, MainMenuScene.Build },
+		{ OBTAVEL.Scenes.Game, () => { } },
+	};
+
+	public static int Main(string[] args)
+	{
+		string data = Environment.GetEnvironmentVariable("UNITY_DATA") ?? "data";
+		string script = null;
+		RuntimePlatform platform = RuntimePlatform.Android;
+		bool editor = false;
+		for(int i = 0; i < args.Length; i++)
+		{
+			switch(args[i])
+			{
+				case "--platform": platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i]); break;
+				case "--editor": editor = true; break;
+				case "--data": data = args[++i]; break;
+				case "--script": script = args[++i]; break;
+				default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
+			}
+		}
+		Start(data, platform, editor);
+		TextReader input = script != null ? File.OpenText(script) : Console.In;
+		string line;
+		while(!Player.QuitRequested && (line = input.ReadLine()) != null)
+		{
+			if(!Run(line))
+				break;
+		}
+		return 0;
+	}
+
+	/// Startup as the player does it: BeforeSceneLoad methods, the first scene, AfterSceneLoad methods.
+	public static void Start(string data, RuntimePlatform platform, bool editor)
+	{
+		Player.Configure(Path.GetFullPath(data), platform, editor);
+		foreach(var scene in builders)
+			SceneManager.RegisterScene(scene.Key.ToString(), (int)scene.Key, scene.Value);
+		RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+		SceneManager.LoadScene(FirstScene);
+		Console.WriteLine("Scene loaded: " + SceneManager.GetActiveScene().name);
+		RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+	}
+
+	static void RunInitializers(RuntimeInitializeLoadType when)
+	{
+		foreach(Type type in typeof(GameSettings).Assembly.GetTypes())
+			foreach(MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+				if(attribute != null && attribute.loadType == when)
+					method.Invoke(null, null);
+			}
+	}
+
+	/// Runs one command; false ends the session.
+	public static bool Run(string line)
+	{
+		string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		if(words.Length == 0 || words[0].StartsWith("#"))
+			return true;
+		string arg = words.Length > 1 ? words[1].Trim() : "";
+		switch(words[0])
+		{
+			case "wait": Player.RunSeconds(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+			case "frames": Player.RunFrames(int.Parse(arg)); break;
+			case "key": Player.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); Player.Frame(); break;
+			case "click": Click(arg); break;
+			case "show": Show(arg); break;
+			case "scene": ShowScene(); break;
+			case "prefs":
+				foreach(var pref in PlayerPrefs.All().OrderBy(p => p.Key))
+					Console.WriteLine(pref.Key + " = " + pref.Value);
+				break;
+			case "quit": return false;
+			default: Console.WriteLine("unknown command: " + words[0]); break;
+		}
+		return true;
+	}
+
+	/// An object by name or by path ("Canvas/Play"), active ones first.
+	public static GameObject Find(string name)
+	{
+		return Player.AllObjects()
+			.Where(o => o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name))
+			.OrderBy(o => o.activeInHierarchy ? 0 : 1).FirstOrDefault();
+	}
+
+	static string PathOf(GameObject o)
+	{
+		return o.transform.parent == null ? o.name : PathOf(o.transform.parent.gameObject) + "/" + o.name;
+	}
+
+	static void Click(string name)
+	{
+		GameObject target = Find(name);
+		Selectable selectable = target ? target.GetComponent<Selectable>() : null;
+		if(target == null || !target.activeInHierarchy)
+			Console.WriteLine("click: no active object " + name);
+		else if(selectable != null && !selectable.IsInteractable())
+			Console.WriteLine("click: " + name + " is not interactable");
+		else
+		{
+			Player.Click(target);
+			Player.Frame();
+		}
+	}
+
+	static void ShowScene()
+	{
+		Console.WriteLine("scene " + SceneManager.GetActiveScene().name);
+		foreach(GameObject root in Player.AllObjects().Where(o => o.transform.parent == null))
+			Console.WriteLine("  " + root.name + (root.activeSelf ? "" : " (inactive)"));
+	}
+
+	static void Show(string name)
+	{
+		GameObject target = Find(name);
+		if(target == null)
+		{
+			Console.WriteLine("show: no object " + name);
+			return;
+		}
+		Console.WriteLine(PathOf(target) + (target.activeInHierarchy ? " active" : " inactive"));
+		foreach(Component c in target.GetComponents<Component>())
+			Console.WriteLine("  " + c.GetType().Name + Describe(c));
+	}
+
+	static string Describe(Component c)
+	{
+		switch(c)
+		{
+			case RectTransform r: return " anchoredPosition " + r.anchoredPosition + " size " + r.sizeDelta;
+			case Transform t: return " position " + t.position;
+			case Text t: return " \"" + t.text + "\"";
+			case Slider s: return " value " + s.value;
+			case Toggle t: return " isOn " + t.isOn;
+			case Image i: return " sprite " + (i.sprite ? i.sprite.name : "none") + " color " + i.color;
+			case Selectable s: return " interactable " + s.interactable;
+			case AudioSource a: return " clip " + (a.clip ? a.clip.name : "none") + " playing " + a.isPlaying + " mute " + a.mute + " volume " + a.volume;
+		}
+		if(c.GetType().Assembly != typeof(GameSettings).Assembly)
+			return "";
+		return string.Concat(c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)
+			.Where(f => f.DeclaringType.Assembly == typeof(GameSettings).Assembly).Select(f => " " + f.Name + "=" + Format(f.GetValue(c))));
+	}
+
+	static string Format(object value)
+	{
+		if(value is UnityEngine.Object o)
+			return o ? o.name : "null";
+		if(value is IEnumerable list && !(value is string))
+			return "[" + string.Join(", ", list.Cast<object>().Select(Format)) + "]";
+		return value == null ? "null" : value.ToString();
+	}
+}

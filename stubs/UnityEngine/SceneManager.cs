@@ -1,0 +1,216 @@
+// Stand-in for UnityEngine.SceneManagement: scenes are builders registered by the host; loads take effect at the end of the frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        internal readonly int handle;
+        internal Scene(int handle) { this.handle = handle; }
+        SceneManager.Data D => SceneManager.Get(handle);
+        public string name => D?.name;
+        public string path => D == null ? null : "Assets/Scenes/" + D.name + ".unity";
+        public int buildIndex => D?.buildIndex ?? -1;
+        public bool isLoaded => D?.loaded ?? false;
+        public bool isDirty => false;
+        public bool IsValid() => D?.loaded ?? false;
+        public int rootCount => GetRootGameObjects().Length;
+        public GameObject[] GetRootGameObjects()
+        {
+            int h = handle;
+            return Player.AllObjects().Where(g => g.transform.parentT is null && g.sceneHandle == h).ToArray();
+        }
+        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
+        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
+        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
+        public bool Equals(Scene o) => handle == o.handle;
+        public override bool Equals(object o) => o is Scene s && s.handle == handle;
+        public override int GetHashCode() => handle;
+        public override string ToString() => name;
+    }
+
+    public static class SceneManager
+    {
+        internal sealed class Data { public int handle; public string name; public int buildIndex = -1; public bool loaded; }
+        sealed class Pending { public string name; public int index; public LoadSceneMode mode; public AsyncOperation op; }
+
+        internal const int DontDestroyHandle = -1;
+        static readonly Dictionary<string, (int index, Action build)> registry = new Dictionary<string, (int, Action)>();
+        static readonly List<Data> scenes = new List<Data>();
+        static readonly List<Pending> pending = new List<Pending>();
+        static int nextHandle = 1, activeHandle, buildingHandle;
+        static bool loading;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        /// <summary>Host: a scene name with its build index and the builder that makes its objects.</summary>
+        public static void RegisterScene(string name, int buildIndex, Action build) => registry[name] = (buildIndex, build);
+
+        internal static Data Get(int handle) => handle == DontDestroyHandle
+            ? new Data { handle = handle, name = "DontDestroyOnLoad", loaded = true }
+            : scenes.FirstOrDefault(s => s.handle == handle);
+        /// <summary>The scene a new GameObject joins: the one being built, else the active one (a first, untitled scene if none).</summary>
+        internal static int NewObjectHandle
+        {
+            get
+            {
+                if (buildingHandle != 0) return buildingHandle;
+                if (activeHandle == 0) activeHandle = Add("", -1).handle;
+                return activeHandle;
+            }
+        }
+        static Data Add(string name, int index)
+        {
+            var d = new Data { handle = nextHandle++, name = name, buildIndex = index, loaded = true };
+            scenes.Add(d);
+            return d;
+        }
+        internal static void Reset()
+        {
+            scenes.Clear(); pending.Clear();
+            activeHandle = buildingHandle = 0;
+            loading = false;
+        }
+
+        public static int sceneCount => scenes.Count(s => s.loaded);
+        public static int sceneCountInBuildSettings => registry.Count;
+        public static Scene GetActiveScene() { var _ = NewObjectHandle; return new Scene(activeHandle); }
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.IsValid() || scene.handle == DontDestroyHandle) return false;
+            var old = GetActiveScene();
+            activeHandle = scene.handle;
+            if (old != scene) Player.Safe(activeSceneChanged, old, scene);
+            return true;
+        }
+        public static Scene GetSceneAt(int index) => new Scene(scenes.Where(s => s.loaded).ElementAt(index).handle);
+        public static Scene GetSceneByName(string name)
+        {
+            var d = scenes.FirstOrDefault(s => s.loaded && s.name == name);
+            if (d != null) return new Scene(d.handle);
+            if (!registry.TryGetValue(name, out var r)) return default;
+            d = scenes.FirstOrDefault(s => !s.loaded && s.name == name);
+            if (d == null) scenes.Add(d = new Data { handle = nextHandle++, name = name, buildIndex = r.index });
+            return new Scene(d.handle);
+        }
+        public static Scene GetSceneByBuildIndex(int buildIndex)
+        {
+            var name = NameOf(buildIndex);
+            return name == null ? default : GetSceneByName(name);
+        }
+        static string NameOf(int index) => registry.FirstOrDefault(p => p.Value.index == index).Key;
+        public static Scene CreateScene(string sceneName) => new Scene(Add(sceneName, -1).handle);
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parentT is null) go.sceneHandle = scene.handle; }
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode, null);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Request(sceneName, -1, mode, null);
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Request(sceneName, -1, mode, new AsyncOperation());
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode, new AsyncOperation());
+
+        static AsyncOperation Request(string name, int index, LoadSceneMode mode, AsyncOperation op)
+        {
+            if (name == null || !registry.ContainsKey(name))
+            {
+                Debug.LogError(name == null
+                    ? $"Scene with build index: {index} couldn't be loaded because it has not been added to the build settings."
+                    : $"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+                return null;
+            }
+            pending.Add(new Pending { name = name, mode = mode, op = op });
+            if (op != null) op.progress = 0.9f;
+            if (op == null && !Player.inFrame) ProcessPending();
+            return op;
+        }
+
+        /// <summary>Runs the loads that are due (at the end of a frame, or at once outside frames).</summary>
+        internal static void ProcessPending()
+        {
+            if (loading) return;
+            loading = true;
+            try
+            {
+                while (pending.Count > 0)
+                {
+                    var p = pending[0];
+                    if (p.op != null && !p.op.allowSceneActivation) break;
+                    pending.RemoveAt(0);
+                    Load(p.name, p.mode);
+                    p.op?.Finish();
+                }
+            }
+            finally { loading = false; }
+        }
+
+        static void Load(string name, LoadSceneMode mode)
+        {
+            var old = GetActiveScene();
+            var first = Get(activeHandle);
+            bool adoptBoot = first != null && first.buildIndex < 0 && first.name == "" && mode == LoadSceneMode.Single;
+            if (mode == LoadSceneMode.Single)
+                foreach (var d in scenes.Where(s => s.loaded).ToArray())
+                    if (!(adoptBoot && d == first)) Unload(d);
+            var data = Add(name, registry[name].index);
+            if (adoptBoot)
+            {
+                foreach (var g in Player.AllObjects()) if (g.sceneHandle == first.handle) g.sceneHandle = data.handle;
+                scenes.Remove(first);
+            }
+            if (mode == LoadSceneMode.Single) { activeHandle = data.handle; Time.LevelLoaded(); }
+            buildingHandle = data.handle;
+            Player.suspend++;
+            try { registry[name].build?.Invoke(); }
+            catch (Exception e) { Debug.LogException(e); }
+            finally { Player.suspend--; buildingHandle = 0; }
+            Player.Settle();
+            var scene = new Scene(data.handle);
+            if (mode == LoadSceneMode.Single && old != scene) Player.Safe(activeSceneChanged, old, scene);
+            Player.Safe(sceneLoaded, scene, mode);
+        }
+
+        static void Unload(Data d)
+        {
+            foreach (var g in Player.AllObjects().Where(g => g.transform.parentT is null && g.sceneHandle == d.handle).ToArray())
+                Player.DestroyNow(g);
+            d.loaded = false;
+            scenes.Remove(d);
+            Player.Safe(sceneUnloaded, new Scene(d.handle));
+        }
+
+        public static bool UnloadScene(string sceneName) => UnloadScene(GetSceneByName(sceneName));
+        public static bool UnloadScene(int sceneBuildIndex) => UnloadScene(GetSceneByBuildIndex(sceneBuildIndex));
+        public static bool UnloadScene(Scene scene)
+        {
+            var d = Get(scene.handle);
+            if (d == null || !d.loaded || scene.handle == DontDestroyHandle) return false;
+            Unload(d);
+            if (activeHandle == d.handle)
+            {
+                activeHandle = scenes.FirstOrDefault(s => s.loaded)?.handle ?? 0;
+                if (activeHandle != 0) Player.Safe(activeSceneChanged, scene, new Scene(activeHandle));
+            }
+            return true;
+        }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => Unloaded(UnloadScene(sceneName));
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => Unloaded(UnloadScene(sceneBuildIndex));
+        public static AsyncOperation UnloadSceneAsync(Scene scene) => Unloaded(UnloadScene(scene));
+        static AsyncOperation Unloaded(bool ok)
+        {
+            if (!ok) return null;
+            var op = new AsyncOperation();
+            op.Finish();
+            return op;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class GameSettingsTests
+{
+	[Fact]
+	public void CoinsAreSaved()
+	{
+		Game.Start();
+		GameSettings.SetCoinsAmount(350);
+		Assert.Equal(350, GameSettings.GetCoinsAmount());
+		Assert.Equal(350, PlayerPrefs.GetInt("CoinsAmount"));
+	}
+
+	[Fact]
+	public void MissionQueueRotatesFirstToLast()
+	{
+		Game.Start();
+		var before = GameSettings.AllMissions.Select(m => m.MissionType).ToList();
+		GameSettings.MoveMissionsSequenceForward();
+		var after = GameSettings.AllMissions.Select(m => m.MissionType).ToList();
+		Assert.Equal(before.Skip(1).Append(before[0]), after);
+		Assert.Equal(new[] { 0, 1, 2 }, GameSettings.AllMissions.Select(m => m.QueueIndex));
+		Assert.Equal(after[0], GameSettings.GetNextMission().MissionType);
+	}
+
+	[Fact]
+	public void PricesCycleAndReset()
+	{
+		Game.Start();
+		GameSettings.ResetPriceIenumerator();
+		Assert.Equal(new[] { 200, 400, 200 }, new[] { GameSettings.GetMissionPrice(), GameSettings.GetMissionPrice(), GameSettings.GetMissionPrice() });
+		GameSettings.ResetPriceIenumerator();
+		Assert.Equal(200, GameSettings.GetMissionPrice());
+	}
+}

@@ -81,20 +81,26 @@ public static class Program
 		string arg = words.Length > 1 ? words[1].Trim() : "";
 		switch(words[0])
 		{
-			case "wait": Player.RunSeconds(float.Parse(arg, CultureInfo.InvariantCulture)); break;
-			case "frames": Player.RunFrames(int.Parse(arg)); break;
+			case "wait": Player.RunSeconds(float.Parse(arg, CultureInfo.InvariantCulture)); ShowTime(); break;
+			case "frames": Player.RunFrames(int.Parse(arg)); ShowTime(); break;
 			case "key": Player.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); Player.Frame(); break;
 			case "click": Click(arg); break;
 			case "show": Show(arg); break;
 			case "scene": ShowScene(); break;
 			case "prefs":
+				Console.WriteLine("PlayerPrefs:");
 				foreach(var pref in PlayerPrefs.All().OrderBy(p => p.Key))
-					Console.WriteLine(pref.Key + " = " + pref.Value);
+					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
 		return true;
+	}
+
+	static void ShowTime()
+	{
+		Console.WriteLine("time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " s, frame " + Time.frameCount);
 	}
 
 	/// An object by name or by path ("Canvas/Play"), active ones first.

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Linq;
+using OBTAVEL;
+using OBTAVEL.Audio;
+using UnityEngine;
+using Xunit;
+
+public class FrameworkTests
+{
+	[Fact]
+	public void MusicPlaysAloneAndRefusedDuplicatesGiveThePlayingSound()
+	{
+		Game.Start();
+		PlayingSound first = AudioControllerBase.PlayMusic("Loop 11 song", 1, true);
+		Assert.True(AudioControllerBase.PlayMusic("Loop 11 song", 1, true) == first);
+		PlayingSound second = AudioControllerBase.PlayMusic("Loop 22 song", 1, true);
+		Assert.False(first.IsPlaying());
+		Assert.True(second.IsPlaying());
+		PlayingSound cue = AudioController.Play("mission_avaliable").AllowDuplicate(false).Start();
+		Assert.True(AudioController.Play("mission_avaliable").AllowDuplicate(false).Start() == cue);
+		Assert.Single(AudioController.GetGroup(StreamGroup.FX).GetAllPlaying(), s => s.Clip().name == "mission_avaliable");
+		Assert.Equal(2, AudioControllerBase.StopSound("mission_avaliable") + AudioControllerBase.StopSound("Loop 22 song"));
+		Assert.False(AudioController.GetGroup(StreamGroup.MUSIC).IsSoundPlayingAny());
+	}
+
+	[Fact]
+	public void SceneChangeReleaseStopsEffectsAndKeepsMusic()
+	{
+		Game.Start();
+		PlayingSound music = AudioControllerBase.PlayMusic("Loop 19 song", 1, true);
+		PlayingSound siren = AudioController.PlaySound("siren", StreamGroup.FX, 1, true);
+		AudioControllerBase.ReleaseOnChangeScene();
+		Assert.False(AudioControllerBase.IsValidPlay());
+		Assert.False(siren.IsPlaying());
+		Assert.True(music.IsPlaying());
+		AudioControllerBase.ReleaseOnChangeScene(true);
+		Assert.True(AudioControllerBase.IsValidPlay());
+	}
+
+	[Fact]
+	public void LanguageChoiceIsSavedAndAnnouncedAndTextsFollowIt()
+	{
+		Game.Start();
+		Languages.GetLanguage();
+		var loaded = new List<Languages.Language>();
+		LocalizationManager.OnLanguageLoaded += loaded.Add;
+		Languages.SetLanguage(Languages.Language.German);
+		Player.Frame();
+		LocalizationManager.OnLanguageLoaded -= loaded.Add;
+		Assert.Equal(new[] { Languages.Language.German }, loaded);
+		Assert.Equal("German", PlayerPrefs.GetString("OBTAVELLanguage"));
+		Assert.Equal("Möchten Sie das Spiel beenden?", LocalizationManager.GetString("quit_dialogue", "?"));
+		Assert.Equal("fallback", LocalizationManager.GetString("no_such_key", "fallback"));
+		Languages.SetLanguage(Languages.Language.en);
+		Assert.Equal("Do you want to quit?", LocalizationManager.GetString("quit_dialogue", "?"));
+	}
+
+	[Fact]
+	public void DelayedCallsWaitInGameTimeUnlessUnscaled()
+	{
+		Game.Start();
+		var calls = new List<string>();
+		Time.timeScale = 0;
+		try
+		{
+			DelayedCallHandler.Invoke(this, () => calls.Add("scaled"), 0.5f);
+			DelayedCallHandler.Invoke(this, () => calls.Add("unscaled"), 0.5f, true);
+			Player.RunSeconds(1);
+			Assert.Equal(new[] { "unscaled" }, calls);
+		}
+		finally
+		{
+			Time.timeScale = 1;
+		}
+		Player.RunSeconds(1);
+		Assert.Equal(new[] { "unscaled", "scaled" }, calls);
+	}
+}

@@ -34,4 +34,19 @@ public class GameSettingsTests
 		GameSettings.ResetPriceIenumerator();
 		Assert.Equal(200, GameSettings.GetMissionPrice());
 	}
+
+	[Fact]
+	public void GameSaveRoundTripsCoinsThroughItsFile()
+	{
+		Game.Start();
+		GameSave save = new GameSave();
+		save.coins = 120;
+		GameSave.Save(save);
+		Assert.Equal(120, GameSave.Load().coins);
+		save.coins = -5;
+		GameSave.Save(save);
+		Assert.Equal(0, GameSave.Load().coins);
+		System.IO.File.WriteAllText(Application.persistentDataPath + "/Save.dat", "not json");
+		Assert.Equal(0, GameSave.Load().coins);
+	}
 }

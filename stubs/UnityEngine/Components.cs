@@ -69,7 +69,7 @@ namespace UnityEngine
         Material shared;
         bool instanced;
         public bool enabled = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
+        public bool isVisible => enabled && gameObject.activeInHierarchy && Visibility.InView(this);
         public int sortingOrder;
         public string sortingLayerName = "Default";
         public int sortingLayerID;
@@ -100,8 +100,12 @@ namespace UnityEngine
                 return b;
             }
         }
+        static Renderer() => Visibility.Hook();
     }
-    public class MeshRenderer : Renderer { }
+    public class MeshRenderer : Renderer
+    {
+        internal override Bounds LocalBounds => GetComponent<MeshFilter>() is MeshFilter f && f.sharedMesh != null ? f.sharedMesh.bounds : base.LocalBounds;
+    }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
@@ -235,7 +239,7 @@ namespace UnityEngine
         }
         T Get<T>(int id) => parameters.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => triggers.Add(id);
+        public void SetTrigger(int id) { triggers.Add(id); StartClip(id); }
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
         public void ResetTrigger(int id) => triggers.Remove(id);
         public bool IsTriggerSet(string name) => triggers.Contains(StringToHash(name));
@@ -253,10 +257,40 @@ namespace UnityEngine
         public float GetFloat(string name) => Get<float>(StringToHash(name));
         public float GetFloat(int id) => Get<float>(id);
         public void Play(string stateName, int layer = -1, float normalizedTime = 0) { lastState = stateName; Play(StringToHash(stateName), layer, normalizedTime); }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0) { }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0) => StartClip(stateNameHash);
         public bool IsInTransition(int layerIndex) => false;
-        public void Rebind() { parameters.Clear(); triggers.Clear(); }
+        public void Rebind() { parameters.Clear(); triggers.Clear(); clip = null; }
         public void Update(float deltaTime) { }
+
+        // ---- clips: Play, or a trigger named like a clip, plays that clip of the controller; its events go out as its time passes ----
+        [NonSerialized] AnimationClip clip;
+        [NonSerialized] float clipTime;
+        public AnimationClip playingClip => clip;
+        void StartClip(int hash)
+        {
+            var c = runtimeAnimatorController == null ? null : runtimeAnimatorController.animationClips.FirstOrDefault(x => StringToHash(x.name) == hash);
+            if (c == null) return;
+            clip = c;
+            clipTime = 0;
+            lastState = c.name;
+            Fire(c, -1, 0);
+        }
+        void Fire(AnimationClip c, float from, float to)
+        {
+            foreach (var e in c.events)
+                if (e.time > from && e.time <= to) SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+        }
+        void Update()
+        {
+            var c = clip;
+            if (c == null) return;
+            float from = clipTime;
+            clipTime += Time.deltaTime * speed;
+            Fire(c, from, clipTime);
+            if (clip != c || clipTime < c.length) return;
+            if (c.isLooping && c.length > 0) { clipTime -= c.length; Fire(c, -1, clipTime); }
+            else clip = null;
+        }
     }
 
     // ---- Canvas ----

@@ -14,6 +14,8 @@ using UnityEngine.UI;
 public static class Program
 {
 	public const string FirstScene = "MainMenu";
+	/// Where web requests go (--web); null serves stubs/Web on 127.0.0.1.
+	public static string WebUrl;
 
 	static readonly Dictionary<OBTAVEL.Scenes, Action> builders = new Dictionary<OBTAVEL.Scenes, Action>
 	{
@@ -35,6 +37,7 @@ public static class Program
 				case "--editor": editor = true; break;
 				case "--data": data = args[++i]; break;
 				case "--script": script = args[++i]; break;
+				case "--web": WebUrl = args[++i]; break;
 				default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
 			}
 		}
@@ -53,6 +56,7 @@ public static class Program
 	public static void Start(string data, RuntimePlatform platform, bool editor)
 	{
 		Player.Configure(Path.GetFullPath(data), platform, editor);
+		Web.WebServer.Use(WebUrl);
 		foreach(var scene in builders)
 			SceneManager.RegisterScene(scene.Key.ToString(), (int)scene.Key, scene.Value);
 		RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);

@@ -32,15 +32,11 @@ namespace OBTAVEL
 
         public void Build()
         {
-            // A repeating notification is only scheduled once per device: the prefs key is written
-            // before scheduling and blocks any later call.
-            if ((info.repeatRate != 0) && !string.IsNullOrEmpty(prefsIndicatorName))
-            {
-                if (PlayerPrefs.HasKey(prefsIndicatorName))
-                    return;
-
-                PlayerPrefs.SetString(prefsIndicatorName, "1");
-            }
+            // A repeating notification is only scheduled once per device: the prefs key, written
+            // when it is scheduled, blocks any later call.
+            bool oncePerDevice = (info.repeatRate != 0) && !string.IsNullOrEmpty(prefsIndicatorName);
+            if (oncePerDevice && PlayerPrefs.HasKey(prefsIndicatorName))
+                return;
 
             var userLocale = Languages.GetLanguage();
             var lt = SelectText(userLocale);
@@ -51,14 +47,19 @@ namespace OBTAVEL
                 return;
             }
 
+            if (oncePerDevice)
+                PlayerPrefs.SetString(prefsIndicatorName, "1");
+
             TimeSpan dayOffset = TimeSpan.FromDays(1);
             var todayMidnight = DateTime.Today + dayOffset;
             // Here the serialized targetTime is read as minutes after the next midnight, e.g. 600
-            // gives 10:00 tomorrow, and is then replaced by the real epoch time.
-            info.TargetTime(todayMidnight + TimeSpan.FromMinutes(info.targetTime));
+            // gives 10:00 tomorrow; the builder gets the real epoch time only while it builds.
+            long minutes = info.targetTime;
+            info.TargetTime(todayMidnight + TimeSpan.FromMinutes(minutes));
             info.title = lt.title;
             info.message = lt.message;
             info.Build();
+            info.targetTime = minutes;
         }
 
         //Get locale notification

@@ -70,6 +70,23 @@ static class MainMenuScene
 		pool.prefab = SpherePrefab();
 		pool.amount = 3;
 		pool.canGrow = true;
+
+		AddNotificationBuilder();
+	}
+
+	/// <summary>
+	/// The daily reminder: scheduled once per install, at 10:00 from the next midnight on.
+	/// </summary>
+	static void AddNotificationBuilder()
+	{
+		var builder = new GameObject("NotificationBuilder").AddComponent<NotificationBuilder>();
+		builder.prefsIndicatorName = "DailyNotificationScheduled";
+		builder.info = Inspector.Set(new NativeNotifications.Builder("", "").RepeatDays(1), "targetTime", 600L);
+		builder.localizedText = new[]
+		{
+			new NotificationBuilder.LocalizedNotify { lang = Languages.Language.en, title = "City Driving", message = "Taxi, police and fire trucks are waiting for you!" },
+			new NotificationBuilder.LocalizedNotify { lang = Languages.Language.Russian, title = "Городские машины", message = "Такси, полиция и пожарные ждут тебя!" },
+		};
 	}
 
 	static MenuSpeakerPerson Speaker(GameObject canvas, string name, MenuSpeakerPerson.MenuPersonType type, Vector2 position)

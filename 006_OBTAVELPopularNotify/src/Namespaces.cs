@@ -1,0 +1,5 @@
+// Namespaces that the 006 files import and use nothing from.
+namespace OBTAVEL.BasementService { }
+namespace OBTAVEL.NetworkRequest { }
+namespace OBTAVEL.Tools { }
+namespace OBTAVEL.Utilities { }

@@ -55,6 +55,7 @@ public static class Program
 		Player.Configure(Path.GetFullPath(data), platform, editor);
 		foreach(var scene in builders)
 			SceneManager.RegisterScene(scene.Key.ToString(), (int)scene.Key, scene.Value);
+		WarningPanelPrefab.Register();
 		RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
 		SceneManager.LoadScene(FirstScene);
 		Console.WriteLine("Scene loaded: " + SceneManager.GetActiveScene().name);
@@ -92,10 +93,19 @@ public static class Program
 				foreach(var pref in PlayerPrefs.All().OrderBy(p => p.Key))
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
+			case "network": Network(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
 		return true;
+	}
+
+	/// The device's network: none, mobile (carrier data) or wifi.
+	static void Network(string arg)
+	{
+		Application.internetReachability = arg == "none" ? NetworkReachability.NotReachable
+			: arg == "mobile" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
+		Console.WriteLine("network " + Application.internetReachability);
 	}
 
 	static void ShowTime()

@@ -33,8 +33,7 @@ namespace OBTAVEL
                 return;
             }
             
-            // Registered with order 0, unlike the order field.
-            OrderedViewsManager.AddView(this, 0);
+            OrderedViewsManager.AddView(this, order);
         }
 
         protected void OnDisable ()

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The MainMenu scene: the menu canvas with its three speakers, drifting clouds, quality slider, Play
-// button, developer toggle with the two reset buttons, and the "Sphere" pool.
+// button, developer toggle with the two reset buttons, the quit dialogue on Esc, and the "Sphere" pool.
 static class MainMenuScene
 {
 	static GameObject spherePrefab;
@@ -64,6 +64,8 @@ static class MainMenuScene
 		resetTutorial.onClick.AddListener(menu.ResetTutorialButton);
 		resetTutorial.gameObject.SetActive(false);
 		Inspector.Set(menu, "_resetTutorialButton", resetTutorial.gameObject);
+
+		new GameObject("QuitMenu").AddComponent<QuitMenu>();
 
 		var pool = new GameObject("SpherePool").AddComponent<Pool>();
 		pool.poolName = "Sphere";

@@ -86,6 +86,7 @@ namespace OBTAVEL.SceneManagement
 		static IEnumerator Switch(string target, TransitionMethod method)
 		{
 			yield return Obscure(method);
+			yield return NetworkReachabilityHandler.WaitAllowLoading();
 			target = AskOffers(GetCurrentSceneName(), target);
 			if (OnLoadProgressChange != null) OnLoadProgressChange(0);
 			SceneManager.LoadScene(target);

@@ -14,6 +14,8 @@ using UnityEngine.UI;
 public static class Program
 {
 	public const string FirstScene = "MainMenu";
+	/// Where web requests go (--web); null serves stubs/Web on 127.0.0.1.
+	public static string WebUrl;
 
 	static readonly Dictionary<OBTAVEL.Scenes, Action> builders = new Dictionary<OBTAVEL.Scenes, Action>
 	{
@@ -35,6 +37,7 @@ public static class Program
 				case "--editor": editor = true; break;
 				case "--data": data = args[++i]; break;
 				case "--script": script = args[++i]; break;
+				case "--web": WebUrl = args[++i]; break;
 				default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
 			}
 		}
@@ -53,8 +56,10 @@ public static class Program
 	public static void Start(string data, RuntimePlatform platform, bool editor)
 	{
 		Player.Configure(Path.GetFullPath(data), platform, editor);
+		Web.WebServer.Use(WebUrl);
 		foreach(var scene in builders)
 			SceneManager.RegisterScene(scene.Key.ToString(), (int)scene.Key, scene.Value);
+		WarningPanelPrefab.Register();
 		RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
 		SceneManager.LoadScene(FirstScene);
 		Console.WriteLine("Scene loaded: " + SceneManager.GetActiveScene().name);
@@ -92,10 +97,19 @@ public static class Program
 				foreach(var pref in PlayerPrefs.All().OrderBy(p => p.Key))
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
+			case "network": Network(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
 		return true;
+	}
+
+	/// The device's network: none, mobile (carrier data) or wifi.
+	static void Network(string arg)
+	{
+		Application.internetReachability = arg == "none" ? NetworkReachability.NotReachable
+			: arg == "mobile" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
+		Console.WriteLine("network " + Application.internetReachability);
 	}
 
 	static void ShowTime()

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The MainMenu scene: the menu canvas with its three speakers, drifting clouds, quality slider, Play
-// button, developer toggle with the two reset buttons, and the "Sphere" pool.
+// button, developer toggle with the two reset buttons, the quit dialogue on Esc, and the "Sphere" pool.
 static class MainMenuScene
 {
 	static GameObject spherePrefab;
@@ -65,11 +65,30 @@ static class MainMenuScene
 		resetTutorial.gameObject.SetActive(false);
 		Inspector.Set(menu, "_resetTutorialButton", resetTutorial.gameObject);
 
+		new GameObject("QuitMenu").AddComponent<QuitMenu>();
+
 		var pool = new GameObject("SpherePool").AddComponent<Pool>();
 		pool.poolName = "Sphere";
 		pool.prefab = SpherePrefab();
 		pool.amount = 3;
 		pool.canGrow = true;
+
+		AddNotificationBuilder();
+	}
+
+	/// <summary>
+	/// The daily reminder: scheduled once per install, at 10:00 from the next midnight on.
+	/// </summary>
+	static void AddNotificationBuilder()
+	{
+		var builder = new GameObject("NotificationBuilder").AddComponent<NotificationBuilder>();
+		builder.prefsIndicatorName = "DailyNotificationScheduled";
+		builder.info = Inspector.Set(new NativeNotifications.Builder("", "").RepeatDays(1), "targetTime", 600L);
+		builder.localizedText = new[]
+		{
+			new NotificationBuilder.LocalizedNotify { lang = Languages.Language.en, title = "City Driving", message = "Taxi, police and fire trucks are waiting for you!" },
+			new NotificationBuilder.LocalizedNotify { lang = Languages.Language.Russian, title = "Городские машины", message = "Такси, полиция и пожарные ждут тебя!" },
+		};
 	}
 
 	static MenuSpeakerPerson Speaker(GameObject canvas, string name, MenuSpeakerPerson.MenuPersonType type, Vector2 position)

@@ -38,6 +38,7 @@ public static class Program
 				case "--data": data = args[++i]; break;
 				case "--script": script = args[++i]; break;
 				case "--web": WebUrl = args[++i]; break;
+				case "--no-fill": AdSdk.StandInAds.NoFill.UnionWith(args[++i].Split(',')); break;
 				default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
 			}
 		}
@@ -96,10 +97,29 @@ public static class Program
 				foreach(var pref in PlayerPrefs.All().OrderBy(p => p.Key))
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
+			case "close": CloseAd(); break;
+			case "gui": TapGUI(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
 		return true;
+	}
+
+	/// Closes the full-screen ad an ad SDK stand-in shows, as the player's close button would.
+	static void CloseAd()
+	{
+		if(!AdSdk.StandInAds.CloseShown())
+			Console.WriteLine("close: no ad on screen");
+		Player.Frame();
+	}
+
+	/// Taps the immediate-mode GUI (OnGUI) at X Y, pixels from the top left.
+	static void TapGUI(string arg)
+	{
+		float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+		if(!GUIInput.Tap(xy[0], xy[1]))
+			Console.WriteLine("gui: no button at " + arg);
+		Player.Frame();
 	}
 
 	static void ShowTime()

@@ -38,7 +38,7 @@ namespace UnityEngine
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType = RuntimeInitializeLoadType.AfterSceneLoad) { this.loadType = loadType; }
     }
 
-    // ---- immediate-mode GUI: OnGUI is never driven, so these only keep their arguments' shape ----
+    // ---- immediate-mode GUI: OnGUI runs only on the host's tap (GUIInput), so these mostly keep their arguments' shape ----
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public class GUIStyleState { public Color textColor = Color.black; public Texture2D background; }
@@ -55,7 +55,7 @@ namespace UnityEngine
         public static Color color = Color.white;
         public static void Label(Rect position, string text, GUIStyle style = null) { }
         public static void Box(Rect position, string text, GUIStyle style = null) { }
-        public static bool Button(Rect position, string text, GUIStyle style = null) => false;
+        public static bool Button(Rect position, string text, GUIStyle style = null) => GUIInput.Press(position);
     }
     public static class GUILayout
     {

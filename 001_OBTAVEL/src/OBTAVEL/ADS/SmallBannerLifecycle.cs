@@ -10,10 +10,10 @@ namespace OBTAVEL.ADS {
         /// the base check.
         /// </summary>
         private readonly HashSet<string> not_allowed_scenes = new HashSet<string> {
-            Scenes.MainMenu,
-            Scenes.PurchaseMeNew,
-            Scenes.RateMeScene,
-            Scenes.HomeADSBox
+            Scenes.MainMenu.ToString(),
+            Scenes.PurchaseMeNew.ToString(),
+            Scenes.RateMeScene.ToString(),
+            Scenes.HomeADSBox.ToString()
         };
 
         [AwakeStatic]

@@ -10,11 +10,11 @@ namespace OBTAVEL.SceneManagement
         /// Scenes where interstitials are not allowed: None, the main menu and the prompt scenes.
         /// </summary>
         readonly HashSet<string> not_allowed_interstitial = new HashSet<string> {
-            Scenes.None,
-            Scenes.MainMenu,
-            Scenes.RateMeScene,
-            Scenes.PurchaseMeNew,
-            Scenes.HomeADSBox
+            Scenes.None.ToString(),
+            Scenes.MainMenu.ToString(),
+            Scenes.RateMeScene.ToString(),
+            Scenes.PurchaseMeNew.ToString(),
+            Scenes.HomeADSBox.ToString()
         };
 
         public override HashSet<string> ScenesList() {

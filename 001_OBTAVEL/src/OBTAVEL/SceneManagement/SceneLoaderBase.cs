@@ -75,8 +75,8 @@ namespace OBTAVEL.SceneManagement
 		}
 
 		/// <summary>
-		/// A fade out and in without loading: on_obscured runs while the screen is black, on_complete
-		/// when it is clear again.
+		/// A fade out and in without loading: while the screen is black the offers without a scene
+		/// are asked and on_obscured runs; on_complete runs when it is clear again.
 		/// </summary>
 		public static void SimulateTransition(Action on_obscured, Action on_complete = null)
 		{
@@ -100,6 +100,7 @@ namespace OBTAVEL.SceneManagement
 		static IEnumerator Simulate(Action on_obscured, Action on_complete)
 		{
 			yield return Obscure(TransitionMethod.Fade);
+			AskSceneLessOffers(GetCurrentSceneName());
 			if (on_obscured != null) on_obscured();
 			yield return Fade(0, FADE_DURATION);
 			if (on_complete != null) on_complete();
@@ -119,6 +120,17 @@ namespace OBTAVEL.SceneManagement
 			ServiceFade.FadeScreen(alpha, duration, () => done = true);
 			while (!done)
 				yield return null;
+		}
+
+		/// <summary>
+		/// A simulated transition stays in its scene, so only the offers without a scene of their
+		/// own (the interstitial) are asked; the first that takes the turn ends the asking.
+		/// </summary>
+		static void AskSceneLessOffers(string current)
+		{
+			foreach (ISceneOffer offer in offers.ToArray())
+				if (SceneOfferBase.IsInvalidOfferScene(offer.OfferScene()) && offer.TryShow(current, current) != OfferReply.goHead)
+					break;
 		}
 
 		/// <summary>

@@ -118,7 +118,7 @@ namespace OBTAVEL.ADS.Core {
             int[] ba = settings.Banner;
             // Each manager receives the previous instance, so state can carry over across a
             // settings reload.
-            if (ba != null || (banner_manager != null && ba.Length > 0)) { banner_manager = new BannerManager(ba, all_providers, banner_manager); }
+            if (ba != null && (banner_manager != null || ba.Length > 0)) { banner_manager = new BannerManager(ba, all_providers, banner_manager); }
 
             int[] inter = settings.Interstitial;
             if (inter != null || (inter != null && inter.Length > 0)) {

@@ -1,7 +1,6 @@
 using System;
 using OBTAVEL.Audio;
 using UnityEngine;
-using OBTAVEL.Core;
 using UnityEngine.Events;
 using OBTAVEL.ADS.TargetAd;
 

@@ -5,6 +5,11 @@ namespace OBTAVEL.ADS.Core.Mediation {
 public class AdContentSettings {
 
 	/// <summary>
+	/// The highest content rating asked of the network; None asks for no limit.
+	/// </summary>
+	public enum ContentRating { None }
+
+	/// <summary>
 	/// Passed to the network as the child-directed flag when the provider accepts its settings.
 	/// </summary>
 	public bool tagged_for_children;

@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Linq;
+using AdSdk;
+using OBTAVEL;
+using OBTAVEL.ADS;
+using OBTAVEL.ADS.Core;
+using OBTAVEL.SceneManagement;
+using UnityEngine;
+using Xunit;
+
+/// The ad mediation as the host starts it on Android: rules from the web stand-in, AdMob High and Low.
+public class AdsTests
+{
+	static void Until(Func<bool> done, float seconds = 10)
+	{
+		for(int i = 0; i < seconds * 30 && !done(); i++)
+			Player.Frame();
+		Assert.True(done());
+	}
+
+	static IAdStatus Status(AdType type, string identifier)
+	{
+		return AdsInterop.manager.GetStatus(type).First(s => s.GetIdentifier() == identifier);
+	}
+
+	static string LastShown(AdType type)
+	{
+		AdsInterop.manager.GetLastInfo(type, out string label, out string mediation);
+		return string.IsNullOrEmpty(mediation) ? null : label;
+	}
+
+	static void GoTo(string scene)
+	{
+		Until(() => !SceneLoaderBase.IsLoadingLevel());
+		SceneLoaderBase.SwitchToScene(scene);
+		Until(() => !SceneLoaderBase.IsLoadingLevel() && SceneLoaderBase.GetCurrentSceneName() == scene);
+		StandInAds.CloseShown();
+	}
+
+	[Fact]
+	public void InterstitialGoesDownTheOrderAndFallsBackOnNoFill()
+	{
+		Game.Start();
+		StandInAds.CloseShown();
+		Until(() => Status(AdType.Interstitial, "AdMob_High").IsReady() && Status(AdType.Interstitial, "AdMob_Low").IsReady());
+		Assert.Equal(new[] { "AdMob_High", "AdMob_Low" }, AdsInterop.manager.GetStatus(AdType.Interstitial).Select(s => s.GetIdentifier()));
+		Assert.True(ManagerGoogle.ShowInterstitial(false, true));
+		Assert.Equal("AdMob_High", LastShown(AdType.Interstitial));
+		Assert.Equal("GoogleMobileAds interstitial admob-high-interstitial", StandInAds.Shown);
+
+		StandInAds.NoFill.Add("admob-high-interstitial");
+		try
+		{
+			StandInAds.CloseShown();
+			Until(() => Status(AdType.Interstitial, "AdMob_High").status == AdStatus.Error);
+			Assert.Equal("No Fill", Status(AdType.Interstitial, "AdMob_High").GetError());
+			Assert.True(ManagerGoogle.ShowInterstitial(false, true));
+			Assert.Equal("AdMob_Low", LastShown(AdType.Interstitial));
+			Assert.Equal("GoogleMobileAds interstitial admob-low-interstitial", StandInAds.Shown);
+		}
+		finally
+		{
+			StandInAds.NoFill.Clear();
+			StandInAds.CloseShown();
+		}
+	}
+
+	[Fact]
+	public void SmallBannerIsShownInTheGameAndHiddenInTheMainMenu()
+	{
+		Game.Start();
+		GoTo("Game");
+		Until(() => LastShown(AdType.Banner) == "AdMob_High");
+		GoTo("MainMenu");
+		Assert.Null(LastShown(AdType.Banner));
+	}
+
+	[Fact]
+	public void InterstitialOfferSkipsItsScenesAndShowsInTheGameTransition()
+	{
+		Game.Start();
+		GoTo("MainMenu");
+		Until(() => AdsInterop.manager.IsAdLoaded(AdType.Interstitial));
+		Player.RunSeconds(31);
+		Assert.True(ManagerGoogle.IsInterDelayPassed());
+		var offer = SceneLoaderBase.FindOffer<InterstitialAdsOffer>();
+		foreach(string scene in new[] { "None", "MainMenu", "RateMeScene", "PurchaseMeNew", "HomeADSBox" })
+			Assert.Equal(OfferReply.goHead, offer.TryShow(scene, "Game"));
+		bool obscured = false;
+		SceneLoader.SimulateTransition(() => obscured = true);
+		Player.RunSeconds(2);
+		Assert.True(obscured);
+		Assert.Null(StandInAds.Shown);
+
+		GoTo("Game");
+		Assert.True(ManagerGoogle.IsInterDelayPassed());
+		int closed = 0;
+		Action onClosed = () => closed++;
+		ManagerGoogle.OnInterstitialClosed += onClosed;
+		try
+		{
+			SceneLoader.SimulateTransition(() => { });
+			Player.RunSeconds(2);
+			Assert.StartsWith("GoogleMobileAds interstitial", StandInAds.Shown);
+			Assert.True(AdsInterop.interstitial_shown);
+			Assert.False(ManagerGoogle.IsInterDelayPassed());
+			StandInAds.CloseShown();
+			Player.RunFrames(3);
+			Assert.Equal(1, closed);
+			Assert.False(AdsInterop.interstitial_shown);
+		}
+		finally
+		{
+			ManagerGoogle.OnInterstitialClosed -= onClosed;
+		}
+	}
+
+	[Fact]
+	public void RemoteRulesAreMergedWithTheBundledOnesAndCachedForAnHour()
+	{
+		Game.Start();
+		string cache = Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder");
+		Until(() => File.Exists(cache));
+		AdsSettingsData merged = AdsSettings.settings;
+		Assert.Equal("US", merged.Location);
+		Assert.Equal("admob-app-id", merged.admob_app_id);
+		string[] ids = merged.providers.Select(p => p.identifier).ToArray();
+		Assert.Equal(new[] { "AdMob_High", "AdMob_Low", "OBTAVELTarget_Low" }, merged.Interstitial.Select(i => ids[i]));
+		Assert.Contains("admob-high-banner", merged.providers[Array.IndexOf(ids, "AdMob_High")].settings);
+		Assert.Empty(merged.Rewarded);
+
+		string web = Web.WebServer.BaseUrl;
+		Web.WebServer.BaseUrl = "http://127.0.0.1:9";
+		try
+		{
+			AdsSettingsData loaded = null;
+			AdsSettings.Load(data => loaded = data);
+			Assert.Equal("US", loaded.Location);
+
+			PlayerPrefs.SetString("adsremotelasttime", DateTime.UtcNow.AddHours(-2).ToBinary().ToString());
+			loaded = null;
+			AdsSettings.Load(data => loaded = data);
+			Assert.Null(loaded);
+			Until(() => loaded != null);
+			Assert.Same(AdsSettings.settings, loaded);
+		}
+		finally
+		{
+			Web.WebServer.BaseUrl = web;
+		}
+	}
+}

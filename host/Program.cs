@@ -73,7 +73,11 @@ public static class Program
 			{
 				var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
 				if(attribute != null && attribute.loadType == when)
-					method.Invoke(null, null);
+				{
+					// As in Unity, a failing initializer is logged and the rest still run.
+					try { method.Invoke(null, null); }
+					catch(TargetInvocationException e) { Debug.LogException(e.InnerException); }
+				}
 			}
 	}
 

@@ -113,6 +113,7 @@ public class AdsTests
 		finally
 		{
 			ManagerGoogle.OnInterstitialClosed -= onClosed;
+			GoTo("MainMenu");
 		}
 	}
 

@@ -38,6 +38,7 @@ public static class Program
 				case "--data": data = args[++i]; break;
 				case "--script": script = args[++i]; break;
 				case "--web": WebUrl = args[++i]; break;
+				case "--no-fill": AdSdk.StandInAds.NoFill.UnionWith(args[++i].Split(',')); break;
 				default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
 			}
 		}
@@ -73,7 +74,11 @@ public static class Program
 			{
 				var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
 				if(attribute != null && attribute.loadType == when)
-					method.Invoke(null, null);
+				{
+					// As in Unity, a failing initializer is logged and the rest still run.
+					try { method.Invoke(null, null); }
+					catch(TargetInvocationException e) { Debug.LogException(e.InnerException); }
+				}
 			}
 	}
 
@@ -98,6 +103,8 @@ public static class Program
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
 			case "network": Network(arg); break;
+			case "close": CloseAd(); break;
+			case "gui": TapGUI(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
@@ -110,6 +117,23 @@ public static class Program
 		Application.internetReachability = arg == "none" ? NetworkReachability.NotReachable
 			: arg == "mobile" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
 		Console.WriteLine("network " + Application.internetReachability);
+	}
+
+	/// Closes the full-screen ad an ad SDK stand-in shows, as the player's close button would.
+	static void CloseAd()
+	{
+		if(!AdSdk.StandInAds.CloseShown())
+			Console.WriteLine("close: no ad on screen");
+		Player.Frame();
+	}
+
+	/// Taps the immediate-mode GUI (OnGUI) at X Y, pixels from the top left.
+	static void TapGUI(string arg)
+	{
+		float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+		if(!GUIInput.Tap(xy[0], xy[1]))
+			Console.WriteLine("gui: no button at " + arg);
+		Player.Frame();
 	}
 
 	static void ShowTime()

@@ -21,6 +21,7 @@ public static class Program
 	{
 		{ OBTAVEL.Scenes.MainMenu, MainMenuScene.Build },
 		{ OBTAVEL.Scenes.Game, () => { } },
+		{ OBTAVEL.Scenes.HomeADSBox, HomeADSBoxScene.Build },
 	};
 
 	public static int Main(string[] args)
@@ -98,6 +99,8 @@ public static class Program
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
 			case "network": Network(arg); break;
+			case "switch": OBTAVEL.SceneManagement.SceneLoaderBase.SwitchToScene(arg); Player.Frame(); break;
+			case "buffer": Buffer(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
@@ -110,6 +113,14 @@ public static class Program
 		Application.internetReachability = arg == "none" ? NetworkReachability.NotReachable
 			: arg == "mobile" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
 		Console.WriteLine("network " + Application.internetReachability);
+	}
+
+	/// A value the game keeps in BufferManager for the session ("buffer SuccessfulMissionsCount 2").
+	static void Buffer(string arg)
+	{
+		string[] nameValue = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		OBTAVEL.BufferManager.SetVar(nameValue[0], int.Parse(nameValue[1]));
+		Console.WriteLine("buffer " + nameValue[0] + " = " + OBTAVEL.BufferManager.GetVar<int>(nameValue[0]));
 	}
 
 	static void ShowTime()

@@ -19,7 +19,7 @@ public class NotificationTests
 	{
 		Game.Start();
 		Player.RunSeconds(3.5f);
-		var reminder = Assert.Single(Scheduled("City Driving"));
+		var reminder = Assert.Single(Scheduled("Time to drive!"));
 		Assert.Equal(At(DateTime.Today.AddDays(1).AddHours(10)), reminder.time);
 		Assert.Equal((long)TimeSpan.FromDays(1).TotalMilliseconds, reminder.repeat);
 		Assert.True(PlayerPrefs.HasKey("DailyNotificationScheduled"));

@@ -69,7 +69,7 @@ namespace OBTAVEL
             return this;
         }
 
-        public DoSmoothInstruction SetUnscaleTime (bool unscale)
+        public DoSmoothInstruction SetUnscaleTime (bool unscale = true)
         {
             unscaledTime = unscale;
             return this;

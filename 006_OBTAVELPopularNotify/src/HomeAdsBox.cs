@@ -1,11 +1,12 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections;
-using Audio = OBTAVEL.Audio.AudioControllerBase;
 using OBTAVEL.SceneManagement;
 
 namespace OBTAVEL.PopularNotify
 {
+	using Audio = OBTAVEL.Audio.AudioControllerBase;
+
 	[DisallowMultipleComponent]
 	[RequireComponent(typeof(AudioSource))]
 	public class HomeAdsBox : MonoBehaviour, IExternalLinkView, IPointerClickHandler

@@ -155,9 +155,9 @@ namespace OBTAVEL.PopularNotify {
                 return new HomeChildrenAdsData { alias = new string[0], content = new string[0], countShow = 0 };
             }
 
-            // Arrays are sized for the larger of the minimum and the ads list; slots left unfilled
-            // stay null. Example: minimum 3, two ads, rating of 10 with 2 installed fills 2 ad
-            // slots and 1 from the rating.
+            // Arrays are sized for the larger of the minimum and the ads list, and cut to the slots
+            // filled at the end. Example: minimum 3, two ads, rating of 10 with 2 installed fills 2
+            // ad slots and 1 from the rating.
             int len = Math.Max(minimumCount, data.adsAlias.Length);
             // Если он дойдет до конца массива, то его позиция соответствует количеству контента.
             int indexFill = 0;
@@ -213,6 +213,9 @@ namespace OBTAVEL.PopularNotify {
                 }
             }
 
+            Array.Resize(ref result.alias, indexFill);
+            Array.Resize(ref result.content, indexFill);
+            result.countShow = Math.Min(minimumCount, indexFill);
             return result;
         }
 

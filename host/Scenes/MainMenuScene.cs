@@ -86,7 +86,7 @@ static class MainMenuScene
 		builder.info = Inspector.Set(new NativeNotifications.Builder("", "").RepeatDays(1), "targetTime", 600L);
 		builder.localizedText = new[]
 		{
-			new NotificationBuilder.LocalizedNotify { lang = Languages.Language.en, title = "City Driving", message = "Taxi, police and fire trucks are waiting for you!" },
+			new NotificationBuilder.LocalizedNotify { lang = Languages.Language.en, title = "Time to drive!", message = "Taxi, police and fire trucks are waiting for you!" },
 			new NotificationBuilder.LocalizedNotify { lang = Languages.Language.Russian, title = "Городские машины", message = "Такси, полиция и пожарные ждут тебя!" },
 		};
 	}

@@ -127,7 +127,7 @@ namespace JavaStandIns
             switch (value)
             {
                 case null: return "null";
-                case string s: return "\"" + s + "\"";
+                case string s: return "\"" + (s.Length > 80 ? s.Substring(0, 60).Replace("\n", " ") + "... (" + s.Length + " characters)" : s) + "\"";
                 case bool b: return b ? "true" : "false";
                 case byte[] bytes: return "byte[" + bytes.Length + "]";
                 case IEnumerable list: return "[" + string.Join(", ", list.Cast<object>().Select(Format)) + "]";

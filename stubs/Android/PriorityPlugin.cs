@@ -27,7 +27,7 @@ namespace JavaStandIns
             public int lastPosition = NOT_POPULAR;
             public string language = "", brand = "", background = "", title = "", message = "";
             public int style, mode;
-            public List<string> built = new List<string>();
+            public List<string> built = new List<string>(); // messages of the notifications built
         }
 
         /// <summary>The fields of the popularity data that the native side reads.</summary>
@@ -38,17 +38,28 @@ namespace JavaStandIns
             public string[] rating = new string[0], languages = new string[0], localTitle = new string[0], localMessage = new string[0];
         }
 
-        public class Week { public byte[] day = new byte[0]; }
+        public class Week { public int[] day = new int[0]; }
 
-        Data data;
+        Data loaded;
         string[] installed = new string[0];
+
+        /// <summary>The data handed over, else the data kept at the data path.</summary>
+        Data data
+        {
+            get
+            {
+                if (loaded == null && File.Exists(getPopularityDataPath()))
+                    loadPopularityData(File.ReadAllText(getPopularityDataPath()));
+                return loaded;
+            }
+        }
 
         static State Load() => JavaStore.Load<State>(Name);
         static void Save(State state) => JavaStore.Save(Name, state);
 
         public void loadPopularityData(string json)
         {
-            data = JsonSerializer.Deserialize<Data>(json, new JsonSerializerOptions { IncludeFields = true });
+            loaded = JsonSerializer.Deserialize<Data>(json, new JsonSerializerOptions { IncludeFields = true });
         }
 
         public int getStoredDataVersion() => Load().storedVersion;
@@ -74,17 +85,17 @@ namespace JavaStandIns
         /// <summary>Finds the rated games installed on the device; returns how many.</summary>
         public int setInstalledApplication()
         {
-            HashSet<string> packages = JavaStore.InstalledPackages;
-            installed = data == null ? new string[0] : data.rating.Where(packages.Contains).ToArray();
+            installed = Installed();
             return installed.Length;
         }
 
-        public string getInstalledList()
+        string[] Installed()
         {
-            if (installed.Length == 0)
-                setInstalledApplication();
-            return string.Join("\n", installed);
+            HashSet<string> packages = JavaStore.InstalledPackages;
+            return data == null ? new string[0] : data.rating.Where(packages.Contains).ToArray();
         }
+
+        public string getInstalledList() => string.Join("\n", Installed());
 
         /// <summary>The game's position among the rated games installed, 1 for the most popular; saved.</summary>
         public int setPriorityPosition()
@@ -141,8 +152,8 @@ namespace JavaStandIns
         public void cancelNotify()
         {
             State state = Load();
-            foreach (string title in state.built.Distinct())
-                NotificationPlugin.cancelNotificationByTitle(title);
+            foreach (string message in state.built.Distinct())
+                NotificationPlugin.cancelNotification(message);
             state.built.Clear();
             Save(state);
         }
@@ -162,7 +173,7 @@ namespace JavaStandIns
             string title = state.title.Length > 0 ? state.title : data.localTitle.ElementAtOrDefault(lang) ?? "";
             string message = state.message.Length > 0 ? state.message : data.localMessage.ElementAtOrDefault(lang) ?? "";
             // The schedule of the week is chosen by the count of rated games installed.
-            byte[] week = data.scheduleOfWeek[Math.Min(installed.Length, data.scheduleOfWeek.Length) - 1].day;
+            int[] week = data.scheduleOfWeek[Math.Min(installed.Length, data.scheduleOfWeek.Length) - 1].day;
             long week_ms = (long)TimeSpan.FromDays(7).TotalMilliseconds;
             for (int day = 0; day < week.Length && day < 7; day++)
                 for (int i = 0; i < week[day] && i < data.triggerTime.Length; i++)
@@ -173,7 +184,7 @@ namespace JavaStandIns
                     NotificationPlugin.initNotificationToTime(title, message, new DateTimeOffset(at).ToUnixTimeMilliseconds(), week_ms,
                         pushIntent, 1, 1, "", state.style, state.background);
                 }
-            state.built.Add(title);
+            state.built.Add(message);
             Save(state);
         }
     }

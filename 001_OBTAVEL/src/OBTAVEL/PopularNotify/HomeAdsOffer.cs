@@ -9,7 +9,7 @@ namespace OBTAVEL.PopularNotify {
         /// Game is the only scene listed for the home ad box offer.
         /// </summary>
         private readonly HashSet<string> home_ads_after_end = new HashSet<string>() {
-            Scenes.Game
+            Scenes.Game.ToString()
         };
 
         public HomeAdsOffer () : base (false) { }

@@ -9,9 +9,10 @@ namespace OBTAVEL.SceneManagement
 	public abstract class SceneOfferBase : ISceneOffer
 	{
 		/// <summary>
-		/// Unscaled time of the last show; counting starts at launch.
+		/// Unscaled time of the last show; float.MinValue until the first, so that one passes any
+		/// interval.
 		/// </summary>
-		public float last_show_time = 0;
+		public float last_show_time = float.MinValue;
 		/// <summary>
 		/// The scene the player was going to when the offer was last asked.
 		/// </summary>

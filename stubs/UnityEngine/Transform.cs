@@ -162,7 +162,7 @@ namespace UnityEngine
         public Vector2 anchorMax { get => amax; set => amax = value; }
         public Vector2 anchoredPosition { get => ap; set => ap = value; }
         public Vector3 anchoredPosition3D { get => new Vector3(ap.x, ap.y, lp.z); set { ap = value; lp.z = value.z; } }
-        public Vector2 sizeDelta { get => sd; set => sd = value; }
+        public Vector2 sizeDelta { get => ScreenCanvas != null ? rect.size : sd; set => sd = value; }
         public Vector2 pivot { get => pv; set => pv = value; }
         public Vector2 offsetMin
         {
@@ -175,8 +175,9 @@ namespace UnityEngine
             set { var o = value - offsetMax; sd += o; ap += Vector2.Scale(o, pv); }
         }
 
-        /// <summary>A root Canvas that is not in world space covers the screen (divided by its scale factor).</summary>
-        Canvas ScreenCanvas => parentT is null && go.GetComponent<Canvas>() is Canvas c && c.renderMode != RenderMode.WorldSpace ? c : null;
+        /// <summary>A root Canvas (no canvas above it) that is not in world space covers the screen (divided by its scale factor);
+        /// its size is the screen's.</summary>
+        Canvas ScreenCanvas => go.GetComponent<Canvas>() is Canvas c && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace ? c : null;
         Vector2 ParentSize => parentT is RectTransform pr ? pr.rect.size : Vector2.zero;
         Vector2 AnchorRef
         {

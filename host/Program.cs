@@ -105,6 +105,7 @@ public static class Program
 			case "network": Network(arg); break;
 			case "close": CloseAd(); break;
 			case "gui": TapGUI(arg); break;
+			case "targetad": TargetAd(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
@@ -124,6 +125,27 @@ public static class Program
 	{
 		if(!AdSdk.StandInAds.CloseShown())
 			Console.WriteLine("close: no ad on screen");
+		Player.Frame();
+	}
+
+	/// The native side of the promoted-app ads: asks for an interstitial, rewarded video or banner (with
+	/// server params JSON, else the ad unit's), shows or destroys the interstitial, clicks the banner.
+	static void TargetAd(string arg)
+	{
+		string[] words = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		string command = words.Length > 0 ? words[0] : "", json = words.Length > 1 ? words[1] : JavaStandIns.TargetAdAdapter.ServerParams;
+		bool done;
+		switch(command)
+		{
+			case "interstitial": case "rewarded": done = JavaStandIns.TargetAdAdapter.RequestInterstitial(json, command == "rewarded") != null; break;
+			case "banner": done = JavaStandIns.TargetAdAdapter.RequestBanner(json) != null; break;
+			case "show": done = JavaStandIns.TargetAdAdapter.Show(); break;
+			case "destroy": done = JavaStandIns.TargetAdAdapter.Destroy(); break;
+			case "click": done = JavaStandIns.TargetAdAdapter.ClickBanner(); break;
+			default: Console.WriteLine("targetad: interstitial|rewarded|banner [params] | show | destroy | click"); return;
+		}
+		if(!done)
+			Console.WriteLine("targetad " + command + ": no " + (command == "click" ? "banner" : command == "show" ? "loaded interstitial" : command == "destroy" ? "interstitial" : "ad factory"));
 		Player.Frame();
 	}
 

@@ -47,5 +47,15 @@ namespace OBTAVEL.ADS
         {
             return w < 0 ? "(smart)" : "(" + w + "x" + h + ")";
         }
+
+        /// <summary>
+        /// Size in pixels at the screen's density (160 dpi is one pixel a dp); the smart banner
+        /// takes the screen width and 50 dp.
+        /// </summary>
+        public UnityEngine.Vector2 ConvertToPixels()
+        {
+            float scale = UnityEngine.Screen.dpi / 160f;
+            return new UnityEngine.Vector2(w < 0 ? UnityEngine.Screen.width : w * scale, (h < 0 ? 50 : h) * scale);
+        }
     }
 }

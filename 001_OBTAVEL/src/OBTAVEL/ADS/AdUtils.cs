@@ -23,6 +23,14 @@ namespace OBTAVEL.ADS
             GUI.color = previous;
         }
 
+        /// <summary>
+        /// The banner's size on the screen as the editor draws it, in pixels.
+        /// </summary>
+        public static Vector2 GetAdSizeForCurrentScreen(AdSize size)
+        {
+            return GetBannerRect(size, AdPosition.Center, 0).size;
+        }
+
         static Rect GetBannerRect(AdSize size, AdPosition position, float margin)
         {
             float w = size.w < 0 ? Screen.width : size.w;

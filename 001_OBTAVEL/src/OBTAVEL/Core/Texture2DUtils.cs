@@ -51,5 +51,41 @@ namespace OBTAVEL
                 e.LogException("Texture2DUtils: icon cache write error");
             }
         }
+
+        /// <summary>
+        /// A texture of the format from PNG or JPEG bytes; throws on bytes that are no image.
+        /// </summary>
+        public static Texture2D Create(byte[] data, TextureFormat format)
+        {
+            Texture2D texture = new Texture2D(2, 2, format, false);
+            if (!texture.LoadImage(data))
+                throw new ArgumentException("Texture2DUtils: the data is no PNG or JPEG image");
+            return texture;
+        }
+
+        /// <summary>
+        /// The image file at the path as a texture; false when it is missing or no image.
+        /// </summary>
+        public static bool TryLoad(string path, out Texture2D texture, TextureFormat format)
+        {
+            texture = null;
+            try
+            {
+                if (string.IsNullOrEmpty(path) || !File.Exists(path))
+                    return false;
+                texture = Create(File.ReadAllBytes(path), format);
+                return true;
+            }
+            catch (Exception e)
+            {
+                e.LogException("Texture2DUtils: can't load " + path);
+                return false;
+            }
+        }
+
+        public static byte[] EncodeToPNG(Texture2D texture)
+        {
+            return texture.EncodeToPNG();
+        }
     }
 }

@@ -154,8 +154,6 @@ namespace OBTAVEL.ADS.TargetAd {
                     Utils.LogException(e, "OBTAVEL Target Ads ");
                 }
             }
-            //Skip this content
-            TargetAdManager.contentData.SetNextBannerIndex();
             //Try next frame with next content
             NextFrameCall.Add(FindNextCache);
         }

@@ -198,8 +198,8 @@ namespace OBTAVEL.ADS.TargetAd
 
             for (int i = 0; i < Count; i++)
             {
-                // Media files are deleted only when no entry in data shares the alias.
-                if (data[i].alias == cachedApp.alias)
+                // Media files are deleted only when no other entry in data shares the alias.
+                if (data[i] != cachedApp && data[i].alias == cachedApp.alias)
                 {
                     delFileSafe = false;
                     break;

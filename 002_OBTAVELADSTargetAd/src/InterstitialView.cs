@@ -76,6 +76,7 @@ namespace OBTAVEL.ADS.TargetAd
             // updated later.
             isPortrait = ServiceContainer.canvas.sizeDelta.x < ServiceContainer.canvas.sizeDelta.y;
             this.secondsLeft = delaySeconds;
+            screenSleepDelay = Screen.sleepTimeout;
 
             //Создаем контейнер
             GameObject root = CanvasConstructor.AddObject("HomeVideo", ServiceContainer.canvas, out rootRect, new Vector4(0, 0, 1, 1));            
@@ -247,7 +248,6 @@ namespace OBTAVEL.ADS.TargetAd
         void OnVideoRestartCompleted(VideoPlayer video)
         {
             handler.prepareCompleted -= OnVideoRestartCompleted;
-            screenSleepDelay = Screen.sleepTimeout;
             Screen.sleepTimeout = -1;
 
             //Включаем звук и вапзаем видос

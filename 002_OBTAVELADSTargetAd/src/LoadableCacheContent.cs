@@ -222,7 +222,7 @@ namespace OBTAVEL.ADS.TargetAd
                     else
                     {
                         // When parsing fails or throws, the old list is reused and re-dated, and
-                        // CODE_OK is still reported.
+                        // CODE_OK is still reported; with no old list it is an internal error.
                         if (obsoletedData != null)
                         {
                             cd = obsoletedData;
@@ -236,7 +236,7 @@ namespace OBTAVEL.ADS.TargetAd
                     }
                     if (doneCode != null)
                     {
-                        doneCode(TargetAdManager.CODE_OK);
+                        doneCode(cd != null ? TargetAdManager.CODE_OK : TargetAdManager.CODE_INTERNAL_ERROR);
                     }
                 }
                 operation = null;

@@ -21,6 +21,7 @@ public static class Program
 	{
 		{ OBTAVEL.Scenes.MainMenu, MainMenuScene.Build },
 		{ OBTAVEL.Scenes.Game, () => { } },
+		{ OBTAVEL.Scenes.HomeADSBox, HomeADSBoxScene.Build },
 	};
 
 	public static int Main(string[] args)
@@ -103,8 +104,11 @@ public static class Program
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
 			case "network": Network(arg); break;
+			case "switch": OBTAVEL.SceneManagement.SceneLoaderBase.SwitchToScene(arg); Player.Frame(); break;
+			case "buffer": Buffer(arg); break;
 			case "close": CloseAd(); break;
 			case "gui": TapGUI(arg); break;
+			case "targetad": TargetAd(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
@@ -119,11 +123,40 @@ public static class Program
 		Console.WriteLine("network " + Application.internetReachability);
 	}
 
+	/// A value the game keeps in BufferManager for the session ("buffer SuccessfulMissionsCount 2").
+	static void Buffer(string arg)
+	{
+		string[] nameValue = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		OBTAVEL.BufferManager.SetVar(nameValue[0], int.Parse(nameValue[1]));
+		Console.WriteLine("buffer " + nameValue[0] + " = " + OBTAVEL.BufferManager.GetVar<int>(nameValue[0]));
+	}
+
 	/// Closes the full-screen ad an ad SDK stand-in shows, as the player's close button would.
 	static void CloseAd()
 	{
 		if(!AdSdk.StandInAds.CloseShown())
 			Console.WriteLine("close: no ad on screen");
+		Player.Frame();
+	}
+
+	/// The native side of the promoted-app ads: asks for an interstitial, rewarded video or banner (with
+	/// server params JSON, else the ad unit's), shows or destroys the interstitial, clicks the banner.
+	static void TargetAd(string arg)
+	{
+		string[] words = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		string command = words.Length > 0 ? words[0] : "", json = words.Length > 1 ? words[1] : JavaStandIns.TargetAdAdapter.ServerParams;
+		bool done;
+		switch(command)
+		{
+			case "interstitial": case "rewarded": done = JavaStandIns.TargetAdAdapter.RequestInterstitial(json, command == "rewarded") != null; break;
+			case "banner": done = JavaStandIns.TargetAdAdapter.RequestBanner(json) != null; break;
+			case "show": done = JavaStandIns.TargetAdAdapter.Show(); break;
+			case "destroy": done = JavaStandIns.TargetAdAdapter.Destroy(); break;
+			case "click": done = JavaStandIns.TargetAdAdapter.ClickBanner(); break;
+			default: Console.WriteLine("targetad: interstitial|rewarded|banner [params] | show | destroy | click"); return;
+		}
+		if(!done)
+			Console.WriteLine("targetad " + command + ": no " + (command == "click" ? "banner" : command == "show" ? "loaded interstitial" : command == "destroy" ? "interstitial" : "ad factory"));
 		Player.Frame();
 	}
 

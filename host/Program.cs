@@ -98,6 +98,7 @@ public static class Program
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
 			case "network": Network(arg); break;
+			case "store": Web.StorePage.Version = arg; Console.WriteLine("store holds version " + arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}

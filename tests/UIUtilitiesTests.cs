@@ -1,9 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using OBTAVEL;
+using OBTAVEL.ADS;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class UIUtilitiesTests
 {
@@ -107,5 +112,143 @@ public class UIUtilitiesTests
 		Object.Destroy(root);
 		Object.Destroy(button);
 		Player.Frame();
+	}
+
+	static void Click(Text label, string button)
+	{
+		Player.Click(label.transform.parent.Find(button).gameObject);
+		Player.RunSeconds(1);
+	}
+
+	[Fact]
+	public void GamePauseIsKeptThroughAdsAndApplicationPauses()
+	{
+		Game.Start();
+		var heard = new List<bool>();
+		PauseManager.OnPause += heard.Add;
+		try
+		{
+			AdsInterop.InterstitialShown();
+			Assert.True(PauseManager.IsPaused());
+			Assert.Equal(0, Time.timeScale);
+			AdsInterop.InterstitialClosed();
+			Assert.Equal(1, Time.timeScale);
+
+			PauseManager.SetPause(true);
+			AdsInterop.RewardedShown();
+			AdsInterop.RewardedClosed();
+			Player.Pause(true);
+			Player.Pause(false);
+			Assert.True(PauseManager.IsPaused());
+			Time.timeScale = 1;
+			Player.Frame();
+			Assert.Equal(0, Time.timeScale);
+			PauseManager.SetPause(false);
+			Assert.Equal(1, Time.timeScale);
+
+			Player.Pause(true);
+			Assert.True(PauseManager.IsPaused());
+			Player.Pause(false);
+			Assert.False(PauseManager.IsPaused());
+			Assert.Equal(new[] { true, false, true, false, true, false }, heard);
+		}
+		finally
+		{
+			PauseManager.OnPause -= heard.Add;
+			PauseManager.SetPause(false);
+		}
+	}
+
+	[Fact]
+	public void PausePanelTogglesOnEscapeResumesOnBlockerAndStaysHiddenForAds()
+	{
+		Game.Start();
+		GameObject root = Inactive("Pause");
+		var pause = root.AddComponent<PausePanel>();
+		pause.pannel = (RectTransform)Inactive("Pannel").transform;
+		pause.blocker = Inactive("Blocker");
+		root.SetActive(true);
+		try
+		{
+			Player.RunSeconds(0.5f);
+			Player.KeyDown(KeyCode.Escape);
+			Player.RunSeconds(0.5f);
+			Assert.True(PauseManager.IsPaused());
+			Assert.True(pause.pannel.gameObject.activeSelf);
+			Player.KeyDown(KeyCode.Escape);
+			Player.RunSeconds(0.5f);
+			Assert.False(PauseManager.IsPaused());
+			Assert.False(pause.pannel.gameObject.activeSelf);
+
+			Player.KeyDown(KeyCode.Escape);
+			Player.RunSeconds(0.5f);
+			Player.Click(pause.blocker);
+			Player.RunSeconds(0.5f);
+			Assert.False(PauseManager.IsPaused());
+			Assert.False(pause.blocker.activeSelf);
+
+			AdsInterop.InterstitialShown();
+			Player.RunSeconds(0.5f);
+			Assert.True(PauseManager.IsPaused());
+			Assert.False(pause.pannel.gameObject.activeSelf);
+			AdsInterop.InterstitialClosed();
+		}
+		finally
+		{
+			Object.Destroy(root);
+			Player.Frame();
+		}
+		Assert.False(PauseManager.IsPaused());
+	}
+
+	[Fact]
+	public void StoreIsAskedOnceADayAndANewerVersionShowsTheUpdate()
+	{
+		Game.Start();
+		var heard = new List<uint>();
+		CheckVersionModule.OnVersionChecked += heard.Add;
+		try
+		{
+			PlayerPrefs.DeleteKey("dateVersLastCheck");
+			Web.StorePage.Version = "1.2.0";
+			CheckVersionModule.CheckVersion();
+			Player.RunSeconds(1);
+			Assert.Equal(new[] { 1002000u }, heard);
+			Assert.True(CheckVersionModule.IsAvailableUpdateApp());
+			Click(Shown("Update is available!"), "CancelButton");
+			Assert.False(Shown("Update is available!"));
+
+			Web.StorePage.Version = "1.0";
+			CheckVersionModule.CheckVersion();
+			Player.RunSeconds(1);
+			Assert.Single(heard);
+			Click(Shown("Update is available!"), "CancelButton");
+
+			PlayerPrefs.SetString("dateVersLastCheck", DateTime.UtcNow.AddDays(-1).ToBinary().ToString());
+			CheckVersionModule.CheckVersion();
+			Player.RunSeconds(1);
+			Assert.Equal(new[] { 1002000u, 1000000u }, heard);
+			Assert.False(CheckVersionModule.IsAvailableUpdateApp());
+			Assert.False(Shown("Update is available!"));
+		}
+		finally
+		{
+			CheckVersionModule.OnVersionChecked -= heard.Add;
+			Web.StorePage.Version = null;
+		}
+	}
+
+	[Fact]
+	public void UpdateKnownFor14DaysMakesCancelQuit()
+	{
+		string data = Game.NewDataFolder();
+		long now = DateTime.UtcNow.ToBinary(), past = DateTime.UtcNow.AddDays(-14).ToBinary();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"ints\":{\"requereVersionUpdate\":1002000},\"strings\":{"
+			+ "\"dateVersLastCheck\":\"" + now + "\",\"dateFirstRequereUpdate\":\"" + past + "\"}}");
+		string output = Game.Host(data, "wait 1", "show UpdateAppButton", "show Title", "click CancelButton", "show Cloud1");
+		Assert.Contains("Canvas/UpdateAppButton active", output);
+		Assert.Contains("Text \"Update is available!\"", output);
+		Assert.Contains("Application.Quit", output);
+		Assert.DoesNotContain("Cloud1 active", output);
 	}
 }

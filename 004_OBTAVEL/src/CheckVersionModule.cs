@@ -125,13 +125,13 @@ namespace OBTAVEL
 
                     if (init > 0)
                     {
-                        // Looks at the 100 characters after the label for the first tag whose text
-                        // starts with a digit.
-                        string versuinLine = version.Substring(init + patt.Length, 100);
+                        // Looks at up to 100 characters after the label for the first tag whose
+                        // text starts with a digit.
+                        string versuinLine = version.Substring(init + patt.Length, Math.Min(100, version.Length - init - patt.Length));
                         int divIndex = versuinLine.IndexOf('>');
                         // Skips empty and non-numeric tags until a version such as 1.2.3 is found
                         // between '>' and '<'.
-                        while (divIndex >= 0)
+                        while (divIndex >= 0 && divIndex + 1 < versuinLine.Length)
                         {
                             yield return null;
 
@@ -142,6 +142,8 @@ namespace OBTAVEL
                             }
 
                             int end = versuinLine.IndexOf('<', divIndex + 1);
+                            if (end < 0)
+                                break;
                             string versionMarket = versuinLine.Substring(divIndex + 1, end - divIndex - 1);
 
                             CompareVersion(versionMarket);

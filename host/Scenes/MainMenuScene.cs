@@ -7,7 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The MainMenu scene: the menu canvas with its three speakers, drifting clouds, quality slider, Play
-// button, developer toggle with the two reset buttons, the quit dialogue on Esc, and the "Sphere" pool.
+// button, developer toggle with the two reset buttons, the quit dialogue on Esc, the
+// update button, and the "Sphere" pool.
 static class MainMenuScene
 {
 	static GameObject spherePrefab;
@@ -66,6 +67,9 @@ static class MainMenuScene
 		Inspector.Set(menu, "_resetTutorialButton", resetTutorial.gameObject);
 
 		new GameObject("QuitMenu").AddComponent<QuitMenu>();
+		var update = UI(canvas, "UpdateAppButton", new Vector2(400, 850), new Vector2(120, 120));
+		update.AddComponent<Image>();
+		update.AddComponent<UpdateAppButton>();
 
 		var pool = new GameObject("SpherePool").AddComponent<Pool>();
 		pool.poolName = "Sphere";

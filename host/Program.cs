@@ -21,6 +21,7 @@ public static class Program
 	{
 		{ OBTAVEL.Scenes.MainMenu, MainMenuScene.Build },
 		{ OBTAVEL.Scenes.Game, () => { } },
+		{ OBTAVEL.Scenes.HomeADSBox, HomeADSBoxScene.Build },
 	};
 
 	public static int Main(string[] args)
@@ -38,6 +39,7 @@ public static class Program
 				case "--data": data = args[++i]; break;
 				case "--script": script = args[++i]; break;
 				case "--web": WebUrl = args[++i]; break;
+				case "--no-fill": AdSdk.StandInAds.NoFill.UnionWith(args[++i].Split(',')); break;
 				default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
 			}
 		}
@@ -73,7 +75,11 @@ public static class Program
 			{
 				var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
 				if(attribute != null && attribute.loadType == when)
-					method.Invoke(null, null);
+				{
+					// As in Unity, a failing initializer is logged and the rest still run.
+					try { method.Invoke(null, null); }
+					catch(TargetInvocationException e) { Debug.LogException(e.InnerException); }
+				}
 			}
 	}
 
@@ -99,6 +105,10 @@ public static class Program
 				break;
 			case "network": Network(arg); break;
 			case "store": Web.StorePage.Version = arg; Console.WriteLine("store holds version " + arg); break;
+			case "switch": OBTAVEL.SceneManagement.SceneLoaderBase.SwitchToScene(arg); Player.Frame(); break;
+			case "buffer": Buffer(arg); break;
+			case "close": CloseAd(); break;
+			case "gui": TapGUI(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
@@ -111,6 +121,31 @@ public static class Program
 		Application.internetReachability = arg == "none" ? NetworkReachability.NotReachable
 			: arg == "mobile" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
 		Console.WriteLine("network " + Application.internetReachability);
+	}
+
+	/// A value the game keeps in BufferManager for the session ("buffer SuccessfulMissionsCount 2").
+	static void Buffer(string arg)
+	{
+		string[] nameValue = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		OBTAVEL.BufferManager.SetVar(nameValue[0], int.Parse(nameValue[1]));
+		Console.WriteLine("buffer " + nameValue[0] + " = " + OBTAVEL.BufferManager.GetVar<int>(nameValue[0]));
+	}
+
+	/// Closes the full-screen ad an ad SDK stand-in shows, as the player's close button would.
+	static void CloseAd()
+	{
+		if(!AdSdk.StandInAds.CloseShown())
+			Console.WriteLine("close: no ad on screen");
+		Player.Frame();
+	}
+
+	/// Taps the immediate-mode GUI (OnGUI) at X Y, pixels from the top left.
+	static void TapGUI(string arg)
+	{
+		float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+		if(!GUIInput.Tap(xy[0], xy[1]))
+			Console.WriteLine("gui: no button at " + arg);
+		Player.Frame();
 	}
 
 	static void ShowTime()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using AdSdk;
 using OBTAVEL;
 using OBTAVEL.ADS;
 using OBTAVEL.SceneManagement;
@@ -120,23 +121,54 @@ public class UIUtilitiesTests
 		Player.RunSeconds(1);
 	}
 
+	/// Runs frames until an interstitial is loaded and its status settled.
+	static void WaitInterstitial()
+	{
+		for(int i = 0; i < 150 && !AdsInterop.manager.IsAdLoaded(AdType.Interstitial); i++)
+			Player.Frame();
+		Player.RunFrames(3);
+	}
+
+	/// An interstitial of the ad stand-ins on screen.
+	static void ShowInterstitial()
+	{
+		WaitInterstitial();
+		Assert.True(ManagerGoogle.ShowInterstitial(false, false));
+		Player.RunFrames(2);
+		Assert.True(AdsInterop.interstitial_shown);
+	}
+
+	static void CloseAd()
+	{
+		StandInAds.CloseShown();
+		Player.RunFrames(3);
+	}
+
+	/// Closes any ad left on screen and lets the next interstitial load.
+	static void Settle()
+	{
+		StandInAds.CloseShown();
+		WaitInterstitial();
+	}
+
 	[Fact]
 	public void GamePauseIsKeptThroughAdsAndApplicationPauses()
 	{
 		Game.Start();
+		StandInAds.CloseShown();
 		var heard = new List<bool>();
 		PauseManager.OnPause += heard.Add;
 		try
 		{
-			AdsInterop.InterstitialShown();
+			ShowInterstitial();
 			Assert.True(PauseManager.IsPaused());
 			Assert.Equal(0, Time.timeScale);
-			AdsInterop.InterstitialClosed();
+			CloseAd();
 			Assert.Equal(1, Time.timeScale);
 
 			PauseManager.SetPause(true);
-			AdsInterop.RewardedShown();
-			AdsInterop.RewardedClosed();
+			ShowInterstitial();
+			CloseAd();
 			Player.Pause(true);
 			Player.Pause(false);
 			Assert.True(PauseManager.IsPaused());
@@ -156,6 +188,7 @@ public class UIUtilitiesTests
 		{
 			PauseManager.OnPause -= heard.Add;
 			PauseManager.SetPause(false);
+			Settle();
 		}
 	}
 
@@ -163,6 +196,7 @@ public class UIUtilitiesTests
 	public void PausePanelTogglesOnEscapeResumesOnBlockerAndStaysHiddenForAds()
 	{
 		Game.Start();
+		StandInAds.CloseShown();
 		GameObject root = Inactive("Pause");
 		var pause = root.AddComponent<PausePanel>();
 		pause.pannel = (RectTransform)Inactive("Pannel").transform;
@@ -187,16 +221,16 @@ public class UIUtilitiesTests
 			Assert.False(PauseManager.IsPaused());
 			Assert.False(pause.blocker.activeSelf);
 
-			AdsInterop.InterstitialShown();
+			ShowInterstitial();
 			Player.RunSeconds(0.5f);
 			Assert.True(PauseManager.IsPaused());
 			Assert.False(pause.pannel.gameObject.activeSelf);
-			AdsInterop.InterstitialClosed();
+			CloseAd();
 		}
 		finally
 		{
 			Object.Destroy(root);
-			Player.Frame();
+			Settle();
 		}
 		Assert.False(PauseManager.IsPaused());
 	}

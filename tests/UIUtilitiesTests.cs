@@ -155,7 +155,8 @@ public class UIUtilitiesTests
 	public void GamePauseIsKeptThroughAdsAndApplicationPauses()
 	{
 		Game.Start();
-		StandInAds.CloseShown();
+		Settle();
+		PauseManager.SetPause(false);
 		var heard = new List<bool>();
 		PauseManager.OnPause += heard.Add;
 		try
@@ -196,7 +197,8 @@ public class UIUtilitiesTests
 	public void PausePanelTogglesOnEscapeResumesOnBlockerAndStaysHiddenForAds()
 	{
 		Game.Start();
-		StandInAds.CloseShown();
+		Settle();
+		PauseManager.SetPause(false);
 		GameObject root = Inactive("Pause");
 		var pause = root.AddComponent<PausePanel>();
 		pause.pannel = (RectTransform)Inactive("Pannel").transform;

@@ -289,7 +289,7 @@ namespace UnityEngine
             {
                 case GameObject g:
                     var tree = g.Tree(true).ToList();
-                    if (g.activeInHierarchy) Propagate(g, false);
+                    if (g.activeInHierarchy) { g.activeSelfF = false; Propagate(g, false); }
                     foreach (var x in tree)
                         foreach (var b in x.comps.OfType<Behaviour>().ToArray())
                             if (b.awoken && !b.destroyed && b.msgs.OnDestroy != null) Call(b, b.msgs.OnDestroy, null);

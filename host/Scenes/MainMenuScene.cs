@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using OBTAVEL;
+using OBTAVEL.Localization;
 using OBTAVEL.SceneManagement;
 using Platformer.UI;
 using Spine.Unity;
@@ -47,7 +48,7 @@ static class MainMenuScene
 		slider.wholeNumbers = true;
 		Inspector.Set(menu, "_graphicsQualitySlider", sliderObject.AddComponent<UISettingsSlider>());
 
-		var play = Button(canvas, "PlayButton", "Play", new Vector2(0, 0));
+		var play = Button(canvas, "PlayButton", "Play", new Vector2(0, 0), "play");
 		play.gameObject.AddComponent<GoToSceneButton>().target = Scenes.Game;
 		Inspector.Set(menu, "_playButton", play);
 
@@ -56,15 +57,16 @@ static class MainMenuScene
 		menu._testModeToogle = toggle.AddComponent<Toggle>();
 		menu.devText = UI(canvas, "DevText", new Vector2(0, 850), new Vector2(600, 80)).AddComponent<Text>();
 
-		var resetCoins = Button(canvas, "ResetCoinsButton", "Reset coins", new Vector2(-200, 750));
+		var resetCoins = Button(canvas, "ResetCoinsButton", "Reset coins", new Vector2(-200, 750), "reset_coins");
 		resetCoins.onClick.AddListener(menu.ResetCoinsButton);
 		resetCoins.gameObject.SetActive(false);
 		Inspector.Set(menu, "_resetCoinsButton", resetCoins.gameObject);
-		var resetTutorial = Button(canvas, "ResetTutorialButton", "Reset tutorial", new Vector2(200, 750));
+		var resetTutorial = Button(canvas, "ResetTutorialButton", "Reset tutorial", new Vector2(200, 750), "reset_tutorial");
 		resetTutorial.onClick.AddListener(menu.ResetTutorialButton);
 		resetTutorial.gameObject.SetActive(false);
 		Inspector.Set(menu, "_resetTutorialButton", resetTutorial.gameObject);
 
+		LanguageUI.Add(canvas, new Vector2(440, 850));
 		new GameObject("QuitMenu").AddComponent<QuitMenu>();
 
 		var pool = new GameObject("SpherePool").AddComponent<Pool>();
@@ -112,11 +114,13 @@ static class MainMenuScene
 		return speaker;
 	}
 
-	static Button Button(GameObject canvas, string name, string label, Vector2 position)
+	static Button Button(GameObject canvas, string name, string label, Vector2 position, string key)
 	{
 		var button = UI(canvas, name, position, new Vector2(300, 100));
 		button.AddComponent<Image>();
-		UI(button, name + "Label", Vector2.zero, new Vector2(300, 100)).AddComponent<Text>().text = label;
+		var text = UI(button, name + "Label", Vector2.zero, new Vector2(300, 100)).AddComponent<Text>();
+		text.text = label;
+		text.gameObject.AddComponent<LanguageTextKey>().text_key = key;
 		return button.AddComponent<Button>();
 	}
 

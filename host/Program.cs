@@ -104,6 +104,7 @@ public static class Program
 					Console.WriteLine("  " + pref.Key + " = " + pref.Value);
 				break;
 			case "network": Network(arg); break;
+			case "store": Web.StorePage.Version = arg; Console.WriteLine("store holds version " + arg); break;
 			case "switch": OBTAVEL.SceneManagement.SceneLoaderBase.SwitchToScene(arg); Player.Frame(); break;
 			case "buffer": Buffer(arg); break;
 			case "close": CloseAd(); break;

@@ -97,7 +97,7 @@ public class CameraController : MonoBehaviour
 
     private void LateUpdate()
     {
-        if( cameraMode == CameraMode.Normal )
+        if( cameraMode == CameraMode.City )
         {
             transformRef.position = Vector3.SmoothDamp( transformRef.position, target.position,
                 ref velocity, smoothTime );
@@ -202,7 +202,7 @@ public class CameraController : MonoBehaviour
             RevertTaxiSettings();
         }
         
-        if( modeToEnable == CameraMode.Normal )
+        if( modeToEnable == CameraMode.City )
         {
             cameraTarget.SetCarAsTarget();
             cameraTarget.Offset = cameraOffsetCity;

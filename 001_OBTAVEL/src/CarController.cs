@@ -761,7 +761,7 @@ public class CarController : MonoBehaviour
             IPickable pickable = other.GetComponent<IPickable>();
             if (pickable != null)
             {
-                pickable.PickUp();
+                pickable.PickUp(true);
             }
         }
         else if (other.tag.Equals("Obstacle"))
@@ -1673,10 +1673,10 @@ public class CarController : MonoBehaviour
     /// </summary>
     private void InitEngineSounds()
     {
-        taxiEngine = AudioHandler.Play("taxi_engine 2-9").Group(StreamGroup.FX).Loop(true).Start();
+        taxiEngine = AudioController.Play("taxi_engine 2-9").Group(StreamGroup.FX).Loop(true).Start();
         taxiEngine.Pause(true);
         taxiEngine.Volume(0.55f);
-        truckEngine = AudioHandler.Play("truck_engine").Group(StreamGroup.FX).Loop(true).Start();
+        truckEngine = AudioController.Play("truck_engine").Group(StreamGroup.FX).Loop(true).Start();
         truckEngine.Pause(true);
         truckEngine.Volume(0.35f);
     }

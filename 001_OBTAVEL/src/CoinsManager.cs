@@ -282,7 +282,7 @@ public class CoinsManager : MonoBehaviour
     }
 
     [ContextMenu("BuyCoins")]
-    public void BuyCoins(IAP.ProductProperties prop)
+    public void BuyCoins(OBTAVEL.IAP.ProductProperties prop)
     {
         if (prop.product == OBTAVEL.IAP.Products.SKU_COINS.ToString())
         {
@@ -344,7 +344,7 @@ public class CoinsManager : MonoBehaviour
         for (int i = 0; i < coinsHolderTransform.childCount; i++)
         {
             // Every child of the holder must carry CoinUI, or this throws.
-            coinsHolderTransform.GetChild(i).GetComponent<CoinUI>().OnCoinTaped();
+            coinsHolderTransform.GetChild(i).GetComponent<CoinUI>().MoveToCoinsUI(null);
         }
 
         missionsController.OnAllCoinsTapped();
@@ -357,7 +357,7 @@ public class CoinsManager : MonoBehaviour
         Direction currentCarDirection = CarController.instance.movingDirection;
         Func<bool> conditionsToAutoPicking = null;
 
-        if(carToChek.CurrentDriveMode == CarController.CarMode.FreeRoam)
+        if(carToChek.CurrentDriveMode == CarController.DriveMode.City)
         {
             switch (currentCarDirection)
             {

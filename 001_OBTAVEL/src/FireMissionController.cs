@@ -3,7 +3,6 @@ using EasyTouchBundle;
 using Game;
 using OBTAVEL;
 using OBTAVEL.Audio;
-using OBTAVEL.AudioHandlerExtensions;
 using Spine;
 using Spine.Unity;
 using System;
@@ -11,7 +10,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Utilities;
+using Extensions;
 
 public class FireMissionController : MonoBehaviour
 {
@@ -194,7 +193,7 @@ public class FireMissionController : MonoBehaviour
     public void AddFireHouse(HouseWithFire houseWithFire)
     {
         housesWithFire.Add(houseWithFire);
-        housesWithFire.Shuffle(true);
+        housesWithFire.Shuffle();
     }
     public void StartFireExtinguishing()
     {
@@ -270,7 +269,7 @@ public class FireMissionController : MonoBehaviour
         Game.AudioHandler.StartScreaming();
         Game.AudioHandler.StopFireCarSiren();
         Game.AudioHandler.PlayCarBreakSound();
-        fireSound = AudioController.Play("fire_burning").Group(StreamGroup.FX).Loop().Start();
+        fireSound = AudioController.Play("fire_burning").Group(StreamGroup.FX).Loop(true).Start();
     }
     public bool waitingForTap;
     public void OnAnimalWindowTapped(FireWindow window)

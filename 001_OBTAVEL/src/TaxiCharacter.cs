@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using Game;
-using Pathfinding;
 using Spine.Unity;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,4 +1,5 @@
 using System.Collections;
+using EasyTouchBundle;
 using Game;
 using UnityEngine;
 using UnityEngine.UI;

@@ -13,7 +13,6 @@ using UnityEngine.Events;
 using OBTAVEL;
 using OBTAVEL.ADS.TargetAd;
 using OBTAVEL.Audio;
-using OBTAVEL.PopularityRating;
 using Scenes = OBTAVEL.Scenes;
 using Random = UnityEngine.Random;
 
@@ -396,7 +395,7 @@ public class UIManager : MonoBehaviour
         lastOpenedMissionPrice = price;
         // Freezes game time while the offer is open. Nothing in this method restores it.
         Time.timeScale = 0;
-        CarController.instance.MuteEngine();
+        CarController.instance.MuteEngine(true);
         
         if (missionToStart == MissionType.Police)
         {
@@ -786,6 +785,11 @@ public class UIManager : MonoBehaviour
     public void HideTimerPanel()
     {
         timerPanel.gameObject.SetActive(false);
+    }
+
+    public void UpdateTimerPanel(float secondsLeft)
+    {
+        timerText.text = Mathf.CeilToInt(secondsLeft).ToString();
     }
 
     public void FadeTransition(float duration, Action OnFadeStart = null, Action OnFadeTop = null, Action OnFadeFinish = null)

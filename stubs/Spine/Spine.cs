@@ -15,6 +15,18 @@ namespace Spine
         public float duration;
         public Animation(string name, float duration) { this.name = name; this.duration = duration; }
         public float Duration => duration;
+        public ExposedList<Timeline> timelines = new ExposedList<Timeline>();
+    }
+
+    public interface Timeline { }
+
+    /// <summary>The animation's events with their times.</summary>
+    public class EventTimeline : Timeline
+    {
+        public float[] Frames { get; }
+        public Event[] Events { get; }
+        public EventTimeline(int frameCount) { Frames = new float[frameCount]; Events = new Event[frameCount]; }
+        public void SetFrame(int frameIndex, Event e) { Frames[frameIndex] = e.Time; Events[frameIndex] = e; }
     }
 
     public class EventData
@@ -28,6 +40,8 @@ namespace Spine
         public EventData Data { get; }
         public float Time { get; }
         public Event(float time, EventData data) { Time = time; Data = data; }
+        public EventData data => Data;
+        public float time => Time;
     }
 
     public class SkeletonData
@@ -43,6 +57,8 @@ namespace Spine
         public Skeleton(SkeletonData data) { this.data = data; }
         public SkeletonData Data => data;
         public bool FlipX { get => flipX; set => flipX = value; }
+        public string skinName;
+        public void SetSkin(string skinName) => this.skinName = skinName;
     }
 
     public class TrackEntry
@@ -114,6 +130,23 @@ namespace Spine
             Start?.Invoke(entry);
         }
 
+        /// <summary>Sends the events of the entry's animation whose time falls in (from, to], counted within each loop.</summary>
+        void FireEvents(TrackEntry entry, float from, float to)
+        {
+            float d = entry.animation.duration;
+            foreach (var timeline in entry.animation.timelines)
+                if (timeline is EventTimeline events)
+                    foreach (var e in events.Events)
+                    {
+                        if (e == null) continue;
+                        for (float start = d > 0 && entry.loop ? (float)Math.Floor(from / d) * d : 0; start <= to; start += d > 0 && entry.loop ? d : float.PositiveInfinity)
+                        {
+                            float at = start + e.Time;
+                            if (at > from && at <= to) Event?.Invoke(entry, e);
+                        }
+                    }
+        }
+
         /// <summary>Advances every track: Complete at each end of a loop (once for a non-looping entry), then a queued entry takes over after its delay.</summary>
         public void Update(float delta)
         {
@@ -124,6 +157,7 @@ namespace Spine
                 float before = entry.trackTime;
                 entry.trackTime += delta;
                 float d = entry.animation.duration;
+                FireEvents(entry, before, entry.trackTime);
                 if (entry.loop ? d > 0 && Math.Floor(entry.trackTime / d) > Math.Floor(before / d) : !entry.completed && entry.trackTime >= d)
                 {
                     entry.completed = true;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using OBTAVEL;
-using UnityEngine.Purchasing;
 
 namespace OBTAVEL.IAP
 {

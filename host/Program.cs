@@ -20,7 +20,7 @@ public static class Program
 	static readonly Dictionary<OBTAVEL.Scenes, Action> builders = new Dictionary<OBTAVEL.Scenes, Action>
 	{
 		{ OBTAVEL.Scenes.MainMenu, MainMenuScene.Build },
-		{ OBTAVEL.Scenes.Game, () => { } },
+		{ OBTAVEL.Scenes.Game, GameScene.Build },
 		{ OBTAVEL.Scenes.HomeADSBox, HomeADSBoxScene.Build },
 	};
 
@@ -96,6 +96,11 @@ public static class Program
 			case "frames": Player.RunFrames(int.Parse(arg)); ShowTime(); break;
 			case "key": Player.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); Player.Frame(); break;
 			case "click": Click(arg); break;
+			case "touch": Finger(true, arg); break;
+			case "drag": Finger(true, arg); break;
+			case "release": Finger(false, null); break;
+			case "tap": Tap(arg); break;
+			case "menu": Menu(arg); break;
 			case "show": Show(arg); break;
 			case "scene": ShowScene(); break;
 			case "prefs":
@@ -203,6 +208,53 @@ public static class Program
 		}
 	}
 
+	static Vector2 finger;
+
+	/// A finger put down or moved to "X Y" in screen pixels, or lifted; one frame runs.
+	static void Finger(bool down, string position)
+	{
+		if(position != null)
+		{
+			string[] xy = position.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			finger = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+		}
+		Player.SetTouch(down, finger);
+		Player.Frame();
+	}
+
+	/// A tap on a world object: OnMouseDown if it has a collider, then the pointer click; one frame runs.
+	static void Tap(string name)
+	{
+		GameObject target = Find(name);
+		if(target == null || !target.activeInHierarchy)
+		{
+			Console.WriteLine("tap: no active object " + name);
+			return;
+		}
+		if(target.GetComponent<Collider>() != null)
+			target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+		Player.Click(target);
+		Player.Frame();
+	}
+
+	/// The editor's part: runs the [ContextMenu(ITEM)] method of a component on NAME ("NAME ITEM").
+	static void Menu(string arg)
+	{
+		foreach(GameObject target in Player.AllObjects().Where(o => arg.StartsWith(o.name + " ")).OrderByDescending(o => o.name.Length))
+			foreach(Component c in target.GetComponents<Component>())
+			{
+				string item = arg.Substring(target.name.Length + 1).Trim();
+				MethodInfo method = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+					.FirstOrDefault(m => m.GetParameters().Length == 0 && m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == item));
+				if(method == null)
+					continue;
+				method.Invoke(c, null);
+				Player.Frame();
+				return;
+			}
+		Console.WriteLine("menu: no item " + arg);
+	}
+
 	static void ShowScene()
 	{
 		Console.WriteLine("scene " + SceneManager.GetActiveScene().name);
@@ -228,7 +280,8 @@ public static class Program
 		switch(c)
 		{
 			case RectTransform r: return " anchoredPosition " + r.anchoredPosition + " size " + r.sizeDelta;
-			case Transform t: return " position " + t.position;
+			case Transform t: return " position " + t.position + " rotation " + t.eulerAngles;
+			case Light l: return " color " + l.color;
 			case Text t: return " \"" + t.text + "\"";
 			case Slider s: return " value " + s.value;
 			case Toggle t: return " isOn " + t.isOn;
@@ -239,7 +292,24 @@ public static class Program
 		if(c.GetType().Assembly != typeof(GameSettings).Assembly)
 			return "";
 		return string.Concat(c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)
-			.Where(f => f.DeclaringType.Assembly == typeof(GameSettings).Assembly).Select(f => " " + f.Name + "=" + Format(f.GetValue(c))));
+			.Where(f => f.DeclaringType.Assembly == typeof(GameSettings).Assembly).Select(f => " " + f.Name + "=" + Format(f.GetValue(c))))
+			+ string.Concat(c.GetType().GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly)
+			.Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType != c.GetType()).Select(f => " " + f.Name + "=" + Format(f.GetValue(null))))
+			+ string.Concat(c.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
+			.Where(p => p.DeclaringType.Assembly == typeof(GameSettings).Assembly && p.CanRead && p.GetIndexParameters().Length == 0)
+			.Select(p => " " + p.Name + "=" + Property(p, c)));
+	}
+
+	static string Property(PropertyInfo property, Component c)
+	{
+		try
+		{
+			return Format(property.GetValue(c));
+		}
+		catch(TargetInvocationException)
+		{
+			return "?";
+		}
 	}
 
 	static string Format(object value)

@@ -9,15 +9,29 @@ public class GameSceneTests : System.IDisposable
 	/// Back to the main menu as the other tests expect it: finger up, no ad on screen.
 	public void Dispose()
 	{
-		Time.timeScale = 1;
+		if(!loaded)
+			return;
 		Finger(false, 0, 0);
+		for(int i = 0; i < 60; i++)
+		{
+			AdSdk.StandInAds.CloseShown();
+			Player.Frame();
+		}
 		SceneManager.LoadScene("MainMenu");
 		Player.RunSeconds(1);
 		AdSdk.StandInAds.CloseShown();
+		Time.timeScale = 1;
+		// The interstitials shown here are loaded again before the next test.
+		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
+			Player.Frame();
+		Player.RunSeconds(1);
 	}
 
-	static void LoadGame(bool tutorialDone, int coins = 100)
+	bool loaded;
+
+	void LoadGame(bool tutorialDone, int coins = 100)
 	{
+		loaded = true;
 		Game.Start();
 		Time.timeScale = 1;
 		GameSettings.SetTutorialComplete(tutorialDone);

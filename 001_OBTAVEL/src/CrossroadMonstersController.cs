@@ -111,7 +111,7 @@ public class CrossroadMonstersController : MonoBehaviour
             yield return new WaitForSeconds(frameTime);
         }
         timer = 0f;
-        // timeScale climbs back from 0.3 toward 1, one step per frame.
+        // timeScale climbs back from 0.3 to 1, one step per frame.
         while (timer < 0.7f)
         {
             Time.timeScale = 0.3f + timer;
@@ -119,6 +119,8 @@ public class CrossroadMonstersController : MonoBehaviour
             timer += frameTime;
             yield return null;
         }
+        Time.timeScale = 1;
+        Game.AudioHandler.SetMusicPitch(1);
         cameraController.StopLookingAtHighwayMonster();
         HighwayTraficControler.UnfreezeTrafic();
     }

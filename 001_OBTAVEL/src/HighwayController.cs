@@ -590,7 +590,7 @@ public class HighwayController : MonoBehaviour
         // Check if ufo can even appear in remining time before highway leaving
         // So it not going to be visible seconds before applying something like
         // half second transparency or scale animation
-        if (delayUntillHighwayExit + delayedCallTime >= ufoReference.appearedTime)
+        if (delayUntillHighwayExit - delayedCallTime >= ufoReference.appearedTime)
         {
             if (UnityEngine.Random.Range(0.0f, 1.0f) <= ufoAppearChance)
             {

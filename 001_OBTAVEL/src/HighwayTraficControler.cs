@@ -133,11 +133,6 @@ public class HighwayTraficControler : MonoBehaviour
 
         if (setStateImidiately)
 		{
-            if (enableState)
-            {
-                StartTraficController();
-            }
-
             foreach (Transform car in carsObjectsTransform)
             {
                 car.gameObject.SetActive(enableState);
@@ -367,7 +362,7 @@ public class HighwayTraficControler : MonoBehaviour
 		
 		foreach (Transform car in carsObjectsTransform)
 		{
-			car.gameObject.SetActive(true);
+			car.gameObject.SetActive(activeState);
 		}
 	}
 }

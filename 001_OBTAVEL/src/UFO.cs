@@ -79,7 +79,7 @@ public class UFO : MonoBehaviour
         Right
     }
 
-    public void Start()
+    public void Awake()
     {
         _currentStealingStuff = new List<UFOStealStuff>();
         // The default pose is saved so it can be restored after the disappear animation moves the

@@ -45,9 +45,8 @@ public class UFOStealStuff : MonoBehaviour
 		}
 		else
 		{
-			// Random.Range(0f, 1f) never reaches 30, so this branch is always taken and the
-			// character is always used.
-			if (Random.Range(0f, 1f) < 30f)
+			// A character in 30% of the cases, else a random object's sprite.
+			if (Random.Range(0f, 1f) < .3f)
 			{
 				spriteRenderer.enabled = false;
 				characterObject.gameObject.SetActive(true);

@@ -88,7 +88,9 @@ static partial class GameScene
 
 	static Vector3 CellPosition(int x, int y)
 	{
-		return new Vector3((x - 1) * CarController.ROAD_WIDTH, 0, (Rows - y) * CarController.ROAD_WIDTH);
+		// Row 36 lies one cell north of z = 0: CarController.ProcessTurn reads a target at the origin as no target, and the
+		// highway's exit leads to [1,36].
+		return new Vector3((x - 1) * CarController.ROAD_WIDTH, 0, (Rows - y + 1) * CarController.ROAD_WIDTH);
 	}
 
 	static void City()
@@ -351,9 +353,6 @@ static partial class GameScene
 		stuff.characterObject = abductedRandom;
 		MakePool(pools, "UFOStealStuff", stolen, 10);
 
-		for (int i = 0; i < 17; i++)
-			MakePool(pools, "Car" + i, TrafficCar("TrafficCar" + i), 2);
-
 		spawner.roadsWithCoinsPersent = 0.3f;
 		spawner.roadsWithBarrelsPersent = 0.05f;
 		spawner.chestsAmount = 5;
@@ -376,6 +375,8 @@ static partial class GameScene
 		var autopilot = go.AddComponent<CarAutopilot>();
 		autopilot.animator = animator;
 		autopilot.movingSpeed = 10;
+		// Brakes hard enough to stop behind the player when its bumper meets the player's car.
+		autopilot.acceleration = 40;
 		autopilot.speedRandomless = 0.2f;
 		var bumper = Obj("BumperTrigger", go.transform, new Vector3(0, 0.6f, 3));
 		Box(bumper, new Vector3(1.2f, 1, 2), true, "CarBumper");

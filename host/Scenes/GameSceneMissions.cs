@@ -190,6 +190,15 @@ static partial class GameScene
 		traffic.backEdgePosition = Obj("TrafficBackEdge", car.transform, new Vector3(0, 0, -40)).transform;
 		traffic.frontEdgePosition = Obj("TrafficFrontEdge", car.transform, new Vector3(0, 0, 150)).transform;
 		traffic.carsObjectsTransform = Obj("TrafficCars").transform;
+		// The cars' pools "Car0".."Car16" sit on TrafficCars itself, so that their cars are its children: the controller
+		// shifts them and switches them off there.
+		for (int i = 0; i < 17; i++)
+		{
+			var pool = traffic.carsObjectsTransform.gameObject.AddComponent<Pool>();
+			pool.poolName = "Car" + i;
+			pool.prefab = TrafficCar("TrafficCar" + i);
+			pool.amount = 2;
+		}
 
 		// crossroad monsters
 		var monsters = Obj<CrossroadMonstersController>("CrossroadMonsters");
@@ -220,7 +229,8 @@ static partial class GameScene
 		ufo.rayCastTime = 2;
 		ufo.rayActiveTime = 2;
 		ufo.lineChangeTime = 1;
-		ufo.offsetFromPlayerCar = new Vector3(0, 7, 8);
+		// A little ahead of the car: following it, the UFO lags about that much behind, so its beam comes down on the car.
+		ufo.offsetFromPlayerCar = new Vector3(0, 7, 3);
 		ufo.carController = car;
 		ufo.cameraControllerTransform = cameraController.transform;
 		ufo.coinsManager = coinsManager;
@@ -237,20 +247,24 @@ static partial class GameScene
 		Set(ufo, "_shadow", shadow);
 		ufo.playerCarLayer = 1 << playerLayer;
 		highway.ufoReference = ufo;
+		ufo.gameObject.SetActive(false);
 	}
 
 	static Looper HighwayPart(string name, List<PassengerSeatZone> zones, List<Transform> monsterSpots, List<Transform> raidPoints)
 	{
 		float length = HighwayController.HIGHWAY_LENGTH;
 		var part = Obj(name, null, new Vector3(HighwayX, 0, HighwayEnterZ));
-		Box(part, new Vector3(30, 6, length), true);
+		// A slab at the road: it holds the car's underside, and leaves clear the traffic's spawn checks 1 above the road.
+		Box(part, new Vector3(30, 0.9f, length), true, null, new Vector3(0, 0.2f, 0));
 		var looper = part.AddComponent<Looper>();
 		Set(looper, "firstRoadPart", Mesh(Obj("FirstRoadPart", part.transform), new Vector3(12, 0.2f, 10), new Vector3(0, 0, -length / 2 + 5)));
 		Set(looper, "lastRoadPart", Mesh(Obj("LastRoadPart", part.transform), new Vector3(12, 0.2f, 10), new Vector3(0, 0, length / 2 - 5)));
-		foreach (float side in new[] { -8f, 8f })
+		// The right border leaves a gap in the middle, where the exit leads off to the city (the part that ends the visit is
+		// centred on the exit position).
+		foreach (var (side, from, to) in new[] { (-8f, -length / 2, length / 2), (8f, -length / 2, -10f), (8f, 40f, length / 2) })
 		{
-			var border = Obj("EmergencyBorder", part.transform, new Vector3(side, 1, 0));
-			Box(border, new Vector3(1, 3, length), true);
+			var border = Obj("EmergencyBorder", part.transform, new Vector3(side, 1, (from + to) / 2));
+			Box(border, new Vector3(1, 3, to - from), true);
 			border.AddComponent<HighwayEmergencyBorder>();
 		}
 		foreach (float z in new[] { -length / 4, length / 4 })

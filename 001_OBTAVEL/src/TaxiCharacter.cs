@@ -294,7 +294,7 @@ public class TaxiCharacter : MonoBehaviour
             LookAtObject(_taxiCar.transform.position);
             skeletonAnimation.state.SetAnimation(0, Anim.walkWithSuitCase.ToString(), false);
             var carPosition = _taxiCar.transform.position.SetY(transform.position.y + 0.5f);
-            yield return transform.DOMove(carPosition, 1.5f).SetEase(Ease.Linear);
+            yield return transform.DOMove(carPosition, 1.5f).SetEase(Ease.Linear).WaitForCompletion();
             yield return new WaitForSeconds(
                 skeletonAnimation.state.SetAnimation(0, Anim.TaxiOpenTheDoor.ToString(), true).animation.duration);
             skeletonAnimation.state.SetAnimation(0, Anim.TaxiOpenTheDoorFalling.ToString(), false);
@@ -327,7 +327,7 @@ public class TaxiCharacter : MonoBehaviour
             LookAtObject(_taxiCar.transform.position);
             skeletonAnimation.state.SetAnimation(0, Anim.walkWithSuitCase.ToString(), false);
             var carPosition = _taxiCar.transform.position.SetY(transform.position.y);
-            yield return transform.DOMove(carPosition, 1.5f).SetEase(Ease.Linear);
+            yield return transform.DOMove(carPosition, 1.5f).SetEase(Ease.Linear).WaitForCompletion();
             skeletonAnimation.state.SetAnimation(0, Anim.TaxiOpenTheDoor.ToString(), true);
             yield return new WaitForSeconds(1.4f);
             transform.DOMove(transform.position + CarController.instance.transformRef.forward * -1, 1.3f);
@@ -451,9 +451,7 @@ public class TaxiCharacter : MonoBehaviour
         var car = CarController.instance;
         yield return new WaitForSeconds(0.4f);
         car.ShakeACar();
-        // Adds the negated car position to the car position, so the start point ends up near the
-        // world origin.
-        transform.position = car.transformRef.position.SetY(.35f) + car.transformRef.position*-1;
+        transform.position = car.transformRef.position.SetY(.35f);
         transform.LookAt(CameraController.instance.cameraRef.transform);
         skeletonAnimation.Skeleton.FlipX = true;
         var rightPosition =

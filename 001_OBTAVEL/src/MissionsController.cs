@@ -402,6 +402,8 @@ public class MissionsController : MonoBehaviour
     {
         if (highwayAllowed && Random.value < taxiHighwayChance)
         {
+            // A ride out of town names no district: the phrase takes its other lines.
+            currentDestinationDistrict = CityDistricts.None;
             stage = Stage.TaxiToHighwayDestination;
             EnterHighway(true);
             return;

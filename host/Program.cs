@@ -287,6 +287,7 @@ public static class Program
 			case Toggle t: return " isOn " + t.isOn;
 			case Image i: return " sprite " + (i.sprite ? i.sprite.name : "none") + " color " + i.color;
 			case Selectable s: return " interactable " + s.interactable;
+			case ParticleSystem p: return " startSize " + p.startSize + " startColor " + p.startColor + " playing " + p.isPlaying;
 			case AudioSource a: return " clip " + (a.clip ? a.clip.name : "none") + " playing " + a.isPlaying + " mute " + a.mute + " volume " + a.volume;
 		}
 		if(c.GetType().Assembly != typeof(GameSettings).Assembly)

@@ -331,7 +331,7 @@ static partial class GameScene
 		animal.tag = "Character";
 		animal.layer = windowsLayer;
 		var animalSkeleton = SpineCharacter(animal, Skeleton("AnimalSkeleton", ("AskForHelpIdle_0", 1.2f), ("AskForHelpIdle_1", 1.4f),
-			("AskForHelpIdle_2", 1.1f), ("WalkDown", 1f), ("walk", 0.8f), ("Idle", 1.5f), ("Washed", 1f), ("Happy", 1.2f)));
+			("AskForHelpIdle_2", 1.1f), ("Ladder", 1f), ("dirty_walk", 0.8f), ("Idle", 1.5f), ("Happy2", 1f), ("Happy", 1.2f), ("HappyFire", 1.2f)));
 		var animalCharacter = animal.AddComponent<FireMissionCharacter>();
 		animalCharacter.animationController = animalSkeleton;
 		animalCharacter.colliderRef = Box(animal, new Vector3(1, 2, 1), true, null, new Vector3(0, 1, 0));

@@ -109,15 +109,17 @@ static partial class GameScene
 		Set(fire, "charactersSpotsTransforms", Points(paths, "CharacterSpot", new Vector3(3, 0.35f, 2), new Vector3(3, 0.35f, 1),
 			new Vector3(3, 0.35f, -1), new Vector3(3, 0.35f, -2)));
 
-		// burning houses east of straight roads, each with windows facing the road
+		// burning houses beside straight roads (east, or west when side is -1), each with windows facing the road
 		House("HouseWithFire0", roads[(10, 12)]);
 		House("HouseWithFire1", roads[(3, 25)]);
 		House("HouseWithFire2", roads[(17, 18)]);
+		House("HouseWithFire3", roads[(10, 3)], -1);
 	}
 
-	static void House(string name, Road road)
+	static void House(string name, Road road, int side = 1)
 	{
-		var house = Obj<HouseWithFire>(name, null, road.transform.position + new Vector3(9, 0, 0));
+		var house = Obj<HouseWithFire>(name, null, road.transform.position + new Vector3(9 * side, 0, 0));
+		house.transform.rotation = Quaternion.Euler(0, side < 0 ? 180 : 0, 0);
 		house.persentsOfFire = 0.3f;
 		house.persentsOfAnimals = 0.3f;
 		house.houseRoad = road;

@@ -222,8 +222,8 @@ public class FireMissionController : MonoBehaviour
         else if (cameraController.transform.position.x > currentHouseWithFire.transform.position.x)
         {
             var t = maxHoseOriginX;
-            maxHoseOriginX = minHoseOriginY;
-            minHoseOriginY = t;
+            maxHoseOriginX = minHoseOriginX;
+            minHoseOriginX = t;
         }
 
         carFacingDirection = carController.nextDirection;

@@ -334,8 +334,7 @@ public class TutorialController : MonoBehaviour
 			if (road.IsDirectionAllowed (Direction.N) && road.IsDirectionAllowed (Direction.S)) {
 				if (lastTurnDirection == TurnDirection.Right) {
 					lastTurnDirection = TurnDirection.Left;
-					position.AddToZ (2.5f);
-					position.AddToX (-2.5f);
+					position = position.AddToZ (-2.5f).AddToX (2.5f);
 					angle = -135;
 				} else {
 					lastTurnDirection = TurnDirection.Right;

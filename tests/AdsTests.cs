@@ -21,7 +21,15 @@ public class AdsTests
 
 	static IAdStatus Status(AdType type, string identifier)
 	{
-		return AdsInterop.manager.GetStatus(type).First(s => s.GetIdentifier() == identifier);
+		return AdsInterop.manager.GetStatus(type).FirstOrDefault(s => s.GetIdentifier() == identifier);
+	}
+
+	/// Loaded as the mediation counts it: the rules are in and the provider's listener has heard of
+	/// the load, a frame after the SDK's IsReady (an ad closed by an earlier test is loading again).
+	static bool Loaded(string identifier)
+	{
+		IAdStatus status = Status(AdType.Interstitial, identifier);
+		return status != null && status.status == AdStatus.Succeeded && status.IsReady();
 	}
 
 	static string LastShown(AdType type)
@@ -43,7 +51,7 @@ public class AdsTests
 	{
 		Game.Start();
 		StandInAds.CloseShown();
-		Until(() => Status(AdType.Interstitial, "AdMob_High").IsReady() && Status(AdType.Interstitial, "AdMob_Low").IsReady());
+		Until(() => Loaded("AdMob_High") && Loaded("AdMob_Low"));
 		Assert.Equal(new[] { "AdMob_High", "AdMob_Low" }, AdsInterop.manager.GetStatus(AdType.Interstitial).Select(s => s.GetIdentifier()));
 		Assert.True(ManagerGoogle.ShowInterstitial(false, true));
 		Assert.Equal("AdMob_High", LastShown(AdType.Interstitial));

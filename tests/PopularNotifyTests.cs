@@ -101,6 +101,8 @@ public class PopularNotifyTests
 			Assert.False(offer.CanBeShown("Game"));
 			HomeChildrenAdsData.isChildrenGame = true;
 
+			// An interstitial that is due (30 s after the last) takes the turn before the box.
+			ManagerGoogle.ResetLastInterstitialTime();
 			SceneLoader.SwitchToScene(Scenes.MainMenu);
 			Player.RunSeconds(2);
 			Assert.Equal("HomeADSBox", SceneLoaderBase.GetCurrentSceneName());

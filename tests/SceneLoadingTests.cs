@@ -21,6 +21,7 @@ public class SceneLoadingTests
 	public void SwitchObscuresLoadsAndKeepsScreenAwake()
 	{
 		Game.Start();
+		ManagerGoogle.ResetLastInterstitialTime(); // none due when leaving the game: no ad left on screen
 		Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
 		bool obscured = false;
 		System.Action onObscured = () => obscured = SceneManager.GetActiveScene().name == "MainMenu";
@@ -41,6 +42,7 @@ public class SceneLoadingTests
 	public void OfferSceneIsShownInPlaceOfTargetThenTargetFollows()
 	{
 		Game.Start();
+		ManagerGoogle.ResetLastInterstitialTime();
 		SceneManager.RegisterScene("RateMeScene", (int)Scenes.RateMeScene, () => { });
 		SceneLoaderBase.AddOffer(new TestOffer());
 		Assert.NotNull(SceneLoaderBase.FindOffer<TestOffer>());

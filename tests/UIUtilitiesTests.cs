@@ -34,6 +34,7 @@ public class UIUtilitiesTests
 	public void SceneSwitchWaitsForNetworkAndWarnsOnMobileData()
 	{
 		Game.Start();
+		ManagerGoogle.ResetLastInterstitialTime(); // none due when leaving the game: no ad left on screen
 		try
 		{
 			Application.internetReachability = NetworkReachability.NotReachable;

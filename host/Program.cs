@@ -108,6 +108,7 @@ public static class Program
 			case "buffer": Buffer(arg); break;
 			case "close": CloseAd(); break;
 			case "gui": TapGUI(arg); break;
+			case "type": TypeText(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
@@ -144,6 +145,23 @@ public static class Program
 		float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
 		if(!GUIInput.Tap(xy[0], xy[1]))
 			Console.WriteLine("gui: no button at " + arg);
+		Player.Frame();
+	}
+
+	/// Types TEXT into the input field NAME and ends the edit, as the keyboard's Done does ("type NAME TEXT").
+	static void TypeText(string arg)
+	{
+		string[] nameText = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		GameObject target = nameText.Length > 0 ? Find(nameText[0]) : null;
+		InputField input = target ? target.GetComponent<InputField>() : null;
+		if(input == null || !target.activeInHierarchy)
+		{
+			Console.WriteLine("type: no active input field " + arg);
+			return;
+		}
+		input.ActivateInputField();
+		input.text = nameText.Length > 1 ? nameText[1] : "";
+		input.DeactivateInputField();
 		Player.Frame();
 	}
 

@@ -74,6 +74,18 @@ static class MainMenuScene
 		pool.canGrow = true;
 
 		AddNotificationBuilder();
+		AddHiddenInformation(canvas);
+	}
+
+	/// <summary>
+	/// The hidden information window's corner (top right): 8 taps within 8 s ask for its password.
+	/// </summary>
+	static void AddHiddenInformation(GameObject canvas)
+	{
+		var corner = UI(canvas, "HiddenInformation", new Vector2(-50, -50), new Vector2(100, 100));
+		((RectTransform)corner.transform).anchorMin = ((RectTransform)corner.transform).anchorMax = Vector2.one;
+		corner.AddComponent<Image>().color = Color.clear;
+		corner.AddComponent<HiddenInformation>();
 	}
 
 	/// <summary>

@@ -257,7 +257,7 @@ namespace OBTAVEL
                     RectTransform secondLineTran = AddHorizontal(secondContentTran);
                     AddToggle(secondLineTran, "Unlock progress", OBTAVELSettings.isUnlockedProgress, OnUnlockProgress);
                     AddToggle(secondLineTran, "Experimental mode", OBTAVELSettings.settings.experimental_logic, OnChangeExperimentalMode);
-                    AddButton(secondLineTran, "Update bundles", AssetBundles.UpdateAndReloadAllBundles);
+                    AddButton(secondLineTran, "Update bundles", AssetBundles.BundlesManager.UpdateAndReloadAllBundles);
                 }
                 {
                     // THREE LINE
@@ -318,7 +318,7 @@ namespace OBTAVEL
                 yield return null;
                 //-------------------------------------------------------------
                 contentHeight = CreateAdStatus(mainContentTran, contentHeight);
-                DelayedCallHandler.InvokeRepeating(this, UpdateAdStatus, 3f);
+                DelayedCallHandler.InvokeRepeating(baseObject, UpdateAdStatus, 3f);
                 //-------------------------------------------------------------
                 mainContentTran.sizeDelta = new Vector2(0, contentHeight);
                 SubscribeEvents();
@@ -486,7 +486,7 @@ namespace OBTAVEL
 
             private float CreateAdStatus(RectTransform parent, float position)
             {
-                if (AdsInterop.manager == null) return 0;
+                if (AdsInterop.manager == null) return position;
                 MediationInfo[] providers = OBTAVEL.ADS.Core.AdsSettings.settings.providers;
 
                 Type adType = typeof(AdType);
@@ -587,6 +587,14 @@ namespace OBTAVEL
                     }
                     for (int i = 0; i < statuses.Length; i++)
                     {
+                        if (tempToggleId == adsToggles.Count)
+                        {
+                            // A status came after the window was built: the window is built again with it.
+                            UnsubscribeEvents();
+                            Destroy(baseTran.parent.gameObject);
+                            new HiddenWindow(backToSceneName);
+                            return;
+                        }
                         adsToggles[tempToggleId].text = GetStatusInfo(statuses[i]);
                         tempToggleId += 1;
                     }

@@ -1,9 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using AdSdk;
 using OBTAVEL;
+using OBTAVEL.ADS;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class UIUtilitiesTests
 {
@@ -107,5 +113,178 @@ public class UIUtilitiesTests
 		Object.Destroy(root);
 		Object.Destroy(button);
 		Player.Frame();
+	}
+
+	static void Click(Text label, string button)
+	{
+		Player.Click(label.transform.parent.Find(button).gameObject);
+		Player.RunSeconds(1);
+	}
+
+	/// Runs frames until an interstitial is loaded and its status settled.
+	static void WaitInterstitial()
+	{
+		for(int i = 0; i < 150 && !AdsInterop.manager.IsAdLoaded(AdType.Interstitial); i++)
+			Player.Frame();
+		Player.RunFrames(3);
+	}
+
+	/// An interstitial of the ad stand-ins on screen.
+	static void ShowInterstitial()
+	{
+		WaitInterstitial();
+		Assert.True(ManagerGoogle.ShowInterstitial(false, false));
+		Player.RunFrames(2);
+		Assert.True(AdsInterop.interstitial_shown);
+	}
+
+	static void CloseAd()
+	{
+		StandInAds.CloseShown();
+		Player.RunFrames(3);
+	}
+
+	/// Closes any ad left on screen and lets the next interstitial load.
+	static void Settle()
+	{
+		StandInAds.CloseShown();
+		WaitInterstitial();
+	}
+
+	[Fact]
+	public void GamePauseIsKeptThroughAdsAndApplicationPauses()
+	{
+		Game.Start();
+		Settle();
+		PauseManager.SetPause(false);
+		var heard = new List<bool>();
+		PauseManager.OnPause += heard.Add;
+		try
+		{
+			ShowInterstitial();
+			Assert.True(PauseManager.IsPaused());
+			Assert.Equal(0, Time.timeScale);
+			CloseAd();
+			Assert.Equal(1, Time.timeScale);
+
+			PauseManager.SetPause(true);
+			ShowInterstitial();
+			CloseAd();
+			Player.Pause(true);
+			Player.Pause(false);
+			Assert.True(PauseManager.IsPaused());
+			Time.timeScale = 1;
+			Player.Frame();
+			Assert.Equal(0, Time.timeScale);
+			PauseManager.SetPause(false);
+			Assert.Equal(1, Time.timeScale);
+
+			Player.Pause(true);
+			Assert.True(PauseManager.IsPaused());
+			Player.Pause(false);
+			Assert.False(PauseManager.IsPaused());
+			Assert.Equal(new[] { true, false, true, false, true, false }, heard);
+		}
+		finally
+		{
+			PauseManager.OnPause -= heard.Add;
+			PauseManager.SetPause(false);
+			Settle();
+		}
+	}
+
+	[Fact]
+	public void PausePanelTogglesOnEscapeResumesOnBlockerAndStaysHiddenForAds()
+	{
+		Game.Start();
+		Settle();
+		PauseManager.SetPause(false);
+		GameObject root = Inactive("Pause");
+		var pause = root.AddComponent<PausePanel>();
+		pause.pannel = (RectTransform)Inactive("Pannel").transform;
+		pause.blocker = Inactive("Blocker");
+		root.SetActive(true);
+		try
+		{
+			Player.RunSeconds(0.5f);
+			Player.KeyDown(KeyCode.Escape);
+			Player.RunSeconds(0.5f);
+			Assert.True(PauseManager.IsPaused());
+			Assert.True(pause.pannel.gameObject.activeSelf);
+			Player.KeyDown(KeyCode.Escape);
+			Player.RunSeconds(0.5f);
+			Assert.False(PauseManager.IsPaused());
+			Assert.False(pause.pannel.gameObject.activeSelf);
+
+			Player.KeyDown(KeyCode.Escape);
+			Player.RunSeconds(0.5f);
+			Player.Click(pause.blocker);
+			Player.RunSeconds(0.5f);
+			Assert.False(PauseManager.IsPaused());
+			Assert.False(pause.blocker.activeSelf);
+
+			ShowInterstitial();
+			Player.RunSeconds(0.5f);
+			Assert.True(PauseManager.IsPaused());
+			Assert.False(pause.pannel.gameObject.activeSelf);
+			CloseAd();
+		}
+		finally
+		{
+			Object.Destroy(root);
+			Settle();
+		}
+		Assert.False(PauseManager.IsPaused());
+	}
+
+	[Fact]
+	public void StoreIsAskedOnceADayAndANewerVersionShowsTheUpdate()
+	{
+		Game.Start();
+		var heard = new List<uint>();
+		CheckVersionModule.OnVersionChecked += heard.Add;
+		try
+		{
+			PlayerPrefs.DeleteKey("dateVersLastCheck");
+			Web.StorePage.Version = "1.2.0";
+			CheckVersionModule.CheckVersion();
+			Player.RunSeconds(1);
+			Assert.Equal(new[] { 1002000u }, heard);
+			Assert.True(CheckVersionModule.IsAvailableUpdateApp());
+			Click(Shown("Update is available!"), "CancelButton");
+			Assert.False(Shown("Update is available!"));
+
+			Web.StorePage.Version = "1.0";
+			CheckVersionModule.CheckVersion();
+			Player.RunSeconds(1);
+			Assert.Single(heard);
+			Click(Shown("Update is available!"), "CancelButton");
+
+			PlayerPrefs.SetString("dateVersLastCheck", DateTime.UtcNow.AddDays(-1).ToBinary().ToString());
+			CheckVersionModule.CheckVersion();
+			Player.RunSeconds(1);
+			Assert.Equal(new[] { 1002000u, 1000000u }, heard);
+			Assert.False(CheckVersionModule.IsAvailableUpdateApp());
+			Assert.False(Shown("Update is available!"));
+		}
+		finally
+		{
+			CheckVersionModule.OnVersionChecked -= heard.Add;
+			Web.StorePage.Version = null;
+		}
+	}
+
+	[Fact]
+	public void UpdateKnownFor14DaysMakesCancelQuit()
+	{
+		string data = Game.NewDataFolder();
+		long now = DateTime.UtcNow.ToBinary(), past = DateTime.UtcNow.AddDays(-14).ToBinary();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"ints\":{\"requereVersionUpdate\":1002000},\"strings\":{"
+			+ "\"dateVersLastCheck\":\"" + now + "\",\"dateFirstRequereUpdate\":\"" + past + "\"}}");
+		string output = Game.Host(data, "wait 1", "show UpdateAppButton", "show Title", "click CancelButton", "show Cloud1");
+		Assert.Contains("Canvas/UpdateAppButton active", output);
+		Assert.Contains("Text \"Update is available!\"", output);
+		Assert.Contains("Application.Quit", output);
+		Assert.DoesNotContain("Cloud1 active", output);
 	}
 }

@@ -1,43 +1,56 @@
-using System.Collections.Generic;
 using OBTAVEL.IAP;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
-/// Buying through the billing manager: the store stand-in answers unpaid unless the test pays.
-public class PurchaseTests
+/// Buying coins from the purchase panel that a mission too dear for the balance opens; the store stand-in
+/// answers unpaid unless the test pays.
+public class PurchaseTests : System.IDisposable
 {
+	public void Dispose()
+	{
+		SceneManager.LoadScene("MainMenu");
+		Player.RunSeconds(1);
+		AdSdk.StandInAds.CloseShown();
+		Time.timeScale = 1;
+	}
+
+	static void Click(string name)
+	{
+		Assert.True(Player.Click(Program.Find(name)), name);
+		Player.Frame();
+	}
+
 	[Fact]
-	public void StoreCancelsUnpaidPurchasesAndOnlyAPaidOneIsKept()
+	public void CancelledPurchaseKeepsTheBalanceAndAPaidOneCountsUp5000Coins()
 	{
 		Game.Start();
-		var succeeded = new List<string>();
-		var cancelled = new List<string>();
-		System.Action<ProductProperties> onSucceeded = p => succeeded.Add(p.sku), onCancelled = p => cancelled.Add(p.sku);
-		BillingManagerBase.OnPurchaseSucceded += onSucceeded;
-		BillingManagerBase.OnPurchaseCancelled += onCancelled;
-		try
-		{
-			BillingManagerBase.Purchase("SKU_COINS");
-			Assert.Equal(new[] { "sku_coins" }, cancelled);
-			Assert.Empty(succeeded);
-			Assert.False(BillingManagerBase.IsProductPurchased("SKU_COINS"));
+		GameSettings.SetTutorialComplete(true);
+		GameSettings.SetCoinsAmount(70);
+		SceneManager.LoadScene("Game");
+		Player.RunSeconds(1);
+		UIManager.instance.SelectMissionHolder(MissionType.Police, 400);
+		Click("StartMissionByCoinsButton");
+		GameObject panel = Program.Find("PurchasePanel");
+		Assert.True(panel.activeSelf);
+		Assert.Equal("SKU_COINS", Program.Find("PurchaseProductText").GetComponent<Text>().text);
 
-			StoreController.PayNextPurchase("sku_coins");
-			BillingManagerBase.Purchase("SKU_COINS");
-			Assert.Equal(new[] { "sku_coins" }, succeeded);
-			Assert.True(BillingManagerBase.IsProductPurchased("SKU_COINS"));
-			Assert.False(BillingManagerBase.IsProductPurchased("SKU_ADMOB"));
+		Click("PurchaseBuyButton");
+		Player.RunSeconds(1);
+		Assert.True(panel.activeSelf);
+		Assert.Equal(70, CoinsManager.instance.Coins);
+		Assert.False(BillingManagerBase.IsProductPurchased("SKU_COINS"));
 
-			// The test's payment was for one purchase only.
-			BillingManagerBase.Purchase("SKU_COINS");
-			Assert.Equal(2, cancelled.Count);
-			Assert.Single(succeeded);
-		}
-		finally
-		{
-			BillingManagerBase.OnPurchaseSucceded -= onSucceeded;
-			BillingManagerBase.OnPurchaseCancelled -= onCancelled;
-		}
+		StoreController.PayNextPurchase("sku_coins");
+		Click("PurchaseBuyButton");
+		Assert.False(panel.activeSelf);
+		Assert.True(BillingManagerBase.IsProductPurchased("SKU_COINS"));
+		Player.RunSeconds(1);
+		Assert.InRange(CoinsManager.instance.Coins, 71, 5069);
+		Player.RunSeconds(1.5f);
+		Assert.Equal(5070, CoinsManager.instance.Coins);
+		Assert.Equal(5070, PlayerPrefs.GetInt("CoinsAmount"));
 	}
 }

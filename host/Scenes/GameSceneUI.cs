@@ -159,6 +159,9 @@ static partial class GameScene
 		var purchase = UI(canvas, "PurchasePanel", Vector2.zero, new Vector2(900, 1100)).AddComponent<PurchasePanel>();
 		ImageUI(purchase.transform, "PurchaseBackground", Vector2.zero, new Vector2(900, 1100));
 		ButtonUI(purchase.transform, "PurchaseCloseButton", new Vector2(380, 480), purchase.CloseButton, "X");
+		Set(purchase, "_product", OBTAVEL.IAP.Products.SKU_COINS);
+		Set(purchase, "_productText", TextUI(purchase.transform, "PurchaseProductText", new Vector2(0, 200), new Vector2(600, 120)));
+		ButtonUI(purchase.transform, "PurchaseBuyButton", new Vector2(0, -250), purchase.BuyButton, "Buy");
 		purchase.gameObject.SetActive(false);
 		Set(ui, "_purchsePanel", purchase);
 

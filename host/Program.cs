@@ -22,6 +22,7 @@ public static class Program
 		{ OBTAVEL.Scenes.MainMenu, MainMenuScene.Build },
 		{ OBTAVEL.Scenes.Game, GameScene.Build },
 		{ OBTAVEL.Scenes.HomeADSBox, HomeADSBoxScene.Build },
+		{ OBTAVEL.Scenes.RateMeScene, RateMeScene.Build },
 	};
 
 	public static int Main(string[] args)
@@ -129,11 +130,12 @@ public static class Program
 		Console.WriteLine("network " + Application.internetReachability);
 	}
 
-	/// A value the game keeps in BufferManager for the session ("buffer SuccessfulMissionsCount 2").
+	/// A value the game keeps in BufferManager for the session, set ("buffer SuccessfulMissionsCount 2") or printed.
 	static void Buffer(string arg)
 	{
 		string[] nameValue = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-		OBTAVEL.BufferManager.SetVar(nameValue[0], int.Parse(nameValue[1]));
+		if(nameValue.Length > 1)
+			OBTAVEL.BufferManager.SetVar(nameValue[0], int.Parse(nameValue[1]));
 		Console.WriteLine("buffer " + nameValue[0] + " = " + OBTAVEL.BufferManager.GetVar<int>(nameValue[0]));
 	}
 

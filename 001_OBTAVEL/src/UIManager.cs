@@ -889,7 +889,7 @@ public class UIManager : MonoBehaviour
         {
             HideMissionsButtons();
         }
-        else if (TouchController.IsTouchActive)
+        else if (!TouchController.IsTouchActive)
         {
             ShowMissionsButtons();
         }

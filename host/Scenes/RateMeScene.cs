@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 // The RateMeScene: the rate-me dialogue (RateMeDialogue) over the whole screen, loaded over the game or in place of the
 // next scene, with its question and the Rate, Later and Never buttons.
-static class RateMeScene
+public static class RateMeScene
 {
 	public static void Build()
 	{

@@ -125,6 +125,8 @@ public class TargetAdTests
 		Assert.Equal(new[] { "com.example.trainrun" }, apps.data.Select(a => a.alias));
 		Assert.False(File.Exists(pizza.GetVideoPathOrNull()));
 		Assert.Equal("failed 3", Request("Low").state);
+		Apps();
+		Assert.Equal("failed 3", Request("Low").state);
 	}
 
 	[Fact]

@@ -236,7 +236,7 @@ namespace OBTAVEL.ADS.TargetAd
                     }
                     if (doneCode != null)
                     {
-                        doneCode(cd != null ? TargetAdManager.CODE_OK : TargetAdManager.CODE_INTERNAL_ERROR);
+                        doneCode(cd == null ? TargetAdManager.CODE_INTERNAL_ERROR : cd.Count > 0 ? TargetAdManager.CODE_OK : TargetAdManager.CODE_NO_FILL);
                     }
                 }
                 operation = null;

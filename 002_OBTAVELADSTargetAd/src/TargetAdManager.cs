@@ -141,7 +141,7 @@ namespace OBTAVEL.ADS.TargetAd
                     loadableContentData = ContentData.LoadData(OnAppDataLoaded, group);
                     if(loadableContentData == null)
                     {
-                        onReady(CODE_OK);
+                        onReady(contentData.Count > 0 ? CODE_OK : CODE_NO_FILL);
                         return;
                     }
                     loadableContentData.doneCode += onReady;
@@ -153,7 +153,7 @@ namespace OBTAVEL.ADS.TargetAd
                 }
                 return;
             }
-            onReady(CODE_OK);
+            onReady(contentData.Count > 0 ? CODE_OK : CODE_NO_FILL);
         }
 
         /// <summary>

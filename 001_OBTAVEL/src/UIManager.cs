@@ -134,6 +134,7 @@ public class UIManager : MonoBehaviour
         
         missionsIndicatorsPanel.SetActive(true);
         pausePanel.SetActive(false);
+        PauseManager.OnPause += OnPause;
         waterGatheringPanel.SetActive(false);
         moneyBagsGatheringPanel.SetActive(false);
 
@@ -163,6 +164,7 @@ public class UIManager : MonoBehaviour
     {
         // Only the complete-panel handler is removed. Panel handlers added in Start stay attached.
         _missionCompletePanel.OnPanelHidden -= OnCompleteMissionPanelClosed;
+        PauseManager.OnPause -= OnPause;
     }
 
     private void CheckMissionButtonsClick()
@@ -555,6 +557,7 @@ public class UIManager : MonoBehaviour
     public void PauseButton()
     {
         pausePanel.SetActive(true);
+        PauseManager.SetPause(true);
         TouchController.Active = false;
     }
 
@@ -579,6 +582,13 @@ public class UIManager : MonoBehaviour
             ResumeGame();
         }
         
+    }
+
+    // A pause ended by Esc or the pause panel's blocker (PausePanel) while this panel is up resumes as ResumeGame does.
+    private void OnPause(bool pause)
+    {
+        if (!pause && pausePanel.activeSelf)
+            ResumeGame();
     }
 
     private void ResumeGame()

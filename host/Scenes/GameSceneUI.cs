@@ -135,9 +135,12 @@ static partial class GameScene
 
 	static void Panels()
 	{
-		// pause
+		// pause: the PausePanel shows UIManager's panel while the game is paused (Esc, PauseButton); its blocker resumes
 		ButtonUI(canvas, "PauseButton", new Vector2(440, 700), ui.PauseButton);
-		ui.pausePanel = UI(canvas, "PausePanel", Vector2.zero, new Vector2(1080, 1920));
+		var pauseMenu = UI(canvas, "PauseMenu", Vector2.zero, new Vector2(1080, 1920)).AddComponent<OBTAVEL.PausePanel>();
+		pauseMenu.blocker = ImageUI(pauseMenu.transform, "PauseBlocker", Vector2.zero, new Vector2(1080, 1920)).gameObject;
+		ui.pausePanel = UI(pauseMenu.transform, "PausePanel", Vector2.zero, new Vector2(1080, 1920));
+		pauseMenu.pannel = (RectTransform)ui.pausePanel.transform;
 		ImageUI(ui.pausePanel.transform, "PauseBackground", Vector2.zero, new Vector2(1080, 1920));
 		ButtonUI(ui.pausePanel.transform, "ResumeButton", new Vector2(0, 200), ui.ResumeButton, "Resume");
 		ButtonUI(ui.pausePanel.transform, "MenuButton", new Vector2(0, 0), ui.MenuButton, "Menu");

@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class LocalizationUITests
@@ -20,5 +23,20 @@ public class LocalizationUITests
 		Assert.Contains("Image sprite Russian", output);
 		Assert.Contains("Text \"Играть\"", output);
 		Assert.Contains("Toggle isOn True", output);
+	}
+
+	[Fact]
+	public void QualityStepsStopAtBothEndsAreSavedAndTheLevelIsAppliedWhenTheSettingsClose()
+	{
+		string data = Game.NewDataFolder();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"ints\":{\"TutorialMissionIsCompleted\":1}}");
+		string output = Game.Host(data, "click PlayButton", "wait 3", "click PauseButton", "click SettingsButton", "wait 1", "show LevelName",
+			"click IncreaseLevel", "click IncreaseLevel", "click IncreaseLevel", "show LevelName",
+			"click DecreaseLevel", "click DecreaseLevel", "click DecreaseLevel", "show LevelName", "prefs",
+			"click SettingsBlocker", "wait 1", "show SettingsPannel", "click SettingsButton", "wait 1", "show LevelName");
+		// Reopened, the menu shows the engine's level: the one applied when it closed.
+		Assert.Equal(new[] { "Medium", "High", "Low", "Low" }, Regex.Matches(output, @"LevelName active[^""]*""(\w+)""").Select(m => m.Groups[1].Value));
+		Assert.Contains("QualitySettingsLevel = 0", output);
+		Assert.Contains("SettingsPannel inactive", output);
 	}
 }

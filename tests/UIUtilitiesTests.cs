@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using AdSdk;
 using OBTAVEL;
 using OBTAVEL.ADS;
@@ -34,6 +36,27 @@ public class UIUtilitiesTests
 		Assert.InRange(open, 0, closed);
 		Assert.True(closed < output.IndexOf("Application.Quit"));
 		Assert.DoesNotContain("Cloud1 active", output);
+	}
+
+	[Fact]
+	public void EscapeAndThePauseButtonsPauseAndResumeTheGameScene()
+	{
+		string data = Game.NewDataFolder();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"ints\":{\"TutorialMissionIsCompleted\":1}}");
+		string output = Game.Host(data, "click PlayButton", "wait 3", "key Escape", "wait 1", "show PausePanel", "wait 1",
+			"key Escape", "wait 1", "show PausePanel", "click PauseButton", "wait 1", "show PausePanel", "wait 1",
+			"click ResumeButton", "wait 1", "show PausePanel", "click PauseButton", "key Escape", "touch 540 500", "drag 560 700",
+			"wait 2", "show Car");
+		// Game time stands still while paused and runs again after the resume.
+		float[] time = Regex.Matches(output, @"time (\S+) s").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+		Assert.Equal(time[1], time[2]);
+		Assert.True(time[3] > time[2] + 0.9f);
+		Assert.Equal(time[4], time[5]);
+		Assert.True(time[6] > time[5] + 0.9f);
+		Assert.Equal(new[] { "active", "inactive", "active", "inactive" }, Regex.Matches(output, @"PausePanel (\w+)").Select(m => m.Groups[1].Value));
+		// Paused by the button, resumed by Esc: the car drives again.
+		float z = float.Parse(Regex.Match(output, @"Car active\s+Transform position \(\S+ \S+ (\S+)\)").Groups[1].Value, CultureInfo.InvariantCulture);
+		Assert.True(z > 30);
 	}
 
 	[Fact]

@@ -145,6 +145,7 @@ static partial class GameScene
 		ButtonUI(ui.pausePanel.transform, "ResumeButton", new Vector2(0, 200), ui.ResumeButton, "Resume");
 		ButtonUI(ui.pausePanel.transform, "MenuButton", new Vector2(0, 0), ui.MenuButton, "Menu");
 		ButtonUI(ui.pausePanel.transform, "ReloadButton", new Vector2(0, -200), ui.ReloadButton, "Reload");
+		Settings();
 
 		// start mission
 		ui.startMissionPanel = UI(canvas, "StartMissionPanel", Vector2.zero, new Vector2(900, 1100));
@@ -236,6 +237,26 @@ static partial class GameScene
 	}
 
 	static FloatingText floatingText;
+
+	/// In the pause panel: the SettingsButton opens the SettingsPanel holding the QualitySettingsMenu (its blocker closes it).
+	static void Settings()
+	{
+		var settings = UI(ui.pausePanel.transform, "SettingsPanel", Vector2.zero, new Vector2(1080, 1920)).AddComponent<OBTAVEL.SettingsPanel>();
+		ButtonUI(ui.pausePanel.transform, "SettingsButton", new Vector2(0, -400), settings.TogglePannel, "Settings");
+		settings.blocker = ImageUI(settings.transform, "SettingsBlocker", Vector2.zero, new Vector2(1080, 1920)).gameObject;
+		settings.pannel = ImageUI(settings.transform, "SettingsPannel", Vector2.zero, new Vector2(800, 500)).rectTransform;
+		var quality = UI(settings.pannel, "QualitySettingsMenu", Vector2.zero, new Vector2(700, 300)).AddComponent<OBTAVEL.QualitySettingsMenu>();
+		quality.levelName = TextUI(quality.transform, "LevelName", new Vector2(0, 80), new Vector2(400, 80));
+		var progress = ImageUI(quality.transform, "LevelProgress", new Vector2(0, -40), new Vector2(400, 40));
+		quality.fillProgress = ImageUI(progress.transform, "FillProgress", Vector2.zero, Vector2.zero).rectTransform;
+		quality.fillProgress.anchorMin = Vector2.zero;
+		quality.decreaseLevel = ImageUI(quality.transform, "DecreaseLevel", new Vector2(-280, -40), new Vector2(100, 100)).gameObject.AddComponent<OBTAVEL.PointerClickHandler>();
+		TextUI(quality.decreaseLevel.transform, "DecreaseLevelLabel", Vector2.zero, new Vector2(100, 100), "-");
+		quality.increaseLevel = ImageUI(quality.transform, "IncreaseLevel", new Vector2(280, -40), new Vector2(100, 100)).gameObject.AddComponent<OBTAVEL.PointerClickHandler>();
+		TextUI(quality.increaseLevel.transform, "IncreaseLevelLabel", Vector2.zero, new Vector2(100, 100), "+");
+		settings.blocker.SetActive(false);
+		settings.pannel.gameObject.SetActive(false);
+	}
 
 	static MissionsImagesSet ImagesSet(string kind)
 	{

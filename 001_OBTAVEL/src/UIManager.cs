@@ -899,7 +899,7 @@ public class UIManager : MonoBehaviour
         {
             HideMissionsButtons();
         }
-        else if (TouchController.IsTouchActive)
+        else if (!TouchController.IsTouchActive)
         {
             ShowMissionsButtons();
         }

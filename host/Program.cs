@@ -22,6 +22,7 @@ public static class Program
 		{ OBTAVEL.Scenes.MainMenu, MainMenuScene.Build },
 		{ OBTAVEL.Scenes.Game, GameScene.Build },
 		{ OBTAVEL.Scenes.HomeADSBox, HomeADSBoxScene.Build },
+		{ OBTAVEL.Scenes.RateMeScene, RateMeScene.Build },
 	};
 
 	public static int Main(string[] args)
@@ -114,6 +115,7 @@ public static class Program
 			case "buffer": Buffer(arg); break;
 			case "close": CloseAd(); break;
 			case "gui": TapGUI(arg); break;
+			case "type": TypeText(arg); break;
 			case "targetad": TargetAd(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
@@ -129,11 +131,12 @@ public static class Program
 		Console.WriteLine("network " + Application.internetReachability);
 	}
 
-	/// A value the game keeps in BufferManager for the session ("buffer SuccessfulMissionsCount 2").
+	/// A value the game keeps in BufferManager for the session, set ("buffer SuccessfulMissionsCount 2") or printed.
 	static void Buffer(string arg)
 	{
 		string[] nameValue = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-		OBTAVEL.BufferManager.SetVar(nameValue[0], int.Parse(nameValue[1]));
+		if(nameValue.Length > 1)
+			OBTAVEL.BufferManager.SetVar(nameValue[0], int.Parse(nameValue[1]));
 		Console.WriteLine("buffer " + nameValue[0] + " = " + OBTAVEL.BufferManager.GetVar<int>(nameValue[0]));
 	}
 
@@ -172,6 +175,23 @@ public static class Program
 		float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
 		if(!GUIInput.Tap(xy[0], xy[1]))
 			Console.WriteLine("gui: no button at " + arg);
+		Player.Frame();
+	}
+
+	/// Types TEXT into the input field NAME and ends the edit, as the keyboard's Done does ("type NAME TEXT").
+	static void TypeText(string arg)
+	{
+		string[] nameText = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		GameObject target = nameText.Length > 0 ? Find(nameText[0]) : null;
+		InputField input = target ? target.GetComponent<InputField>() : null;
+		if(input == null || !target.activeInHierarchy)
+		{
+			Console.WriteLine("type: no active input field " + arg);
+			return;
+		}
+		input.ActivateInputField();
+		input.text = nameText.Length > 1 ? nameText[1] : "";
+		input.DeactivateInputField();
 		Player.Frame();
 	}
 

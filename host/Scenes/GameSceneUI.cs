@@ -135,13 +135,17 @@ static partial class GameScene
 
 	static void Panels()
 	{
-		// pause
+		// pause: the PausePanel shows UIManager's panel while the game is paused (Esc, PauseButton); its blocker resumes
 		ButtonUI(canvas, "PauseButton", new Vector2(440, 700), ui.PauseButton);
-		ui.pausePanel = UI(canvas, "PausePanel", Vector2.zero, new Vector2(1080, 1920));
+		var pauseMenu = UI(canvas, "PauseMenu", Vector2.zero, new Vector2(1080, 1920)).AddComponent<OBTAVEL.PausePanel>();
+		pauseMenu.blocker = ImageUI(pauseMenu.transform, "PauseBlocker", Vector2.zero, new Vector2(1080, 1920)).gameObject;
+		ui.pausePanel = UI(pauseMenu.transform, "PausePanel", Vector2.zero, new Vector2(1080, 1920));
+		pauseMenu.pannel = (RectTransform)ui.pausePanel.transform;
 		ImageUI(ui.pausePanel.transform, "PauseBackground", Vector2.zero, new Vector2(1080, 1920));
 		ButtonUI(ui.pausePanel.transform, "ResumeButton", new Vector2(0, 200), ui.ResumeButton, "Resume");
 		ButtonUI(ui.pausePanel.transform, "MenuButton", new Vector2(0, 0), ui.MenuButton, "Menu");
 		ButtonUI(ui.pausePanel.transform, "ReloadButton", new Vector2(0, -200), ui.ReloadButton, "Reload");
+		Settings();
 
 		// start mission
 		ui.startMissionPanel = UI(canvas, "StartMissionPanel", Vector2.zero, new Vector2(900, 1100));
@@ -159,6 +163,9 @@ static partial class GameScene
 		var purchase = UI(canvas, "PurchasePanel", Vector2.zero, new Vector2(900, 1100)).AddComponent<PurchasePanel>();
 		ImageUI(purchase.transform, "PurchaseBackground", Vector2.zero, new Vector2(900, 1100));
 		ButtonUI(purchase.transform, "PurchaseCloseButton", new Vector2(380, 480), purchase.CloseButton, "X");
+		Set(purchase, "_product", OBTAVEL.IAP.Products.SKU_COINS);
+		Set(purchase, "_productText", TextUI(purchase.transform, "PurchaseProductText", new Vector2(0, 200), new Vector2(600, 120)));
+		ButtonUI(purchase.transform, "PurchaseBuyButton", new Vector2(0, -250), purchase.BuyButton, "Buy");
 		purchase.gameObject.SetActive(false);
 		Set(ui, "_purchsePanel", purchase);
 
@@ -233,6 +240,26 @@ static partial class GameScene
 	}
 
 	static FloatingText floatingText;
+
+	/// In the pause panel: the SettingsButton opens the SettingsPanel holding the QualitySettingsMenu (its blocker closes it).
+	static void Settings()
+	{
+		var settings = UI(ui.pausePanel.transform, "SettingsPanel", Vector2.zero, new Vector2(1080, 1920)).AddComponent<OBTAVEL.SettingsPanel>();
+		ButtonUI(ui.pausePanel.transform, "SettingsButton", new Vector2(0, -400), settings.TogglePannel, "Settings");
+		settings.blocker = ImageUI(settings.transform, "SettingsBlocker", Vector2.zero, new Vector2(1080, 1920)).gameObject;
+		settings.pannel = ImageUI(settings.transform, "SettingsPannel", Vector2.zero, new Vector2(800, 500)).rectTransform;
+		var quality = UI(settings.pannel, "QualitySettingsMenu", Vector2.zero, new Vector2(700, 300)).AddComponent<OBTAVEL.QualitySettingsMenu>();
+		quality.levelName = TextUI(quality.transform, "LevelName", new Vector2(0, 80), new Vector2(400, 80));
+		var progress = ImageUI(quality.transform, "LevelProgress", new Vector2(0, -40), new Vector2(400, 40));
+		quality.fillProgress = ImageUI(progress.transform, "FillProgress", Vector2.zero, Vector2.zero).rectTransform;
+		quality.fillProgress.anchorMin = Vector2.zero;
+		quality.decreaseLevel = ImageUI(quality.transform, "DecreaseLevel", new Vector2(-280, -40), new Vector2(100, 100)).gameObject.AddComponent<OBTAVEL.PointerClickHandler>();
+		TextUI(quality.decreaseLevel.transform, "DecreaseLevelLabel", Vector2.zero, new Vector2(100, 100), "-");
+		quality.increaseLevel = ImageUI(quality.transform, "IncreaseLevel", new Vector2(280, -40), new Vector2(100, 100)).gameObject.AddComponent<OBTAVEL.PointerClickHandler>();
+		TextUI(quality.increaseLevel.transform, "IncreaseLevelLabel", Vector2.zero, new Vector2(100, 100), "+");
+		settings.blocker.SetActive(false);
+		settings.pannel.gameObject.SetActive(false);
+	}
 
 	static MissionsImagesSet ImagesSet(string kind)
 	{

@@ -1578,6 +1578,7 @@ public class CarController : MonoBehaviour
 
     public void StopPoliceSiren()
     {
+        if (policeSirenCoroutine != null) StopCoroutine(policeSirenCoroutine);
         Game.AudioHandler.StopPoliceSiren();
         policeSireneObject.SetActive(false);
     }

@@ -663,16 +663,16 @@ public class CriminalsAutopilot : MonoBehaviour
         switch (newDirection)
         {
             case Direction.N:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x + positionDelta * 0.8f);
                 break;
             case Direction.E:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z - positionDelta * 0.8f);
                 break;
             case Direction.S:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x - positionDelta * 0.8f);
                 break;
             case Direction.W:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z + positionDelta * 0.8f);
                 break;
         }
 
@@ -1141,9 +1141,10 @@ public class CriminalsAutopilot : MonoBehaviour
 
     public void DisableCar()
     {
-        // The handles to the stopped coroutines are kept, so EnableNavigation will not start those
-        // coroutines again after the car is reused.
+        // The handles to the stopped coroutines are cleared, so EnableNavigation starts them again
+        // when the car is reused.
         StopAllCoroutines();
+        sideMovingDirControllerCoroutine = distanceToPlayerControllerCoroutine = checkDistanceToPlayerCoroutine = null;
         carController.OnTurnStart -= OnPlayerWillTurn;
         state = State.Idle;
 

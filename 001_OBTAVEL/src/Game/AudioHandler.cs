@@ -93,7 +93,7 @@ namespace Game
 
         public static void PlayPoliceSiren()
         {
-            AudioController.PlaySound("police_siren_long", StreamGroup.FX, 0.6f, true);
+            AudioController.PlaySound("police_siren_long", StreamGroup.FX, 0.6f, false);
         }
         public static void PlayPoliceSirenLoop()
         {
@@ -102,6 +102,7 @@ namespace Game
         public static void StopPoliceSiren()
         {
             AudioController.StopSound("police_siren_loop");
+            AudioController.StopSound("police_siren_long");
         }
         public static void PlayBeepSound()
         {

@@ -725,7 +725,7 @@ public class CriminalsAutopilot : MonoBehaviour
     
     private void OnCriminalEscaped()
     {
-        if(MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.None || MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.CarStealing)
+        if(MissionsController.CurrentPoliceMissionType != MissionsController.PoliceMissionType.MoneyGathering)
         {
             Debug.Log("Crimnals to far: " + Vector3.Magnitude(transformRef.position - carController.transformRef.position) + "  max: " + maxAllowedDistanceToPlayer);
             MissionsController.instance.BreakPoliceMission();
@@ -742,7 +742,7 @@ public class CriminalsAutopilot : MonoBehaviour
     public void OnDestinationReached(bool playerFirst)
     {
         Debug.Log("On dest riched");
-        if(MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.None || MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.CarStealing)
+        if(MissionsController.CurrentPoliceMissionType != MissionsController.PoliceMissionType.MoneyGathering)
         {
             if (movingToIntermediatePoint)
             {

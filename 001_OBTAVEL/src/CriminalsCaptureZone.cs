@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A trigger ahead of the police car, switched on for the highway catch: the criminals' car entering it is caught.
+/// The police raid's trigger, switched on for the highway catch: the criminals' car entering it is caught.
 /// </summary>
 public class CriminalsCaptureZone : MonoBehaviour
 {
@@ -12,8 +12,18 @@ public class CriminalsCaptureZone : MonoBehaviour
         zoneCollider.enabled = false;
     }
 
+    /// <summary>
+    /// Sets the raid up at the raid point ahead of the police car, which the criminals, kept ahead of it on the
+    /// highway, drive into.
+    /// </summary>
     public void Activate()
     {
+        Transform raidPoint = HighwayController.instance.GetClosestPoliceRaidPoint(CarController.instance.transform.position);
+        if (raidPoint != null)
+        {
+            transform.SetParent(raidPoint, false);
+            transform.localPosition = Vector3.zero;
+        }
         zoneCollider.enabled = true;
     }
 

@@ -463,17 +463,6 @@ public class MissionsController : MonoBehaviour
         navigationController.SetNewDestinationPoint(navigationController.GetRandomDistantRoadToStop());
         criminalsAutopilot.EnableNavigation(carController.currentRoad, carController.movingDirection);
         uiManager.ActivateProgressBar();
-        if (CurrentPoliceMissionType == PoliceMissionType.CriminalsCatch)
-        {
-            // These criminals are caught in the city, by driving into them once they have got away from the ram.
-            StartCoroutine(WhenCriminalsAway(carController.criminalsCaptureZone.Activate));
-        }
-    }
-
-    IEnumerator WhenCriminalsAway(Action action)
-    {
-        yield return new WaitUntil(() => Vector3.Distance(criminalsAutopilot.transform.position, carController.transform.position) > 15f);
-        action();
     }
 
     public void OnCriminalsStartedBagsThrowing()

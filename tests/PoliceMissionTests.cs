@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Type = MissionsController.PoliceMissionType;
+using Kind = MissionsController.PoliceMissionType;
 
 /// The police mission played in the Game scene: the criminals launched at a crossroad ram the car, then get away (the
 /// escape countdown), are caught by the raid on the highway, or throw the money bags that the car gathers.
@@ -53,11 +53,11 @@ public class PoliceMissionTests : IDisposable
 	static float ProgressBar() => (float)typeof(UIManager).GetField("progressBarCurrentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UIManager.instance);
 
 	/// The player accepts the police mission; its kind is set before the criminals come out.
-	static void StartPoliceMission(Type type)
+	static void StartPoliceMission(Kind kind)
 	{
 		UIManager.instance.SelectMissionHolder(MissionType.Police, 0);
 		Player.Click(GameObject.Find("StartMissionButton"));
-		MissionsController.CurrentPoliceMissionType = type;
+		MissionsController.CurrentPoliceMissionType = kind;
 	}
 
 	/// Drives with a finger held up the screen, to the side the navigation asks to turn, until done or the time is up.
@@ -86,7 +86,7 @@ public class PoliceMissionTests : IDisposable
 	[Fact]
 	public void TheCriminalsGetAwayAfterThirtySecondsAndASecondMissionStillMovesTheProgressBar()
 	{
-		StartPoliceMission(Type.CriminalsCatch);
+		StartPoliceMission(Kind.CriminalsCatch);
 		DriveToTheRam();
 		// The car stops; once the criminals are far enough the countdown starts at 30.
 		for(int i = 0; i < 600 && !Active("TimerPanel"); i++)
@@ -109,7 +109,7 @@ public class PoliceMissionTests : IDisposable
 		Frames(8 * 30);
 		Assert.Null(OBTAVEL.AudioHandlerExtensions.Container(OBTAVEL.StreamGroup.FX).GetPlaying("police_siren_long"));
 
-		StartPoliceMission(Type.CarStealing);
+		StartPoliceMission(Kind.CarStealing);
 		DriveToTheRam();
 		Frames(30);
 		float before = ProgressBar();
@@ -120,7 +120,7 @@ public class PoliceMissionTests : IDisposable
 	[Fact]
 	public void FollowedToTheHighwayTheCriminalsAreCaughtByTheRaid()
 	{
-		StartPoliceMission(Type.CriminalsCatch);
+		StartPoliceMission(Kind.CriminalsCatch);
 		DriveToTheRam();
 		Drive(() => MissionsController.CurrentState == MissionsController.State.PoliceCatchACriminalHighwayCatching, 90);
 		Drive(() => criminals.state == CriminalsAutopilot.State.Idle, 60);
@@ -136,7 +136,7 @@ public class PoliceMissionTests : IDisposable
 	[Fact]
 	public void EveryGatheredMoneyBagIsCountedAndTheLastCompletesTheMission()
 	{
-		StartPoliceMission(Type.MoneyGathering);
+		StartPoliceMission(Kind.MoneyGathering);
 		DriveToTheRam();
 		Drive(() => Active("MoneyBagsGatheringPanel"), 60);
 		Assert.Equal("0 / 5", UIManager.instance.moneyGatheringText.text);

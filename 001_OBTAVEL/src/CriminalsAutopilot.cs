@@ -663,16 +663,16 @@ public class CriminalsAutopilot : MonoBehaviour
         switch (newDirection)
         {
             case Direction.N:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x + positionDelta * 0.8f);
                 break;
             case Direction.E:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z - positionDelta * 0.8f);
                 break;
             case Direction.S:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetX(targetPointOnNewRoad.x - positionDelta * 0.8f);
                 break;
             case Direction.W:
-                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z);
+                targetPointOnNewRoad = targetPointOnNewRoad.SetZ(targetPointOnNewRoad.z + positionDelta * 0.8f);
                 break;
         }
 
@@ -725,7 +725,7 @@ public class CriminalsAutopilot : MonoBehaviour
     
     private void OnCriminalEscaped()
     {
-        if(MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.None || MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.CarStealing)
+        if(MissionsController.CurrentPoliceMissionType != MissionsController.PoliceMissionType.MoneyGathering)
         {
             Debug.Log("Crimnals to far: " + Vector3.Magnitude(transformRef.position - carController.transformRef.position) + "  max: " + maxAllowedDistanceToPlayer);
             MissionsController.instance.BreakPoliceMission();
@@ -742,7 +742,7 @@ public class CriminalsAutopilot : MonoBehaviour
     public void OnDestinationReached(bool playerFirst)
     {
         Debug.Log("On dest riched");
-        if(MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.None || MissionsController.CurrentPoliceMissionType == MissionsController.PoliceMissionType.CarStealing)
+        if(MissionsController.CurrentPoliceMissionType != MissionsController.PoliceMissionType.MoneyGathering)
         {
             if (movingToIntermediatePoint)
             {
@@ -1141,9 +1141,10 @@ public class CriminalsAutopilot : MonoBehaviour
 
     public void DisableCar()
     {
-        // The handles to the stopped coroutines are kept, so EnableNavigation will not start those
-        // coroutines again after the car is reused.
+        // The handles to the stopped coroutines are cleared, so EnableNavigation starts them again
+        // when the car is reused.
         StopAllCoroutines();
+        sideMovingDirControllerCoroutine = distanceToPlayerControllerCoroutine = checkDistanceToPlayerCoroutine = null;
         carController.OnTurnStart -= OnPlayerWillTurn;
         state = State.Idle;
 

@@ -6,25 +6,10 @@ using Xunit;
 
 public class GameSceneTests : System.IDisposable
 {
-	/// Back to the main menu as the other tests expect it: finger up, no ad on screen.
 	public void Dispose()
 	{
-		if(!loaded)
-			return;
-		Finger(false, 0, 0);
-		for(int i = 0; i < 60; i++)
-		{
-			AdSdk.StandInAds.CloseShown();
-			Player.Frame();
-		}
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
-		// The interstitials shown here are loaded again before the next test.
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
-		Player.RunSeconds(1);
+		if(loaded)
+			Game.BackToMenu();
 	}
 
 	bool loaded;

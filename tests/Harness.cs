@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,6 +19,25 @@ public static class Game
 		if(!started)
 			Program.Start(Data, RuntimePlatform.Android, false);
 		started = true;
+	}
+
+	/// Back to the main menu as the tests expect it: finger up, no ad on screen, normal time, the interstitials
+	/// shown loaded again.
+	public static void BackToMenu()
+	{
+		Player.SetTouch(false, Vector2.zero);
+		for(int i = 0; i < 60; i++)
+		{
+			AdSdk.StandInAds.CloseShown();
+			Player.Frame();
+		}
+		SceneManager.LoadScene("MainMenu");
+		Player.RunSeconds(1);
+		AdSdk.StandInAds.CloseShown();
+		Time.timeScale = 1;
+		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
+			Player.Frame();
+		Player.RunSeconds(1);
 	}
 
 	public static string NewDataFolder()

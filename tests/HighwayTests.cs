@@ -12,23 +12,7 @@ public class HighwayTests : IDisposable
 	static HighwayController Highway => HighwayController.instance;
 	static int Coins => CoinsManager.instance.Coins;
 
-	/// Back to the main menu as the other tests expect it: finger up, no ad on screen, normal time.
-	public void Dispose()
-	{
-		Player.SetTouch(false, Vector2.zero);
-		for(int i = 0; i < 60; i++)
-		{
-			AdSdk.StandInAds.CloseShown();
-			Player.Frame();
-		}
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
-		Player.RunSeconds(1);
-	}
+	public void Dispose() => Game.BackToMenu();
 
 	static void LoadGame()
 	{

@@ -4,6 +4,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using static SceneUI;
 
 // Small builders for the Game scene: plain objects, UI elements, colliders, blank art, animator controllers, Spine
 // skeletons and pools of inactive templates.
@@ -23,16 +24,6 @@ static partial class GameScene
 	static T Obj<T>(string name, Transform parent = null, Vector3 localPosition = default) where T : Component
 	{
 		return Obj(name, parent, localPosition).AddComponent<T>();
-	}
-
-	static GameObject UI(Transform parent, string name, Vector2 position, Vector2 size)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		var rect = (RectTransform)go.transform;
-		rect.SetParent(parent, false);
-		rect.anchoredPosition = position;
-		rect.sizeDelta = size;
-		return go;
 	}
 
 	static Image ImageUI(Transform parent, string name, Vector2 position, Vector2 size, string sprite = null)

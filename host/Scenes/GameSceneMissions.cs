@@ -4,6 +4,7 @@ using Game.UI;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneUI;
 
 // The Game scene's mission objects (passenger, criminals car, burning houses with the fire truck's crane and hose),
 // the highway west of the city (three looping parts, exits, passenger zones, monster spots, traffic, monsters, UFO)

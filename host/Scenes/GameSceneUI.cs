@@ -4,6 +4,7 @@ using Game.UI;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneUI;
 
 // The Game scene's canvas (1080x1920 pixels, positions from its centre): coins panel, mission buttons, speedometer,
 // joystick, pause, start-mission, purchase, complete and failed panels, timer, water and money-bag panels, fader,

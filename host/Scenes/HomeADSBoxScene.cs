@@ -1,6 +1,7 @@
 using OBTAVEL.PopularNotify;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneUI;
 
 // The HomeADSBox scene: the chest (HomeAdsBox, tapped to open) and the children box with its
 // blocker and the container that the game cards (the "HomeChildrenCard" prefab) are put in.
@@ -74,15 +75,5 @@ static class HomeADSBoxScene
 		cardPrefab.lightParticle = light.AddComponent<ParticleSystem>();
 		light.SetActive(false);
 		return cardPrefab;
-	}
-
-	static GameObject UI(GameObject parent, string name, Vector2 position, Vector2 size)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		var rect = (RectTransform)go.transform;
-		rect.SetParent(parent.transform, false);
-		rect.anchoredPosition = position;
-		rect.sizeDelta = size;
-		return go;
 	}
 }

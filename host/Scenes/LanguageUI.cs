@@ -3,6 +3,7 @@ using System.Linq;
 using OBTAVEL.Localization;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneUI;
 
 // The main menu's language choice: the flag button with its arrow, and under it, behind a mask, the
 // sliding panel that scrolls one flag toggle per language. Flags are blank sprites named after the
@@ -72,15 +73,5 @@ static class LanguageUI
 		rect.anchorMin = anchorMin;
 		rect.anchorMax = anchorMax;
 		return rect;
-	}
-
-	static GameObject UI(GameObject parent, string name, Vector2 position, Vector2 size)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		var rect = (RectTransform)go.transform;
-		rect.SetParent(parent.transform, false);
-		rect.anchoredPosition = position;
-		rect.sizeDelta = size;
-		return go;
 	}
 }

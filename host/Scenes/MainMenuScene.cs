@@ -6,6 +6,7 @@ using Platformer.UI;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneUI;
 
 // The MainMenu scene: the menu canvas with its three speakers, drifting clouds, quality slider, Play
 // button, developer toggle with the two reset buttons, the quit dialogue on Esc, the
@@ -138,16 +139,6 @@ static class MainMenuScene
 		text.text = label;
 		text.gameObject.AddComponent<LanguageTextKey>().text_key = key;
 		return button.AddComponent<Button>();
-	}
-
-	static GameObject UI(GameObject parent, string name, Vector2 position, Vector2 size)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		var rect = (RectTransform)go.transform;
-		rect.SetParent(parent.transform, false);
-		rect.anchoredPosition = position;
-		rect.sizeDelta = size;
-		return go;
 	}
 
 	/// <summary>

@@ -2,6 +2,7 @@ using RateMePlugin;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using static SceneUI;
 
 // The RateMeScene: the rate-me dialogue (RateMeDialogue) over the whole screen, loaded over the game or in place of the
 // next scene, with its question and the Rate, Later and Never buttons.
@@ -34,15 +35,5 @@ public static class RateMeScene
 		button.GetComponent<Button>().onClick.AddListener(onClick);
 		UI(button.transform, name + "Label", Vector2.zero, new Vector2(400, 120)).AddComponent<Text>().text = label;
 		return button;
-	}
-
-	static GameObject UI(Transform parent, string name, Vector2 position, Vector2 size)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		var rect = (RectTransform)go.transform;
-		rect.SetParent(parent, false);
-		rect.anchoredPosition = position;
-		rect.sizeDelta = size;
-		return go;
 	}
 }

@@ -1,6 +1,7 @@
 using OBTAVEL;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneUI;
 
 // The "WarningPanel" prefab under Resources: a full-screen fade that takes clicks, and the panel with
 // title, message, toggle, image, progress indicator, Accept and Cancel, each hidden until used.
@@ -53,16 +54,6 @@ static class WarningPanelPrefab
 		var text = UI(parent, name, position, new Vector2(700, 100));
 		text.SetActive(active);
 		return text.AddComponent<Text>();
-	}
-
-	static GameObject UI(GameObject parent, string name, Vector2 position, Vector2 size)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		var rect = (RectTransform)go.transform;
-		rect.SetParent(parent.transform, false);
-		rect.anchoredPosition = position;
-		rect.sizeDelta = size;
-		return go;
 	}
 
 	static void Stretch(GameObject go)

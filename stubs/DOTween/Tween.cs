@@ -80,7 +80,6 @@ namespace DG.Tweening
     {
         public static bool IsActive(this Tween t) => t != null && t.active;
         public static bool IsComplete(this Tween t) => t != null && t.complete;
-        public static bool IsPlaying(this Tween t) => t.IsActive();
         /// <summary>complete: jumps to the end, with OnComplete, before the tween stops.</summary>
         public static void Kill(this Tween t, bool complete = false)
         {

@@ -23,10 +23,9 @@ namespace Spine
     /// <summary>The animation's events with their times.</summary>
     public class EventTimeline : Timeline
     {
-        public float[] Frames { get; }
         public Event[] Events { get; }
-        public EventTimeline(int frameCount) { Frames = new float[frameCount]; Events = new Event[frameCount]; }
-        public void SetFrame(int frameIndex, Event e) { Frames[frameIndex] = e.Time; Events[frameIndex] = e; }
+        public EventTimeline(int frameCount) { Events = new Event[frameCount]; }
+        public void SetFrame(int frameIndex, Event e) { Events[frameIndex] = e; }
     }
 
     public class EventData
@@ -109,16 +108,6 @@ namespace Spine
             if (last == null) { entry.delay = Math.Max(delay, 0); SetCurrent(trackIndex, entry); }
             else { entry.delay = delay <= 0 ? Math.Max(0, last.animation.duration + delay) : delay; last.next = entry; }
             return entry;
-        }
-
-        public void ClearTracks() { for (int i = 0; i < tracks.Count; i++) ClearTrack(i); }
-
-        public void ClearTrack(int trackIndex)
-        {
-            var current = GetCurrent(trackIndex);
-            if (current == null) return;
-            tracks[trackIndex] = null;
-            End?.Invoke(current);
         }
 
         void SetCurrent(int trackIndex, TrackEntry entry)

@@ -17,8 +17,6 @@ namespace Spine.Unity
     public class SkeletonAnimation : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
-        [SpineAnimation] public string AnimationName;
-        public bool loop;
         public Spine.AnimationState state;
         [NonSerialized] public Skeleton skeleton;
         [NonSerialized] public bool valid;
@@ -33,7 +31,6 @@ namespace Spine.Unity
             skeleton = new Skeleton(data);
             state = new Spine.AnimationState(data);
             valid = true;
-            if (!string.IsNullOrEmpty(AnimationName)) state.SetAnimation(0, AnimationName, loop);
         }
 
         void Awake() => Initialize(false);
@@ -44,8 +41,6 @@ namespace Spine.Unity
     public class SkeletonGraphic : MaskableGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
-        [SpineAnimation] public string startingAnimation;
-        public bool startingLoop;
         [NonSerialized] Skeleton skeleton;
         [NonSerialized] Spine.AnimationState state;
 
@@ -59,7 +54,6 @@ namespace Spine.Unity
             var data = skeletonDataAsset.GetSkeletonData(false);
             skeleton = new Skeleton(data);
             state = new Spine.AnimationState(data);
-            if (!string.IsNullOrEmpty(startingAnimation)) state.SetAnimation(0, startingAnimation, startingLoop);
         }
 
         protected override void Awake() { base.Awake(); Initialize(false); }

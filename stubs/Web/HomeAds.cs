@@ -5,8 +5,6 @@
 // content.example/Icons/<alias>.png. A wrong hash or an unknown alias is a 404.
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 
 namespace Web
@@ -19,17 +17,12 @@ namespace Web
         static string Page(NameValueCollection query)
         {
             string alias = query["alias"], platform = query["platform"], locale = query["locale"];
-            if (alias == null || platform == null || locale == null || query["hash"] != Md5(alias + platform + locale + salt))
+            if (alias == null || platform == null || locale == null || query["hash"] != WebServer.Md5(alias + platform + locale + salt))
                 return null;
             var titles = JsonSerializer.Deserialize<Dictionary<string, string>>(WebServer.ReadData("content.example/Scr/home_ads.json"));
             if (!titles.TryGetValue(alias, out string title))
                 return null;
             return JsonSerializer.Serialize(new Dictionary<string, string> { { "image", "https://content.example/Icons/" + alias + ".png" }, { "title", title } });
-        }
-
-        static string Md5(string text)
-        {
-            return System.Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
         }
     }
 }

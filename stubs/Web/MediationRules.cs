@@ -3,10 +3,7 @@
 // (MD5 of bundle + platform + salt) and answers the rules kept for the platform in
 // promo.example/Scr/mediationrules/<platform>.json, with the country asked for as Location.
 // A wrong hash or a platform without rules is a 404.
-using System;
 using System.Collections.Specialized;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -21,7 +18,7 @@ namespace Web
         static string Page(NameValueCollection query)
         {
             string platform = query["platform"], bundle = query["bundle"];
-            if (platform == null || bundle == null || query["hash"] != Md5(bundle + platform + salt))
+            if (platform == null || bundle == null || query["hash"] != WebServer.Md5(bundle + platform + salt))
                 return null;
             string rules = WebServer.ReadData("promo.example/Scr/mediationrules/" + platform + ".json");
             if (rules == null || string.IsNullOrEmpty(query["country"]))
@@ -29,11 +26,6 @@ namespace Web
             JsonNode answer = JsonNode.Parse(rules);
             answer["Location"] = query["country"];
             return answer.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
-        }
-
-        static string Md5(string text)
-        {
-            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
         }
     }
 }

@@ -2,11 +2,8 @@
 // (promo.example/Scr/popular_notify.php?alias=&platform=&hash=): it checks the hash (MD5 of alias +
 // platform + salt) and answers, as plain text, the URL of the game's icon kept in
 // promo.example/icons/<alias>.png, or nothing for a game it has no icon for. A wrong hash is a 404.
-using System;
 using System.Collections.Specialized;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace Web
 {
@@ -18,15 +15,10 @@ namespace Web
         static string Page(NameValueCollection query)
         {
             string alias = query["alias"], platform = query["platform"];
-            if (alias == null || platform == null || query["hash"] != Md5(alias + platform + salt))
+            if (alias == null || platform == null || query["hash"] != WebServer.Md5(alias + platform + salt))
                 return null;
             string icon = "promo.example/icons/" + alias + ".png";
             return File.Exists(Path.Combine(WebServer.Root, icon)) ? "https://" + icon : "";
-        }
-
-        static string Md5(string text)
-        {
-            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
         }
     }
 }

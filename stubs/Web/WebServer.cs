@@ -17,6 +17,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace Web
@@ -113,6 +114,12 @@ namespace Web
         {
             string file = Path.Combine(Root, path);
             return File.Exists(file) ? File.ReadAllText(file) : null;
+        }
+
+        /// <summary>The lowercase hex MD5 of the text, as the pages' hash parameters are made.</summary>
+        public static string Md5(string text)
+        {
+            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
         }
     }
 }

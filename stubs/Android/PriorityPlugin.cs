@@ -57,6 +57,14 @@ namespace JavaStandIns
         static State Load() => JavaStore.Load<State>(Name);
         static void Save(State state) => JavaStore.Save(Name, state);
 
+        /// <summary>Changes the saved state.</summary>
+        static void Change(Action<State> change)
+        {
+            State state = Load();
+            change(state);
+            Save(state);
+        }
+
         public void loadPopularityData(string json)
         {
             loaded = JsonSerializer.Deserialize<Data>(json, new JsonSerializerOptions { IncludeFields = true });
@@ -64,12 +72,7 @@ namespace JavaStandIns
 
         public int getStoredDataVersion() => Load().storedVersion;
 
-        public void setStoredDataVersion(int version)
-        {
-            State state = Load();
-            state.storedVersion = version;
-            Save(state);
-        }
+        public void setStoredDataVersion(int version) => Change(state => state.storedVersion = version);
 
         public string getPopularityDataPath() => Path.Combine(JavaStore.Folder, "PriorityGames.json");
 
@@ -109,42 +112,15 @@ namespace JavaStandIns
 
         public int getLastPriorityPosition() => Load().lastPosition;
 
-        public void setModeScheduleNotify(byte mode)
-        {
-            State state = Load();
-            state.mode = mode;
-            Save(state);
-        }
+        public void setModeScheduleNotify(byte mode) => Change(state => state.mode = mode);
 
-        public static void setSelectedLanguage(string language)
-        {
-            State state = Load();
-            state.language = language;
-            Save(state);
-        }
+        public static void setSelectedLanguage(string language) => Change(state => state.language = language);
 
-        public void setBrandName(string brand)
-        {
-            State state = Load();
-            state.brand = brand;
-            Save(state);
-        }
+        public void setBrandName(string brand) => Change(state => state.brand = brand);
 
-        public void setNotificationStyle(int style, string background)
-        {
-            State state = Load();
-            state.style = style;
-            state.background = background;
-            Save(state);
-        }
+        public void setNotificationStyle(int style, string background) => Change(state => { state.style = style; state.background = background; });
 
-        public void setNotificationText(string title, string message)
-        {
-            State state = Load();
-            state.title = title;
-            state.message = message;
-            Save(state);
-        }
+        public void setNotificationText(string title, string message) => Change(state => { state.title = title; state.message = message; });
 
         public void clearNotificationText() => setNotificationText("", "");
 

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using Game;
 using Game.UI;
-using Spine.Unity;
 using UnityEngine;
-using UnityEngine.UI;
 
 // The Game scene, as the Inspector would wire it: a city of roads on the 12-unit grid (row 1 in the north, column 1 in
 // the west; [1,1] leads onto the highway, the highway comes back at [1,36], (3,1) is the crossroad before the entrance),

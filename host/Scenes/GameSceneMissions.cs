@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Game;
 using Game.UI;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.UI;
 using static SceneUI;
 
 // The Game scene's mission objects (passenger, criminals car, burning houses with the fire truck's crane and hose),

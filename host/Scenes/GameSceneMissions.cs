@@ -319,7 +319,6 @@ static partial class GameScene
 		coinsManager.uiManager = ui;
 		coinsManager.missionsController = missions;
 		coinsManager.navigationController = navigation;
-		car.coinsManager = coinsManager;
 		characters.charactesContainer = Obj("Characters").transform;
 		Obj<GameManager>("GameManager").coinsManager = coinsManager;
 		Obj<FPSDisplay>("FPSDisplay");

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Game;
 using Game.UI;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.UI;
 using static SceneUI;
 
 // The Game scene's mission objects (passenger, criminals car, burning houses with the fire truck's crane and hose),
@@ -321,7 +319,6 @@ static partial class GameScene
 		coinsManager.uiManager = ui;
 		coinsManager.missionsController = missions;
 		coinsManager.navigationController = navigation;
-		car.coinsManager = coinsManager;
 		characters.charactesContainer = Obj("Characters").transform;
 		Obj<GameManager>("GameManager").coinsManager = coinsManager;
 		Obj<FPSDisplay>("FPSDisplay");

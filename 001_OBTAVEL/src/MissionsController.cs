@@ -86,7 +86,6 @@ public class MissionsController : MonoBehaviour
 
     Stage stage;
     bool subscribed;
-    bool criminalsLaunched;
     int gatheredMoneyBags;
     int gatheredWaterBarrels;
     Coroutine offerCoroutine;
@@ -423,7 +422,6 @@ public class MissionsController : MonoBehaviour
         CurrentPoliceMissionType = (PoliceMissionType)Random.Range(1, 4);
         CurrentState = State.PoliceCatchACriminalSearching;
         stage = Stage.PoliceWaitingForRam;
-        criminalsLaunched = false;
         gatheredMoneyBags = 0;
         carController.TurnOnPoliceSirenLight();
         policeCutsceneController.PlayStartCutScene(CurrentPoliceMissionType);
@@ -435,9 +433,8 @@ public class MissionsController : MonoBehaviour
     /// </summary>
     public void LaunchACriminal(RoadCoordinates from, RoadCoordinates to)
     {
-        if (criminalsLaunched)
+        if (CurrentState != State.PoliceCatchACriminalSearching)
             return;
-        criminalsLaunched = true;
         CurrentState = State.PoliceCatchACriminalChasing;
 
         Road startRoad = navigationController[from];

@@ -1,6 +1,5 @@
 using System.Collections;
 using OBTAVEL;
-using OBTAVEL.Audio;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

@@ -53,29 +53,17 @@ namespace OBTAVEL
 			canvas.renderMode = RenderMode.ScreenSpaceOverlay;
 			canvas.sortingOrder = short.MaxValue;
 
-			Image image = AddChild(root, "Fader", Vector2.zero, Vector2.one).AddComponent<Image>();
+			Image image = CanvasConstructor.AddObject("Fader", root.transform, new Vector4(0, 0, 1, 1)).AddComponent<Image>();
 			image.color = Color.clear;
 			image.enabled = false;
 			fader = root.AddComponent<Fader>();
 			fader.image = image;
 
-			loading_ui = AddChild(root, "LoadingUI", new Vector2(0.5f, 0.1f), new Vector2(0.5f, 0.1f));
-			((RectTransform)loading_ui.transform).sizeDelta = new Vector2(100, 100);
+			loading_ui = CanvasConstructor.AddObject("LoadingUI", root.transform, new Vector4(0.5f, 0.1f, 0.5f, 0.1f), new Rect(0, 0, 100, 100), 0.5f, 0.5f);
 			loading_ui.AddComponent<Image>().color = Color.white;
 			loading_ui.AddComponent<LoadingIndicator>();
 			loading_ui.SetActive(false);
 			return fader;
-		}
-
-		static GameObject AddChild(GameObject parent, string name, Vector2 anchor_min, Vector2 anchor_max)
-		{
-			GameObject child = new GameObject(name, typeof(RectTransform));
-			RectTransform rect = (RectTransform)child.transform;
-			rect.SetParent(parent.transform, false);
-			rect.anchorMin = anchor_min;
-			rect.anchorMax = anchor_max;
-			rect.sizeDelta = Vector2.zero;
-			return child;
 		}
 
 		static void Notify(bool hidden)

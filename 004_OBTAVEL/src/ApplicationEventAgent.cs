@@ -4,8 +4,8 @@ using UnityEngine;
 namespace OBTAVEL
 {
     /// <summary>
-    /// The application's messages for code without a MonoBehaviour: a hidden object that survives
-    /// scene loads passes them on.
+    /// The application's messages for code without a MonoBehaviour: a component on
+    /// ServiceContainer's object, which survives scene loads, passes them on.
     /// </summary>
     public static class ApplicationEventAgent
     {
@@ -33,12 +33,7 @@ namespace OBTAVEL
         static void CheckAgent()
         {
             if (agent == null)
-            {
-                GameObject holder = new GameObject("[ApplicationEventAgent]");
-                holder.hideFlags = HideFlags.HideAndDontSave;
-                UnityEngine.Object.DontDestroyOnLoad(holder);
-                agent = holder.AddComponent<Agent>();
-            }
+                agent = ServiceContainer.gameObject.AddComponent<Agent>();
         }
     }
 }

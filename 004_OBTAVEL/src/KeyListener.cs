@@ -6,7 +6,7 @@ namespace OBTAVEL
 {
     /// <summary>
     /// Raises OnKeyPressed on the frame a key added with AddKey goes down. The keys are read each
-    /// frame by a hidden object that survives scene loads.
+    /// frame by a component on ServiceContainer's object, which survives scene loads.
     /// </summary>
     public static class KeyListener
     {
@@ -35,12 +35,7 @@ namespace OBTAVEL
             OnKeyPressed += handler;
 
             if (listener == null)
-            {
-                GameObject holder = new GameObject("[KeyListener]");
-                holder.hideFlags = HideFlags.HideAndDontSave;
-                UnityEngine.Object.DontDestroyOnLoad(holder);
-                listener = holder.AddComponent<Listener>();
-            }
+                listener = ServiceContainer.gameObject.AddComponent<Listener>();
         }
     }
 }

@@ -5,8 +5,8 @@ using UnityEngine;
 namespace OBTAVEL
 {
     /// <summary>
-    /// Runs coroutines for code without a MonoBehaviour of its own, on a hidden object that
-    /// survives scene loads.
+    /// Runs coroutines for code without a MonoBehaviour of its own, on ServiceContainer's object,
+    /// which survives scene loads.
     /// </summary>
     public static class CoroutineHandler
     {
@@ -22,12 +22,7 @@ namespace OBTAVEL
         static Runner GetRunner()
         {
             if (runner == null)
-            {
-                GameObject holder = new GameObject("[CoroutineHandler]");
-                holder.hideFlags = HideFlags.HideAndDontSave;
-                UnityEngine.Object.DontDestroyOnLoad(holder);
-                runner = holder.AddComponent<Runner>();
-            }
+                runner = ServiceContainer.gameObject.AddComponent<Runner>();
             return runner;
         }
 

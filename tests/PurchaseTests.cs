@@ -52,5 +52,9 @@ public class PurchaseTests : System.IDisposable
 		Player.RunSeconds(1.5f);
 		Assert.Equal(5070, CoinsManager.instance.Coins);
 		Assert.Equal(5070, PlayerPrefs.GetInt("CoinsAmount"));
+
+		// A failed purchase leaves what was bought before.
+		BillingManagerBase.Purchase("SKU_COINS");
+		Assert.True(BillingManagerBase.IsProductPurchased("SKU_COINS"));
 	}
 }

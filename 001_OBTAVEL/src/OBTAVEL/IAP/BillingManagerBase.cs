@@ -7,8 +7,9 @@ namespace OBTAVEL.IAP
     /// <summary>
     /// The game's way to the store: the products of OBTAVELSettings.settings.products_SKU (a
     /// Products name and its store sku), their purchase, and what has been bought, kept in
-    /// PlayerPrefs. The store's answer comes back through PurchaseSucceded / PurchaseCancelled and
-    /// is handed on by the two events.
+    /// PlayerPrefs. A purchase comes back through PurchaseSucceded; a failed one is handed on by
+    /// OnPurchaseCancelled and leaves what was bought before; PurchaseCancelled (the hidden window's
+    /// toggle) takes a purchase back.
     /// </summary>
     public static class BillingManagerBase
     {
@@ -74,7 +75,7 @@ namespace OBTAVEL.IAP
             public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
             {
                 Debug.Log("Billing: purchase of " + product.id + " failed: " + reason);
-                PurchaseCancelled(product.id);
+                if (OnPurchaseCancelled != null) OnPurchaseCancelled(GetPropertyBySku(product.id));
             }
         }
     }

@@ -34,12 +34,7 @@ public class MissionOffersTests : System.IDisposable
 			PlayerPrefs.SetInt(queue[i].MissionType + "MissionIsCompleted", completed[i] ? 1 : 0);
 		}
 		PlayerPrefs.DeleteKey("RateMeDone");
-		Run(2);
-		SceneManager.LoadScene("MainMenu");
-		Run(1);
-		Time.timeScale = 1;
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
+		Game.BackToMenu();
 	}
 
 	/// Frames for the seconds given, an interstitial that comes closed at once.

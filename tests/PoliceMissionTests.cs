@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,16 +25,7 @@ public class PoliceMissionTests : IDisposable
 		criminals = MissionsController.instance.criminalsAutopilot;
 	}
 
-	public void Dispose()
-	{
-		Player.SetTouch(false, Vector2.zero);
-		Frames(30);
-		SceneManager.LoadScene("MainMenu");
-		Frames(30);
-		Time.timeScale = 1;
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Frames(1);
-	}
+	public void Dispose() => Game.BackToMenu();
 
 	static void Frames(int n)
 	{

@@ -9,13 +9,7 @@ using Xunit;
 /// answers unpaid unless the test pays.
 public class PurchaseTests : System.IDisposable
 {
-	public void Dispose()
-	{
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
-	}
+	public void Dispose() => Game.BackToMenu();
 
 	static void Click(string name)
 	{

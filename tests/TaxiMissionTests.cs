@@ -28,16 +28,7 @@ public class TaxiMissionTests : System.IDisposable
 	/// Back to the main menu with the missions' progress as it was.
 	public void Dispose()
 	{
-		Player.SetTouch(false, Vector2.zero);
-		for (int i = 0; i < 60; i++)
-		{
-			AdSdk.StandInAds.CloseShown();
-			Player.Frame();
-		}
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
+		Game.BackToMenu();
 		GameSettings.AllMissions.Clear();
 		GameSettings.AllMissions.AddRange(order);
 		for (int i = 0; i < order.Count; i++)
@@ -46,9 +37,6 @@ public class TaxiMissionTests : System.IDisposable
 			order[i].QueueIndex = i;
 		}
 		PlayerPrefs.SetInt("TaxiMissionIsCompleted", taxiPref);
-		// An interstitial shown here is loaded again before the next test.
-		for (int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
 	}
 
 	/// The Game scene with the taxi as the one mission left to do, started from its button.

@@ -22,19 +22,11 @@ public class TutorialTests : IDisposable
 		Player.Frame();
 	}
 
-	/// Back to the main menu as the other tests expect it: finger up, no ad on screen, the flag as it was.
+	/// Back to the main menu, the tutorial flag as it was.
 	public void Dispose()
 	{
-		Finger(false, 0, 0);
-		Until(() => false, 30);
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
+		Game.BackToMenu();
 		GameSettings.SetTutorialComplete(tutorialWasDone);
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
-		Player.RunSeconds(1);
 	}
 
 	static void Finger(bool down, float x, float y)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// The fire rescue in the Game scene: the mission started from its panel, the burning house reached, the animals tapped
@@ -13,19 +12,10 @@ public class FireMissionTests : IDisposable
 
 	static FireMissionController Fire => FireMissionController.instance;
 
-	static void LoadGame()
-	{
-		Game.Start();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		SceneManager.LoadScene("Game");
-		Player.Frame();
-	}
-
 	/// The fire mission started from its start panel; the navigation leads to the burning house, where the car arrives.
 	static HouseWithFire StartAndReachTheHouse()
 	{
-		LoadGame();
+		Game.LoadGameScene();
 		UIManager.instance.SelectMissionHolder(MissionType.FireFight, 0);
 		Player.Click(GameObject.Find("StartMissionButton"));
 		Player.Frame();
@@ -133,7 +123,7 @@ public class FireMissionTests : IDisposable
 	[Fact]
 	public void TheHoseFollowsTheFingerAndStaysOnScreenOnEitherSideOfTheHouse()
 	{
-		LoadGame();
+		Game.LoadGameScene();
 		var sides = new HashSet<bool>();
 		for(int i = 0; i < Fire.housesWithFire.Count; i++)
 		{

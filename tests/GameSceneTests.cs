@@ -17,12 +17,7 @@ public class GameSceneTests : System.IDisposable
 	void LoadGame(bool tutorialDone, int coins = 100)
 	{
 		loaded = true;
-		Game.Start();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(tutorialDone);
-		GameSettings.SetCoinsAmount(coins);
-		SceneManager.LoadScene("Game");
-		Player.Frame();
+		Game.LoadGameScene(tutorialDone, coins);
 	}
 
 	static string Play(string prefs, params string[] commands)

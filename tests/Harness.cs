@@ -21,6 +21,18 @@ public static class Game
 		started = true;
 	}
 
+	/// The Game scene loaded at normal time, with the tutorial done or not and the coins given (if any).
+	public static void LoadGameScene(bool tutorialDone = true, int? coins = null)
+	{
+		Start();
+		Time.timeScale = 1;
+		GameSettings.SetTutorialComplete(tutorialDone);
+		if(coins != null)
+			GameSettings.SetCoinsAmount(coins.Value);
+		SceneManager.LoadScene("Game");
+		Player.Frame();
+	}
+
 	/// Back to the main menu as the tests expect it: finger up, no ad on screen, normal time, the interstitials
 	/// shown loaded again.
 	public static void BackToMenu()

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// The highway visit: entering from a mission's route, the looping road, traffic, crossroad monsters, the UFO and the
@@ -13,16 +12,6 @@ public class HighwayTests : IDisposable
 	static int Coins => CoinsManager.instance.Coins;
 
 	public void Dispose() => Game.BackToMenu();
-
-	static void LoadGame()
-	{
-		Game.Start();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		GameSettings.SetCoinsAmount(100);
-		SceneManager.LoadScene("Game");
-		Player.Frame();
-	}
 
 	/// The car on [2,1], heading west to the highway's entrance [1,1].
 	static void BeforeTheEntrance()
@@ -60,7 +49,7 @@ public class HighwayTests : IDisposable
 	/// On the highway through its own entrance, with no mission and (unless wanted) no traffic.
 	static void OnTheHighway(bool traffic = false)
 	{
-		LoadGame();
+		Game.LoadGameScene(true, 100);
 		BeforeTheEntrance();
 		Highway.OnHighwayReached();
 		Assert.True(WaitFor(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 5));
@@ -79,7 +68,7 @@ public class HighwayTests : IDisposable
 	[Fact]
 	public void ATaxiToTheHighwayEntersItAndTheExitLeadsBackToTheCityOnEachVisit()
 	{
-		LoadGame();
+		Game.LoadGameScene(true, 100);
 		var missions = MissionsController.instance;
 		missions.taxiHighwayChance = 1;
 		Highway.ufoAppearChance = Highway.monsterAppearChance = 0;

@@ -56,11 +56,8 @@ public class MissionOffersTests : System.IDisposable
 			mission.QueueIndex = System.Array.IndexOf(All, mission.MissionType);
 			mission.IsCompleted = done.Contains(mission.MissionType);
 		}
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		GameSettings.SetCoinsAmount(coins);
 		ManagerGoogle.ResetLastInterstitialTime();
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene(true, coins);
 		Run(6);
 	}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Kind = MissionsController.PoliceMissionType;
@@ -15,10 +14,7 @@ public class PoliceMissionTests : IDisposable
 
 	public PoliceMissionTests()
 	{
-		Game.Start();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene();
 		Frames(30);
 		UnityEngine.Random.InitState(7);
 		car = CarController.instance;

@@ -1,7 +1,6 @@
 using OBTAVEL.IAP;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -20,10 +19,7 @@ public class PurchaseTests : System.IDisposable
 	[Fact]
 	public void CancelledPurchaseKeepsTheBalanceAndAPaidOneCountsUp5000Coins()
 	{
-		Game.Start();
-		GameSettings.SetTutorialComplete(true);
-		GameSettings.SetCoinsAmount(70);
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene(true, 70);
 		Player.RunSeconds(1);
 		UIManager.instance.SelectMissionHolder(MissionType.Police, 400);
 		Click("StartMissionByCoinsButton");

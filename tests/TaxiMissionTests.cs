@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using OBTAVEL;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// The taxi mission in the Game scene, from its button to its complete panel, driven as a player drives: the finger
@@ -43,12 +42,9 @@ public class TaxiMissionTests : System.IDisposable
 	void StartTaxi(float highwayChance)
 	{
 		Game.Start();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		GameSettings.SetCoinsAmount(100);
 		foreach (Mission mission in GameSettings.AllMissions)
 			mission.IsCompleted = mission.MissionType != MissionType.Taxi;
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene(true, 100);
 		MissionsController.instance.taxiHighwayChance = highwayChance;
 		Player.RunSeconds(6);
 		Player.Click(GameObject.Find("TaxiMissionButton"));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class TutorialTests : IDisposable
@@ -15,11 +14,7 @@ public class TutorialTests : IDisposable
 	{
 		Game.Start();
 		tutorialWasDone = GameSettings.IsTutorialComplete();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(false);
-		GameSettings.SetCoinsAmount(100);
-		SceneManager.LoadScene("Game");
-		Player.Frame();
+		Game.LoadGameScene(false, 100);
 	}
 
 	/// Back to the main menu, the tutorial flag as it was.

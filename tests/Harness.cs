@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -50,6 +51,17 @@ public static class Game
 		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
 			Player.Frame();
 		Player.RunSeconds(1);
+	}
+
+	/// The lines logged while the action runs.
+	public static List<string> Logged(Action action)
+	{
+		var lines = new List<string>();
+		Application.LogCallback log = (text, trace, type) => lines.Add(text);
+		Application.logMessageReceived += log;
+		try { action(); }
+		finally { Application.logMessageReceived -= log; }
+		return lines;
 	}
 
 	public static string NewDataFolder()

@@ -195,11 +195,7 @@ public class MissionOffersTests : System.IDisposable
 		Assert.False(Find("NeverButton").activeSelf);
 		Assert.Equal(MissionType.Police, MissionsController.CurrentMission);
 
-		string opened = null;
-		Application.LogCallback onLog = (text, stack, type) => opened = text.StartsWith("Application.OpenURL") ? text : opened;
-		Application.logMessageReceived += onLog;
-		Click("RateButton");
-		Application.logMessageReceived -= onLog;
+		string opened = Game.Logged(() => Click("RateButton")).LastOrDefault(l => l.StartsWith("Application.OpenURL"));
 		Assert.Equal("Application.OpenURL " + ConstSettings.GetApplicationMarketURL(), opened);
 		Assert.False(SceneManager.GetSceneByName("RateMeScene").isLoaded);
 		Assert.Equal(MissionType.None, MissionsController.CurrentMission);

@@ -114,11 +114,7 @@ public class PopularNotifyTests
 			Click(card.name);
 			Player.RunSeconds(1);
 			Assert.True(card.isOpen);
-			string opened = null;
-			Application.LogCallback onLog = (text, stack, type) => opened = text.StartsWith("Application.OpenURL") ? text : opened;
-			Application.logMessageReceived += onLog;
-			Click(card.name);
-			Application.logMessageReceived -= onLog;
+			string opened = Game.Logged(() => Click(card.name)).LastOrDefault(l => l.StartsWith("Application.OpenURL"));
 			Assert.StartsWith("Application.OpenURL https://play.google.com/store/apps/details?id=com.example.kids.", opened);
 			Assert.Contains("utm_source%3DChildrenBox%26", opened);
 			Click("Blocker");

@@ -58,16 +58,6 @@ public class TargetAdTests
 		Player.RunFrames(2);
 	}
 
-	static List<string> Logged(Action action)
-	{
-		var lines = new List<string>();
-		Application.LogCallback log = (text, trace, type) => lines.Add(text);
-		Application.logMessageReceived += log;
-		try { action(); }
-		finally { Application.logMessageReceived -= log; }
-		return lines;
-	}
-
 	[Fact]
 	public void StartupHandsTheFactoryOverAndTheListIsFetchedOncePerDay()
 	{
@@ -118,7 +108,7 @@ public class TargetAdTests
 			Assert.Equal("com.example.pizzachef", ShowNext("Low"));
 			Assert.Equal(hitsLeft, pizza.models[0].hits);
 			Until(() => GameObject.Find("InstallBtn") != null);
-			List<string> log = Logged(() => { Player.Click(GameObject.Find("InstallBtn")); Player.RunFrames(2); });
+			List<string> log = Game.Logged(() => { Player.Click(GameObject.Find("InstallBtn")); Player.RunFrames(2); });
 			Assert.Contains(log, l => l.StartsWith("Application.OpenURL https://play.google.com/store/apps/details?id=com.example.pizzachef&referrer=utm_source%3DOBTAVELTargetAd"));
 			Assert.Equal("closed", TargetAdAdapter.Interstitial.state);
 		}
@@ -148,7 +138,7 @@ public class TargetAdTests
 		Until(() => banner.state != "requested");
 		Assert.Equal("Train Run", banner.name);
 		Assert.True(new Texture2D(1, 1).LoadImage(banner.icon));
-		List<string> log = Logged(() => TargetAdAdapter.ClickBanner());
+		List<string> log = Game.Logged(() => TargetAdAdapter.ClickBanner());
 		Assert.Contains(log, l => l.StartsWith("Application.OpenURL https://play.google.com/store/apps/details?id=com.example.trainrun&"));
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using OBTAVEL;
 using OBTAVEL.Audio;
 using UnityEngine;

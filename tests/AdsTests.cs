@@ -12,13 +12,6 @@ using Xunit;
 /// The ad mediation as the host starts it on Android: rules from the web stand-in, AdMob High and Low.
 public class AdsTests
 {
-	static void Until(Func<bool> done, float seconds = 10)
-	{
-		for(int i = 0; i < seconds * 30 && !done(); i++)
-			Player.Frame();
-		Assert.True(done());
-	}
-
 	static IAdStatus Status(AdType type, string identifier)
 	{
 		return AdsInterop.manager.GetStatus(type).FirstOrDefault(s => s.GetIdentifier() == identifier);
@@ -40,9 +33,9 @@ public class AdsTests
 
 	static void GoTo(string scene)
 	{
-		Until(() => !SceneLoaderBase.IsLoadingLevel());
+		Game.Until(() => !SceneLoaderBase.IsLoadingLevel());
 		SceneLoaderBase.SwitchToScene(scene);
-		Until(() => !SceneLoaderBase.IsLoadingLevel() && SceneLoaderBase.GetCurrentSceneName() == scene);
+		Game.Until(() => !SceneLoaderBase.IsLoadingLevel() && SceneLoaderBase.GetCurrentSceneName() == scene);
 		StandInAds.CloseShown();
 	}
 
@@ -51,7 +44,7 @@ public class AdsTests
 	{
 		Game.Start();
 		StandInAds.CloseShown();
-		Until(() => Loaded("AdMob_High") && Loaded("AdMob_Low"));
+		Game.Until(() => Loaded("AdMob_High") && Loaded("AdMob_Low"));
 		Assert.Equal(new[] { "AdMob_High", "AdMob_Low" }, AdsInterop.manager.GetStatus(AdType.Interstitial).Select(s => s.GetIdentifier()));
 		Assert.True(ManagerGoogle.ShowInterstitial(false, true));
 		Assert.Equal("AdMob_High", LastShown(AdType.Interstitial));
@@ -61,7 +54,7 @@ public class AdsTests
 		try
 		{
 			StandInAds.CloseShown();
-			Until(() => Status(AdType.Interstitial, "AdMob_High").status == AdStatus.Error);
+			Game.Until(() => Status(AdType.Interstitial, "AdMob_High").status == AdStatus.Error);
 			Assert.Equal("No Fill", Status(AdType.Interstitial, "AdMob_High").GetError());
 			Assert.True(ManagerGoogle.ShowInterstitial(false, true));
 			Assert.Equal("AdMob_Low", LastShown(AdType.Interstitial));
@@ -79,7 +72,7 @@ public class AdsTests
 	{
 		Game.Start();
 		GoTo("Game");
-		Until(() => LastShown(AdType.Banner) == "AdMob_High");
+		Game.Until(() => LastShown(AdType.Banner) == "AdMob_High");
 		GoTo("MainMenu");
 		Assert.Null(LastShown(AdType.Banner));
 	}
@@ -89,7 +82,7 @@ public class AdsTests
 	{
 		Game.Start();
 		GoTo("MainMenu");
-		Until(() => AdsInterop.manager.IsAdLoaded(AdType.Interstitial));
+		Game.Until(() => AdsInterop.manager.IsAdLoaded(AdType.Interstitial));
 		Player.RunSeconds(31);
 		Assert.True(ManagerGoogle.IsInterDelayPassed());
 		var offer = SceneLoaderBase.FindOffer<InterstitialAdsOffer>();
@@ -130,7 +123,7 @@ public class AdsTests
 	{
 		Game.Start();
 		string cache = Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder");
-		Until(() => File.Exists(cache));
+		Game.Until(() => File.Exists(cache));
 		AdsSettingsData merged = AdsSettings.settings;
 		Assert.Equal("US", merged.Location);
 		Assert.Equal("admob-app-id", merged.admob_app_id);
@@ -151,7 +144,7 @@ public class AdsTests
 			loaded = null;
 			AdsSettings.Load(data => loaded = data);
 			Assert.Null(loaded);
-			Until(() => loaded != null);
+			Game.Until(() => loaded != null);
 			Assert.Same(AdsSettings.settings, loaded);
 		}
 		finally

@@ -53,6 +53,14 @@ public static class Game
 		Player.RunSeconds(1);
 	}
 
+	/// Frames until done holds; the test fails if it does not within the seconds given.
+	public static void Until(Func<bool> done, float seconds = 10)
+	{
+		for(int i = 0; i < seconds * 30 && !done(); i++)
+			Player.Frame();
+		Assert.True(done());
+	}
+
 	/// The lines logged while the action runs.
 	public static List<string> Logged(Action action)
 	{

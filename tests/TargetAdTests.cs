@@ -12,19 +12,12 @@ using Xunit;
 /// over a list of apps each test sets, with the media of the web stand-in.
 public class TargetAdTests
 {
-	static void Until(Func<bool> done, float seconds = 10)
-	{
-		for(int i = 0; i < seconds * 30 && !done(); i++)
-			Player.Frame();
-		Assert.True(done());
-	}
-
 	/// The game started, with the ads asked for at startup settled, on the apps given as
 	/// "alias model:hits:content ...".
 	static ContentData Apps(params string[] apps)
 	{
 		Game.Start();
-		Until(() => TargetAdAdapter.Interstitial.state != "requested" && TargetAdAdapter.Banner.state != "requested");
+		Game.Until(() => TargetAdAdapter.Interstitial.state != "requested" && TargetAdAdapter.Banner.state != "requested");
 		var data = new ContentData();
 		foreach(string app in apps)
 		{
@@ -38,7 +31,7 @@ public class TargetAdTests
 	static TargetAdAdapter Request(string model)
 	{
 		TargetAdAdapter ad = TargetAdAdapter.RequestInterstitial("{\"group\":\"main\",\"model\":\"" + model + "\"}", false);
-		Until(() => ad.state != "requested");
+		Game.Until(() => ad.state != "requested");
 		return ad;
 	}
 
@@ -48,7 +41,7 @@ public class TargetAdTests
 		TargetAdAdapter ad = Request(model);
 		Assert.Equal("loaded", ad.state);
 		Assert.True(TargetAdAdapter.Show());
-		Until(() => ad.state == "opened");
+		Game.Until(() => ad.state == "opened");
 		return Path.GetFileNameWithoutExtension(UnityEngine.Object.FindObjectOfType<VideoPlayer>().url);
 	}
 
@@ -107,7 +100,7 @@ public class TargetAdTests
 		{
 			Assert.Equal("com.example.pizzachef", ShowNext("Low"));
 			Assert.Equal(hitsLeft, pizza.models[0].hits);
-			Until(() => GameObject.Find("InstallBtn") != null);
+			Game.Until(() => GameObject.Find("InstallBtn") != null);
 			List<string> log = Game.Logged(() => { Player.Click(GameObject.Find("InstallBtn")); Player.RunFrames(2); });
 			Assert.Contains(log, l => l.StartsWith("Application.OpenURL https://play.google.com/store/apps/details?id=com.example.pizzachef&referrer=utm_source%3DOBTAVELTargetAd"));
 			Assert.Equal("closed", TargetAdAdapter.Interstitial.state);
@@ -135,7 +128,7 @@ public class TargetAdTests
 	{
 		Apps("com.example.unlisted Low:-1:0", "com.example.trainrun Low:-1:0", "com.example.pizzachef Low:-1:0");
 		TargetAdAdapter banner = TargetAdAdapter.RequestBanner("{\"group\":\"main\",\"model\":\"Low\"}");
-		Until(() => banner.state != "requested");
+		Game.Until(() => banner.state != "requested");
 		Assert.Equal("Train Run", banner.name);
 		Assert.True(new Texture2D(1, 1).LoadImage(banner.icon));
 		List<string> log = Game.Logged(() => TargetAdAdapter.ClickBanner());

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,18 @@ public static class Game
 		started = true;
 	}
 
+	/// The Game scene loaded at normal time, with the tutorial done or not and the coins given (if any).
+	public static void LoadGameScene(bool tutorialDone = true, int? coins = null)
+	{
+		Start();
+		Time.timeScale = 1;
+		GameSettings.SetTutorialComplete(tutorialDone);
+		if(coins != null)
+			GameSettings.SetCoinsAmount(coins.Value);
+		SceneManager.LoadScene("Game");
+		Player.Frame();
+	}
+
 	/// Back to the main menu as the tests expect it: finger up, no ad on screen, normal time, the interstitials
 	/// shown loaded again.
 	public static void BackToMenu()
@@ -38,6 +51,25 @@ public static class Game
 		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
 			Player.Frame();
 		Player.RunSeconds(1);
+	}
+
+	/// Frames until done holds; the test fails if it does not within the seconds given.
+	public static void Until(Func<bool> done, float seconds = 10)
+	{
+		for(int i = 0; i < seconds * 30 && !done(); i++)
+			Player.Frame();
+		Assert.True(done());
+	}
+
+	/// The lines logged while the action runs.
+	public static List<string> Logged(Action action)
+	{
+		var lines = new List<string>();
+		Application.LogCallback log = (text, trace, type) => lines.Add(text);
+		Application.logMessageReceived += log;
+		try { action(); }
+		finally { Application.logMessageReceived -= log; }
+		return lines;
 	}
 
 	public static string NewDataFolder()

@@ -34,12 +34,7 @@ public class MissionOffersTests : System.IDisposable
 			PlayerPrefs.SetInt(queue[i].MissionType + "MissionIsCompleted", completed[i] ? 1 : 0);
 		}
 		PlayerPrefs.DeleteKey("RateMeDone");
-		Run(2);
-		SceneManager.LoadScene("MainMenu");
-		Run(1);
-		Time.timeScale = 1;
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
+		Game.BackToMenu();
 	}
 
 	/// Frames for the seconds given, an interstitial that comes closed at once.
@@ -61,11 +56,8 @@ public class MissionOffersTests : System.IDisposable
 			mission.QueueIndex = System.Array.IndexOf(All, mission.MissionType);
 			mission.IsCompleted = done.Contains(mission.MissionType);
 		}
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		GameSettings.SetCoinsAmount(coins);
 		ManagerGoogle.ResetLastInterstitialTime();
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene(true, coins);
 		Run(6);
 	}
 
@@ -203,11 +195,7 @@ public class MissionOffersTests : System.IDisposable
 		Assert.False(Find("NeverButton").activeSelf);
 		Assert.Equal(MissionType.Police, MissionsController.CurrentMission);
 
-		string opened = null;
-		Application.LogCallback onLog = (text, stack, type) => opened = text.StartsWith("Application.OpenURL") ? text : opened;
-		Application.logMessageReceived += onLog;
-		Click("RateButton");
-		Application.logMessageReceived -= onLog;
+		string opened = Game.Logged(() => Click("RateButton")).LastOrDefault(l => l.StartsWith("Application.OpenURL"));
 		Assert.Equal("Application.OpenURL " + ConstSettings.GetApplicationMarketURL(), opened);
 		Assert.False(SceneManager.GetSceneByName("RateMeScene").isLoaded);
 		Assert.Equal(MissionType.None, MissionsController.CurrentMission);

@@ -1,8 +1,6 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Kind = MissionsController.PoliceMissionType;
@@ -16,26 +14,14 @@ public class PoliceMissionTests : IDisposable
 
 	public PoliceMissionTests()
 	{
-		Game.Start();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene();
 		Frames(30);
 		UnityEngine.Random.InitState(7);
 		car = CarController.instance;
 		criminals = MissionsController.instance.criminalsAutopilot;
 	}
 
-	public void Dispose()
-	{
-		Player.SetTouch(false, Vector2.zero);
-		Frames(30);
-		SceneManager.LoadScene("MainMenu");
-		Frames(30);
-		Time.timeScale = 1;
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Frames(1);
-	}
+	public void Dispose() => Game.BackToMenu();
 
 	static void Frames(int n)
 	{

@@ -1,7 +1,6 @@
 using OBTAVEL.IAP;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -9,13 +8,7 @@ using Xunit;
 /// answers unpaid unless the test pays.
 public class PurchaseTests : System.IDisposable
 {
-	public void Dispose()
-	{
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
-	}
+	public void Dispose() => Game.BackToMenu();
 
 	static void Click(string name)
 	{
@@ -26,10 +19,7 @@ public class PurchaseTests : System.IDisposable
 	[Fact]
 	public void CancelledPurchaseKeepsTheBalanceAndAPaidOneCountsUp5000Coins()
 	{
-		Game.Start();
-		GameSettings.SetTutorialComplete(true);
-		GameSettings.SetCoinsAmount(70);
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene(true, 70);
 		Player.RunSeconds(1);
 		UIManager.instance.SelectMissionHolder(MissionType.Police, 400);
 		Click("StartMissionByCoinsButton");

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using OBTAVEL;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// The taxi mission in the Game scene, from its button to its complete panel, driven as a player drives: the finger
@@ -28,16 +27,7 @@ public class TaxiMissionTests : System.IDisposable
 	/// Back to the main menu with the missions' progress as it was.
 	public void Dispose()
 	{
-		Player.SetTouch(false, Vector2.zero);
-		for (int i = 0; i < 60; i++)
-		{
-			AdSdk.StandInAds.CloseShown();
-			Player.Frame();
-		}
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
+		Game.BackToMenu();
 		GameSettings.AllMissions.Clear();
 		GameSettings.AllMissions.AddRange(order);
 		for (int i = 0; i < order.Count; i++)
@@ -46,21 +36,15 @@ public class TaxiMissionTests : System.IDisposable
 			order[i].QueueIndex = i;
 		}
 		PlayerPrefs.SetInt("TaxiMissionIsCompleted", taxiPref);
-		// An interstitial shown here is loaded again before the next test.
-		for (int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
 	}
 
 	/// The Game scene with the taxi as the one mission left to do, started from its button.
 	void StartTaxi(float highwayChance)
 	{
 		Game.Start();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(true);
-		GameSettings.SetCoinsAmount(100);
 		foreach (Mission mission in GameSettings.AllMissions)
 			mission.IsCompleted = mission.MissionType != MissionType.Taxi;
-		SceneManager.LoadScene("Game");
+		Game.LoadGameScene(true, 100);
 		MissionsController.instance.taxiHighwayChance = highwayChance;
 		Player.RunSeconds(6);
 		Player.Click(GameObject.Find("TaxiMissionButton"));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class TutorialTests : IDisposable
@@ -15,26 +14,14 @@ public class TutorialTests : IDisposable
 	{
 		Game.Start();
 		tutorialWasDone = GameSettings.IsTutorialComplete();
-		Time.timeScale = 1;
-		GameSettings.SetTutorialComplete(false);
-		GameSettings.SetCoinsAmount(100);
-		SceneManager.LoadScene("Game");
-		Player.Frame();
+		Game.LoadGameScene(false, 100);
 	}
 
-	/// Back to the main menu as the other tests expect it: finger up, no ad on screen, the flag as it was.
+	/// Back to the main menu, the tutorial flag as it was.
 	public void Dispose()
 	{
-		Finger(false, 0, 0);
-		Until(() => false, 30);
-		SceneManager.LoadScene("MainMenu");
-		Player.RunSeconds(1);
-		AdSdk.StandInAds.CloseShown();
-		Time.timeScale = 1;
+		Game.BackToMenu();
 		GameSettings.SetTutorialComplete(tutorialWasDone);
-		for(int i = 0; i < 300 && !OBTAVEL.ADS.AdsInterop.manager.GetStatus(OBTAVEL.ADS.AdType.Interstitial).All(a => a.IsReady()); i++)
-			Player.Frame();
-		Player.RunSeconds(1);
 	}
 
 	static void Finger(bool down, float x, float y)

@@ -18,18 +18,7 @@ namespace UnityEngine
         internal bool Live => enabled && !destroyed && gameObject.activeInHierarchy;
         static Collider() => Physics.Hook();
 
-        /// <summary>World-space box around the local bounds, moved by the transform.</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                var lb = LocalBounds;
-                var b = new Bounds(transform.TransformPoint(lb.min), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                    b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? lb.min.x : lb.max.x, (i & 2) == 0 ? lb.min.y : lb.max.y, (i & 4) == 0 ? lb.min.z : lb.max.z)));
-                return b;
-            }
-        }
+        public Bounds bounds => transform.TransformBounds(LocalBounds);
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
     }
 

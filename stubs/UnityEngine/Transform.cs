@@ -150,6 +150,15 @@ namespace UnityEngine
             destroyed = true;
             return rt;
         }
+
+        /// <summary>World-space box around local bounds, moved by this transform (a renderer's or collider's bounds).</summary>
+        internal Bounds TransformBounds(Bounds local)
+        {
+            var b = new Bounds(TransformPoint(local.min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+                b.Encapsulate(TransformPoint(new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z)));
+            return b;
+        }
     }
 
     public sealed class RectTransform : Transform

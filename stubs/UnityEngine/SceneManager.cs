@@ -181,7 +181,7 @@ namespace UnityEngine.SceneManagement
 
         static void Unload(Data d)
         {
-            foreach (var g in Player.AllObjects().Where(g => g.transform.parentT is null && g.sceneHandle == d.handle).ToArray())
+            foreach (var g in new Scene(d.handle).GetRootGameObjects())
                 Player.DestroyNow(g);
             d.loaded = false;
             scenes.Remove(d);

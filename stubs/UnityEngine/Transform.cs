@@ -64,8 +64,7 @@ namespace UnityEngine
         public Transform FindChild(string path) => Find(path);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
         public void DetachChildren() { foreach (var k in kids.ToArray()) k.SetParent(null, true); }
-        public int GetSiblingIndex() => parentT is object ? parentT.kids.IndexOf(this)
-            : Player.AllObjects().Where(g => g.transform.parentT is null && g.sceneHandle == go.sceneHandle).ToList().IndexOf(go);
+        public int GetSiblingIndex() => parentT is object ? parentT.kids.IndexOf(this) : Array.IndexOf(go.scene.GetRootGameObjects(), go);
         public void SetSiblingIndex(int index)
         {
             if (parentT is null) return;

@@ -66,10 +66,8 @@ namespace UnityEngine.Monetization
 
     public class MetaData
     {
-        public readonly string category;
-        public readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public MetaData(string category) { this.category = category; }
-        public void Set(string key, object value) { values[key] = value; }
+        public MetaData(string category) { }
+        public void Set(string key, object value) { }
     }
 
     public class ShowAdCallbacks
@@ -97,7 +95,6 @@ namespace UnityEngine.Monetization
         public static bool isInitialized { get; private set; }
         public static bool isSupported => Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
         public static string version => "stand-in";
-        public static MetaData metaData { get; private set; }
 
         /// <summary>Initialised after the load delay; isInitialized tells it.</summary>
         public static void Initialize(string gameId, bool testMode)
@@ -105,7 +102,7 @@ namespace UnityEngine.Monetization
             StandInAds.After(StandInAds.LoadDelay, () => isInitialized = true);
         }
 
-        public static void SetMetaData(MetaData data) { metaData = data; }
+        public static void SetMetaData(MetaData data) { }
 
         public static bool IsReady(string placementId)
         {

@@ -52,17 +52,11 @@ namespace UnityEngine
         internal static object Unwrap(object value) => value is AndroidJavaObject o ? o.instance : value;
 
         public IntPtr GetRawClass() => disposed ? IntPtr.Zero : new IntPtr(standIn.MetadataToken);
-        public IntPtr GetRawObject() => disposed || instance == null ? IntPtr.Zero : new IntPtr(instance.GetHashCode() | 1);
 
         public void Call(string methodName, params object[] args) => Invoke(false, methodName, args);
         public T Call<T>(string methodName, params object[] args) => JavaClasses.Convert<T>(Invoke(false, methodName, args));
         public void CallStatic(string methodName, params object[] args) => Invoke(true, methodName, args);
         public T CallStatic<T>(string methodName, params object[] args) => JavaClasses.Convert<T>(Invoke(true, methodName, args));
-
-        public T Get<T>(string fieldName) => JavaClasses.Convert<T>(Field(false, fieldName).GetValue(instance));
-        public void Set<T>(string fieldName, T value) => Field(false, fieldName).SetValue(instance, value);
-        public T GetStatic<T>(string fieldName) => JavaClasses.Convert<T>(Field(true, fieldName).GetValue(null));
-        public void SetStatic<T>(string fieldName, T value) => Field(true, fieldName).SetValue(null, value);
 
         object Invoke(bool isStatic, string methodName, object[] args)
         {
@@ -80,14 +74,6 @@ namespace UnityEngine
             if (!isStatic && instance == null)
                 throw new AndroidJavaException("java.lang.NoSuchMethodError: no non-static method " + methodName + " on class " + className);
             return JavaClasses.Call(standIn, isStatic ? null : instance, className, methodName, args);
-        }
-
-        FieldInfo Field(bool isStatic, string fieldName)
-        {
-            FieldInfo field = standIn.GetField(fieldName, BindingFlags.Public | BindingFlags.NonPublic | (isStatic ? BindingFlags.Static : BindingFlags.Instance));
-            if (field == null || disposed)
-                throw new AndroidJavaException("java.lang.NoSuchFieldError: " + className + "." + fieldName);
-            return field;
         }
 
         public virtual void Dispose()
@@ -132,7 +118,5 @@ namespace UnityEngine
             catch (TargetInvocationException e) { throw e.InnerException ?? e; }
             return AndroidJavaObject.Wrap(result);
         }
-
-        public AndroidJavaObject Invoke(string methodName, AndroidJavaObject[] javaArgs) => Invoke(methodName, (object[])javaArgs);
     }
 }

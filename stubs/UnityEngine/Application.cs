@@ -13,17 +13,11 @@ namespace UnityEngine
         static float scale = 1;
         public static float deltaTime { get; internal set; } = Player.FrameStep;
         public static float unscaledDeltaTime { get; private set; } = Player.FrameStep;
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = Player.FrameStep;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3;
         public static float time => (float)timeD;
         public static float unscaledTime => (float)unscaledD;
-        public static float realtimeSinceStartup => (float)unscaledD;
         public static float timeSinceLevelLoad => (float)(timeD - levelD);
-        public static float fixedTime => (float)fixedD;
         public static int frameCount { get; private set; }
-        public static int captureFramerate { get; set; }
         public static float timeScale
         {
             get => scale;
@@ -57,7 +51,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType type, string prefix, object message)
         {
@@ -66,26 +59,14 @@ namespace UnityEngine
             Application.Raise(text, type);
         }
         public static void Log(object message) => Write(LogType.Log, "", message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, "Warning: ", message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, "Error: ", message);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogErrorFormat(Object context, string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception)
         {
             var lines = (exception.StackTrace ?? "").Split('\n').Where(l => l.Trim().Length > 0 && !l.Contains(" System.Reflection.") && !l.Contains("InvokeStub_")).Take(4);
             Write(LogType.Exception, "Exception: ", exception.GetType().Name + ": " + exception.Message + string.Concat(lines.Select(l => "\n  " + l.Trim())));
         }
-        public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0, bool depthTest = true) { }
-        public static void Break() { }
     }
 
     public enum RuntimePlatform
@@ -101,7 +82,6 @@ namespace UnityEngine
         Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
         Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hugarian = Hungarian,
     }
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
     public static class Application
     {
@@ -116,24 +96,14 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isEditor { get; set; }
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         // Until Player.Configure names the data folder: folders under the system temp folder.
         public static string persistentDataPath { get; internal set; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "unity-standin", "persistent")).FullName;
         public static string temporaryCachePath { get; internal set; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "unity-standin", "cache")).FullName;
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string version { get; set; } = "1.0";
         public static string unityVersion => "2019.4.40f1";
         public static string identifier { get; set; } = "com.example.game";
-        public static string bundleIdentifier { get => identifier; set => identifier = value; }
-        public static string productName { get; set; } = "Game";
-        public static string companyName { get; set; } = "Company";
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
@@ -181,7 +151,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => store.strings.TryGetValue(key, out var v) ? v : defaultValue;
         public static bool HasKey(string key) => store.ints.ContainsKey(key) || store.floats.ContainsKey(key) || store.strings.ContainsKey(key);
         public static void DeleteKey(string key) { store.ints.Remove(key); store.floats.Remove(key); store.strings.Remove(key); Save(); }
-        public static void DeleteAll() { store = new Store(); Save(); }
         /// <summary>Every key with its value, for the host's "prefs" command.</summary>
         public static IEnumerable<KeyValuePair<string, object>> All() =>
             store.ints.Select(p => new KeyValuePair<string, object>(p.Key, p.Value))
@@ -191,20 +160,10 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static int systemMemorySize = 3072, graphicsMemorySize = 1024, maxCubemapSize = 8192, maxTextureSize = 8192, processorCount = 8;
-        public static string deviceModel = "Standin Phone", deviceName = "standin", operatingSystem = "Android OS 10 / API-29";
-        public static string deviceUniqueIdentifier = "00000000-0000-0000-0000-000000000001";
-        public static DeviceType deviceType = DeviceType.Handheld;
+        public static int systemMemorySize = 3072, graphicsMemorySize = 1024, maxCubemapSize = 8192;
     }
 
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-    public struct Resolution
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
-    }
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class Screen
@@ -218,11 +177,6 @@ namespace UnityEngine
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
-        public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) => SetResolution(w, h, fullscreen);
     }
 
     public static class QualitySettings
@@ -233,15 +187,11 @@ namespace UnityEngine
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Mathf.Clamp(index, 0, names.Length - 1);
     }
-
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
     public static class RenderSettings
     {
         public static bool fog;
-        public static FogMode fogMode = FogMode.Linear;
         public static Color fogColor = Color.gray;
-        public static float fogDensity = 0.01f, fogStartDistance = 0, fogEndDistance = 300, ambientIntensity = 1;
-        public static Color ambientSkyColor = Color.gray, ambientEquatorColor = Color.gray, ambientGroundColor = Color.gray, ambientLight = Color.gray;
-        public static Material skybox;
+        public static float fogStartDistance = 0, fogEndDistance = 300;
+        public static Color ambientSkyColor = Color.gray;
     }
 }

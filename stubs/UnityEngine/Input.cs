@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: keys, mouse and one finger, fed by the host through Player.KeyDown/SetMouse/SetTouch.
+// Stand-in for UnityEngine.Input: keys and one finger, fed by the host through Player.KeyDown/SetTouch.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,78 +16,48 @@ namespace UnityEngine
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum TouchType { Direct, Indirect, Stylus }
     public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
 
     public struct Touch
     {
         public int fingerId;
-        public Vector2 position, rawPosition, deltaPosition;
-        public float deltaTime;
-        public int tapCount;
+        public Vector2 position, deltaPosition;
         public TouchPhase phase;
-        public TouchType type;
-        public float pressure;
     }
 
     public static class Input
     {
         internal static readonly HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>();
-        static HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        internal static bool pendingMouse, pendingTouch;
+        static HashSet<KeyCode> down = new HashSet<KeyCode>();
+        internal static bool pendingTouch;
         internal static Vector2 pendingTouchPos;
-        static bool mouseHeld, mouseDown, mouseUp, touchHeld;
+        static bool touchHeld;
         static Touch[] current = new Touch[0];
 
-        public static Vector3 mousePosition { get; internal set; }
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool touchSupported => true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool backButtonLeavesApp { get; set; }
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Portrait;
-        public static Vector3 acceleration { get; set; } = new Vector3(0, -1, 0);
-
-        public static bool GetKey(KeyCode key) => down.Contains(key) || key == KeyCode.Mouse0 && mouseHeld;
-        public static bool GetKeyDown(KeyCode key) => down.Contains(key) || key == KeyCode.Mouse0 && mouseDown;
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key) || key == KeyCode.Mouse0 && mouseUp;
-        public static bool anyKey => down.Count > 0 || mouseHeld;
-        public static bool anyKeyDown => down.Count > 0 || mouseDown;
-        public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
-        public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
-        public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
-        public static float GetAxis(string axisName) => 0;
-        public static float GetAxisRaw(string axisName) => 0;
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static int touchCount => current.Length;
-        public static Touch[] touches => (Touch[])current.Clone();
         public static Touch GetTouch(int index) => current[index];
 
         internal static void NextFrame()
         {
-            up = down;
             down = new HashSet<KeyCode>(pendingKeys);
             pendingKeys.Clear();
-            mouseDown = pendingMouse && !mouseHeld;
-            mouseUp = !pendingMouse && mouseHeld;
-            mouseHeld = pendingMouse;
             if (!pendingTouch && !touchHeld) current = new Touch[0];
             else
             {
                 var last = current.Length > 0 ? current[0].position : pendingTouchPos;
                 var phase = !touchHeld ? TouchPhase.Began : !pendingTouch ? TouchPhase.Ended : last != pendingTouchPos ? TouchPhase.Moved : TouchPhase.Stationary;
-                current = new[] { new Touch { fingerId = 0, position = pendingTouchPos, rawPosition = pendingTouchPos, deltaPosition = pendingTouchPos - last, deltaTime = Time.unscaledDeltaTime, tapCount = 1, phase = phase, pressure = 1 } };
+                current = new[] { new Touch { fingerId = 0, position = pendingTouchPos, deltaPosition = pendingTouchPos - last, phase = phase } };
             }
             touchHeld = pendingTouch;
         }
 
         internal static void Reset()
         {
-            pendingKeys.Clear(); down.Clear(); up.Clear();
-            pendingMouse = pendingTouch = mouseHeld = mouseDown = mouseUp = touchHeld = false;
+            pendingKeys.Clear(); down.Clear();
+            pendingTouch = touchHeld = false;
             current = new Touch[0];
-            mousePosition = Vector3.zero;
         }
     }
 }

@@ -151,7 +151,7 @@ namespace UnityEngine
         {
             target ??= New(t);
             foreach (var f in Fields(t))
-                if (el.TryGetProperty(f.Name, out var v) || f.GetCustomAttributes<Serialization.FormerlySerializedAsAttribute>().Any(a => el.TryGetProperty(a.oldName, out v)))
+                if (el.TryGetProperty(f.Name, out var v))
                     f.SetValue(target, Read(v, f.FieldType, f.GetValue(target)));
             return target;
         }

@@ -2,30 +2,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout = true;
-
-        public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCo(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Player.FindMethod(GetType(), methodName, value == null ? 0 : 1) ?? Player.FindMethod(GetType(), methodName, -1);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
-                return null;
-            }
-            var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-            return Player.StartCo(this, e, methodName);
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCo(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in Player.cos) if (c.owner == this && c.routine == routine) c.done = true; }
-        public void StopCoroutine(string methodName) { foreach (var c in Player.cos) if (c.owner == this && c.method == methodName) c.done = true; }
         public void StopAllCoroutines() => Player.StopAll(this);
 
         public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, 0);
@@ -33,8 +16,6 @@ namespace UnityEngine
             Player.invokes.Add(new Player.Inv { owner = this, name = methodName, due = Time.timeD + time, rate = repeatRate, frame = Time.frameCount });
         public void CancelInvoke() => Player.invokes.RemoveAll(i => i.owner == this);
         public void CancelInvoke(string methodName) => Player.invokes.RemoveAll(i => i.owner == this && i.name == methodName);
-        public bool IsInvoking() => Player.invokes.Any(i => i.owner == this);
-        public bool IsInvoking(string methodName) => Player.invokes.Any(i => i.owner == this && i.name == methodName);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -63,8 +44,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
-        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal int kind, frame;
@@ -122,26 +101,12 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        Action<AsyncOperation> onCompleted;
         public bool isDone { get; private set; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else onCompleted += value; }
-            remove { onCompleted -= value; }
-        }
         internal void Finish()
         {
             isDone = true;
             progress = 1;
-            Player.Safe(onCompleted, this);
         }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 }

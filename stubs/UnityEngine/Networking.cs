@@ -11,10 +11,8 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] bytes = new byte[0];
-        public byte[] data => bytes;
         public string text => new System.Text.UTF8Encoding(false).GetString(bytes ?? new byte[0]).TrimStart('\uFEFF');
-        public bool isDone { get; internal set; }
-        internal virtual void Receive(byte[] body) { bytes = body; isDone = true; }
+        internal virtual void Receive(byte[] body) { bytes = body; }
         internal virtual void Abort() { }
         public void Dispose() { }
     }
@@ -31,33 +29,26 @@ namespace UnityEngine.Networking
         internal override void Abort() { if (removeFileOnAbort && File.Exists(path)) File.Delete(path); }
     }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
         internal static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
         public string url { get; set; }
-        public string method { get; set; } = "GET";
         public DownloadHandler downloadHandler { get; set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
-        public float downloadProgress => isDone ? 1 : 0;
-
-        public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
 
         public static UnityWebRequest Get(string url) => new UnityWebRequest(url) { downloadHandler = new DownloadHandlerBuffer() };
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            var operation = new UnityWebRequestAsyncOperation();
             byte[] body;
             responseCode = Fetch(url, out body, out string failure);
             isNetworkError = responseCode == 0;
@@ -105,37 +96,22 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly byte[] data;
-        public string url { get; }
         public string error { get; }
         public bool isDone => true;
-        public float progress => 1;
         public override bool keepWaiting => false;
 
         public WWW(string url)
         {
-            this.url = url;
             long code = Networking.UnityWebRequest.Fetch(url, out data, out string failure);
             error = code == 200 ? null : failure;
             if (error != null) data = new byte[0];
         }
 
-        public byte[] bytes => data;
         public string text => new System.Text.UTF8Encoding(false).GetString(data).TrimStart('\uFEFF');
-
-        public Texture2D texture
-        {
-            get
-            {
-                var tex = new Texture2D(2, 2);
-                tex.LoadImage(data);
-                return tex;
-            }
-        }
 
         public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(data);
 
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
-        public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
 
         public void Dispose() { }
     }

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine's physics, plain: colliders are world-space boxes (spheres and capsules by their bounds), no dynamics.
+// Stand-in for UnityEngine's physics, plain: colliders are world-space boxes, no dynamics.
 // Each fixed step sends OnTriggerEnter/Stay/Exit for overlapping pairs where one collider is a trigger and one has a Rigidbody
-// (on itself or a parent), as Unity does; Raycast, OverlapBox and OverlapSphere query the enabled colliders of active objects.
+// (on itself or a parent), as Unity does; Raycast and OverlapBox query the enabled colliders of active objects.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,6 @@ namespace UnityEngine
         static Collider() => Physics.Hook();
 
         public Bounds bounds => transform.TransformBounds(LocalBounds);
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
     }
 
     public class BoxCollider : Collider
@@ -29,44 +28,16 @@ namespace UnityEngine
         internal override Bounds LocalBounds => new Bounds(center, size);
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        internal override Bounds LocalBounds => new Bounds(center, Vector3.one * (radius * 2));
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2;
-        public int direction = 1;
-        internal override Bounds LocalBounds
-        {
-            get
-            {
-                var size = Vector3.one * (radius * 2);
-                size[direction] = Math.Max(height, radius * 2);
-                return new Bounds(center, size);
-            }
-        }
-    }
-
     public class Rigidbody : Component
     {
-        public bool isKinematic, useGravity = true, detectCollisions = true;
-        public Vector3 velocity, angularVelocity;
-        public float mass = 1;
+        public bool isKinematic, useGravity = true;
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public static class Physics
@@ -90,10 +61,9 @@ namespace UnityEngine
 
         // ---- raycasts ----
         /// <summary>Distance along the ray to the box (slab test), or -1 if it misses within maxDistance.</summary>
-        static float Hit(Bounds b, Vector3 origin, Vector3 dir, float maxDistance, out Vector3 normal)
+        static float Hit(Bounds b, Vector3 origin, Vector3 dir, float maxDistance)
         {
             float tmin = 0, tmax = maxDistance;
-            normal = Vector3.zero;
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(dir[i]) < 1e-8f)
@@ -102,9 +72,8 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (b.min[i] - origin[i]) / dir[i], t2 = (b.max[i] - origin[i]) / dir[i];
-                float sign = -1;
-                if (t1 > t2) { var s = t1; t1 = t2; t2 = s; sign = 1; }
-                if (t1 > tmin) { tmin = t1; normal = Vector3.zero; normal[i] = sign; }
+                if (t1 > t2) { var s = t1; t1 = t2; t2 = s; }
+                if (t1 > tmin) tmin = t1;
                 tmax = Math.Min(tmax, t2);
                 if (tmin > tmax) return -1;
             }
@@ -118,12 +87,11 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             foreach (var c in Live().Where(c => Passes(c, layerMask, queryTriggerInteraction)).ToArray())
             {
-                float d = Hit(c.bounds, origin, dir, maxDistance, out var n);
-                if (d >= 0) hits.Add(new RaycastHit { collider = c, distance = d, point = origin + dir * d, normal = n });
+                float d = Hit(c.bounds, origin, dir, maxDistance);
+                if (d >= 0) hits.Add(new RaycastHit { collider = c, distance = d, point = origin + dir * d });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -132,10 +100,6 @@ namespace UnityEngine
             hitInfo = all.FirstOrDefault();
             return all.Length > 0;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
         // ---- overlaps ----
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers,
@@ -148,9 +112,6 @@ namespace UnityEngine
                 box.Encapsulate(center + q * new Vector3((i & 1) == 0 ? -halfExtents.x : halfExtents.x, (i & 2) == 0 ? -halfExtents.y : halfExtents.y, (i & 4) == 0 ? -halfExtents.z : halfExtents.z));
             return Live().Where(c => Passes(c, layerMask, queryTriggerInteraction) && c.bounds.Intersects(box)).ToArray();
         }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Live().Where(c => Passes(c, layerMask, queryTriggerInteraction) && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
 
         // ---- triggers ----
         static void Send(Collider to, string message, Collider other)

@@ -10,8 +10,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    internal interface ITick { void Tick(float dt); }
-
     public static class Player
     {
         public const float FrameStep = 1f / 30f;
@@ -89,7 +87,6 @@ namespace UnityEngine
             cos.Clear(); invokes.Clear(); destroys.Clear(); AudioSource.sources.Clear();
             suspend = 0; inFrame = false; phase = 0; fixedCount = 0; QuitRequested = false; quitDone = false;
             SceneManager.Reset(); Time.Reset(); Input.Reset(); Resources.ResetCache();
-            AudioListener.pause = false; AudioListener.volume = 1;
             var root = Path.GetFullPath(dataFolder);
             Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(root, "persistent")).FullName;
             Application.temporaryCachePath = Directory.CreateDirectory(Path.Combine(root, "cache")).FullName;
@@ -328,7 +325,7 @@ namespace UnityEngine
         }
 
         // ---------------- coroutines ----------------
-        internal static Coroutine StartCo(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine StartCo(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("Coroutine couldn't be started because the routine is null"); return null; }
             if (owner.destroyed || !owner.go.activeInHierarchy)
@@ -336,7 +333,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, routine = routine, method = method };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             cos.Add(c);
             Step(c);
@@ -421,12 +418,11 @@ namespace UnityEngine
 
         // ---------------- input ----------------
         public static void KeyDown(KeyCode key) => Input.pendingKeys.Add(key);
-        public static void SetMouse(bool down, Vector2 position) { Input.pendingMouse = down; Input.mousePosition = position; }
         /// <summary>One finger on the screen (down) at a pixel position, or lifted; phases follow from frame to frame.</summary>
         public static void SetTouch(bool down, Vector2 position) { Input.pendingTouch = down; Input.pendingTouchPos = position; }
 
-        /// <summary>A click as Unity's event system delivers it: unless a CanvasGroup above lets rays through, pointer down, up and click
-        /// go to the first object from go upwards that handles each. True if a click handler was found.</summary>
+        /// <summary>A click as Unity's event system delivers it: unless a CanvasGroup above lets rays through, the click goes to
+        /// the first object from go upwards that handles it. True if a click handler was found.</summary>
         public static bool Click(GameObject go)
         {
             if (go == null || !go.activeInHierarchy) return false;
@@ -436,25 +432,16 @@ namespace UnityEngine
                 if (g != null && !g.blocksRaycasts) return false;
                 if (g != null && g.ignoreParentGroups) break;
             }
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
-            data.position = data.pressPosition = go.transform is RectTransform rt ? (Vector2)rt.TransformPoint(rt.rect.center) : Vector2.zero;
-            data.pointerCurrentRaycast = data.pointerPressRaycast = new RaycastResult { gameObject = go };
-            bool Send<T>(Action<T> call) where T : class
+            var data = new PointerEventData { button = PointerEventData.InputButton.Left };
+            for (var t = go.transform; t != null; t = t.parentT)
             {
-                for (var t = go.transform; t != null; t = t.parentT)
-                {
-                    var handlers = t.gameObject.comps.Where(c => c is T && !c.destroyed && (!(c is Behaviour b) || b.isActiveAndEnabled)).ToArray();
-                    if (handlers.Length == 0) continue;
-                    data.pointerPress = t.gameObject;
-                    foreach (var h in handlers)
-                        try { call(h as T); } catch (Exception e) { Debug.LogException(e); }
-                    return true;
-                }
-                return false;
+                var handlers = t.gameObject.comps.Where(c => c is IPointerClickHandler && !c.destroyed && (!(c is Behaviour b) || b.isActiveAndEnabled)).ToArray();
+                if (handlers.Length == 0) continue;
+                foreach (IPointerClickHandler h in handlers)
+                    try { h.OnPointerClick(data); } catch (Exception e) { Debug.LogException(e); }
+                return true;
             }
-            Send<IPointerDownHandler>(h => h.OnPointerDown(data));
-            Send<IPointerUpHandler>(h => h.OnPointerUp(data));
-            return Send<IPointerClickHandler>(h => h.OnPointerClick(data));
+            return false;
         }
     }
 }

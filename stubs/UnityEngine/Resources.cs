@@ -34,7 +34,6 @@ namespace UnityEngine
         static string LastSegment(string path) => path.Substring(path.LastIndexOf('/') + 1);
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (registered.TryGetValue(path, out var r) && r)
@@ -72,53 +71,17 @@ namespace UnityEngine
             made.name = name;
             return cache[(path, type)] = made;
         }
-
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static Object[] LoadAll(string path, Type type)
-        {
-            var prefix = path.Length == 0 ? "" : path.TrimEnd('/') + "/";
-            var found = registered.Where(p => (p.Key == path || p.Key.StartsWith(prefix)) && type.IsInstanceOfType(p.Value)).Select(p => p.Value).ToList();
-            var dir = Path.Combine(Root, path);
-            if (Directory.Exists(dir) && (type == typeof(Object) || type == typeof(TextAsset) || typeof(ScriptableObject).IsAssignableFrom(type)))
-                foreach (var f in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal))
-                {
-                    var rel = prefix + Path.GetFileNameWithoutExtension(f);
-                    if (Load(rel, type) is Object o && !found.Contains(o)) found.Add(o);
-                }
-            return found.ToArray();
-        }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var req = new ResourceRequest { asset = Load(path, type) };
-            req.Finish();
-            return req;
-        }
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            op.Finish();
-            return op;
-        }
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 
     public class TextAsset : Object
     {
         readonly byte[] data;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text => new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF');
-        public byte[] bytes => data;
-        public long dataSize => data.Length;
         public override string ToString() => text;
     }
 
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, ETC_RGB4 = 34, ETC2_RGBA8 = 47 }
     public enum SpriteMeshType { FullRect, Tight }
 
@@ -127,26 +90,16 @@ namespace UnityEngine
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode;
-        public int anisoLevel = 1;
-        public float mipMapBias;
         public Vector2 texelSize => new Vector2(1f / Math.Max(1, width), 1f / Math.Max(1, height));
     }
 
     public class Texture2D : Texture
     {
         Color32[] px;
-        public TextureFormat format { get; private set; }
-        public bool isReadable => true;
-        public int mipmapCount => 1;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { format = textureFormat; Resize(width, height); }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { Resize(width, height); }
 
         public bool Resize(int w, int h) { width = Math.Max(1, w); height = Math.Max(1, h); px = new Color32[width * height]; return true; }
-        public bool Resize(int w, int h, TextureFormat f, bool mipChain) { format = f; return Resize(w, h); }
-        public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 
         /// <summary>Takes the size from a PNG or JPEG header; the pixels stay blank.</summary>
         public bool LoadImage(byte[] data) => LoadImage(data, false);
@@ -198,42 +151,24 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public static RenderTexture active { get; set; }
-        public int depth;
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public bool Create() => true;
-        public void Release() { }
-        public bool IsCreated() => true;
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100;
-        public Vector4 border { get; private set; }
         public Bounds bounds => new Bounds((rect.size / 2 - pivot) / pixelsPerUnit, (Vector3)(rect.size / pixelsPerUnit));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default) =>
-            new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit, border = border, name = texture != null ? texture.name : "" };
+            new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
     }
 
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-        public int fontSize => 16;
-        public bool dynamic => true;
-    }
+    public class Font : Object { }
 
-    public class Shader : Object
-    {
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) { if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1; return id; }
-    }
+    public class Shader : Object { }
 
     public class Material : Object
     {
@@ -244,21 +179,8 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; renderQueue = source.renderQueue; props = new Dictionary<string, object>(source.props); name = source.name; }
         T Get<T>(string key, T fallback) => props.TryGetValue(key, out var v) && v is T t ? t : fallback;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public bool HasProperty(string name) => props.ContainsKey(name);
         public void SetColor(string name, Color c) => props[name] = c;
         public Color GetColor(string name) => Get(name, Color.white);
-        public void SetFloat(string name, float v) => props[name] = v;
-        public float GetFloat(string name) => Get(name, 0f);
-        public void SetInt(string name, int v) => props[name] = v;
-        public int GetInt(string name) => Get(name, 0);
-        public void SetTexture(string name, Texture t) => props[name] = t;
-        public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetTextureScale(string name, Vector2 s) => props[name + "_ST_scale"] = s;
-        public Vector2 GetTextureScale(string name) => Get(name + "_ST_scale", Vector2.one);
-        public void SetTextureOffset(string name, Vector2 o) => props[name + "_ST_offset"] = o;
-        public Vector2 GetTextureOffset(string name) => Get(name + "_ST_offset", Vector2.zero);
     }
 }

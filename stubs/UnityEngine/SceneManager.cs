@@ -7,7 +7,6 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -15,18 +14,13 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { this.handle = handle; }
         SceneManager.Data D => SceneManager.Get(handle);
         public string name => D?.name;
-        public string path => D == null ? null : "Assets/Scenes/" + D.name + ".unity";
         public int buildIndex => D?.buildIndex ?? -1;
         public bool isLoaded => D?.loaded ?? false;
-        public bool isDirty => false;
-        public bool IsValid() => D?.loaded ?? false;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects()
         {
             int h = handle;
             return Player.AllObjects().Where(g => g.transform.parentT is null && g.sceneHandle == h).ToArray();
         }
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public bool Equals(Scene o) => handle == o.handle;
@@ -38,7 +32,7 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal sealed class Data { public int handle; public string name; public int buildIndex = -1; public bool loaded; }
-        sealed class Pending { public string name; public int index; public LoadSceneMode mode; public AsyncOperation op; }
+        sealed class Pending { public string name; public LoadSceneMode mode; }
 
         internal const int DontDestroyHandle = -1;
         static readonly Dictionary<string, (int index, Action build)> registry = new Dictionary<string, (int, Action)>();
@@ -79,19 +73,7 @@ namespace UnityEngine.SceneManagement
             activeHandle = buildingHandle = 0;
             loading = false;
         }
-
-        public static int sceneCount => scenes.Count(s => s.loaded);
-        public static int sceneCountInBuildSettings => registry.Count;
         public static Scene GetActiveScene() { var _ = NewObjectHandle; return new Scene(activeHandle); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.IsValid() || scene.handle == DontDestroyHandle) return false;
-            var old = GetActiveScene();
-            activeHandle = scene.handle;
-            if (old != scene) Player.Safe(activeSceneChanged, old, scene);
-            return true;
-        }
-        public static Scene GetSceneAt(int index) => new Scene(scenes.Where(s => s.loaded).ElementAt(index).handle);
         public static Scene GetSceneByName(string name)
         {
             var d = scenes.FirstOrDefault(s => s.loaded && s.name == name);
@@ -101,37 +83,26 @@ namespace UnityEngine.SceneManagement
             if (d == null) scenes.Add(d = new Data { handle = nextHandle++, name = name, buildIndex = r.index });
             return new Scene(d.handle);
         }
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            var name = NameOf(buildIndex);
-            return name == null ? default : GetSceneByName(name);
-        }
         static string NameOf(int index) => registry.FirstOrDefault(p => p.Value.index == index).Key;
         public static Scene CreateScene(string sceneName) => new Scene(Add(sceneName, -1).handle);
         public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parentT is null) go.sceneHandle = scene.handle; }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode, null);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Request(sceneName, -1, mode, null);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Request(sceneName, -1, mode, new AsyncOperation());
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode, new AsyncOperation());
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Request(sceneName, -1, mode);
 
-        static AsyncOperation Request(string name, int index, LoadSceneMode mode, AsyncOperation op)
+        static void Request(string name, int index, LoadSceneMode mode)
         {
             if (name == null || !registry.ContainsKey(name))
             {
                 Debug.LogError(name == null
                     ? $"Scene with build index: {index} couldn't be loaded because it has not been added to the build settings."
                     : $"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
-                return null;
+                return;
             }
-            pending.Add(new Pending { name = name, mode = mode, op = op });
-            if (op != null) op.progress = 0.9f;
-            if (op == null && !Player.inFrame) ProcessPending();
-            return op;
+            pending.Add(new Pending { name = name, mode = mode });
+            if (!Player.inFrame) ProcessPending();
         }
 
         /// <summary>Runs the loads that are due (at the end of a frame, or at once outside frames).</summary>
@@ -144,10 +115,8 @@ namespace UnityEngine.SceneManagement
                 while (pending.Count > 0)
                 {
                     var p = pending[0];
-                    if (p.op != null && !p.op.allowSceneActivation) break;
                     pending.RemoveAt(0);
                     Load(p.name, p.mode);
-                    p.op?.Finish();
                 }
             }
             finally { loading = false; }
@@ -189,7 +158,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static bool UnloadScene(string sceneName) => UnloadScene(GetSceneByName(sceneName));
-        public static bool UnloadScene(int sceneBuildIndex) => UnloadScene(GetSceneByBuildIndex(sceneBuildIndex));
         public static bool UnloadScene(Scene scene)
         {
             var d = Get(scene.handle);
@@ -203,8 +171,6 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Unloaded(UnloadScene(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => Unloaded(UnloadScene(sceneBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => Unloaded(UnloadScene(scene));
         static AsyncOperation Unloaded(bool ok)
         {
             if (!ok) return null;

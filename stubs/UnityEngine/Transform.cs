@@ -16,7 +16,6 @@ namespace UnityEngine
         internal Vector3 lp;
         internal Quaternion lr = Quaternion.identity;
         internal Vector3 ls = Vector3.one;
-        public bool hasChanged { get; set; }
 
         internal virtual Vector3 LP { get => lp; set => lp = value; }
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
@@ -61,9 +60,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) => Find(path);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (var k in kids.ToArray()) k.SetParent(null, true); }
         public int GetSiblingIndex() => parentT is object ? parentT.kids.IndexOf(this) : Array.IndexOf(go.scene.GetRootGameObjects(), go);
         public void SetSiblingIndex(int index)
         {
@@ -72,7 +68,6 @@ namespace UnityEngine
             parentT.kids.Insert(Mathf.Clamp(index, 0, parentT.kids.Count), this);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
 
         // ---- position, rotation, scale ----
@@ -94,29 +89,19 @@ namespace UnityEngine
         public Vector3 lossyScale => parentT is null ? ls : Vector3.Scale(parentT.lossyScale, ls);
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
         public Vector3 TransformPoint(Vector3 p)
         {
             var v = LP + lr * Vector3.Scale(ls, p);
             return parentT is null ? v : parentT.TransformPoint(v);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = Quaternion.Inverse(lr) * ((parentT is null ? p : parentT.InverseTransformPoint(p)) - LP);
             return new Vector3(Div(v.x, ls.x), Div(v.y, ls.y), Div(v.z, ls.z));
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(position + v);
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -128,15 +113,6 @@ namespace UnityEngine
             var q = Quaternion.Euler(eulers);
             if (relativeTo == Space.Self) localRotation = lr * q; else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self) localRotation = lr * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void Translate(Vector3 t, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? t : TransformDirection(t);
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
-        public void Translate(Vector3 t, Transform relativeTo) => position += relativeTo ? relativeTo.TransformDirection(t) : t;
 
         internal RectTransform MakeRect()
         {
@@ -162,26 +138,12 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
-
         internal Vector2 amin = new Vector2(0.5f, 0.5f), amax = new Vector2(0.5f, 0.5f), ap, sd = new Vector2(100, 100), pv = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMin { get => amin; set => amin = value; }
         public Vector2 anchorMax { get => amax; set => amax = value; }
         public Vector2 anchoredPosition { get => ap; set => ap = value; }
-        public Vector3 anchoredPosition3D { get => new Vector3(ap.x, ap.y, lp.z); set { ap = value; lp.z = value.z; } }
         public Vector2 sizeDelta { get => ScreenCanvas != null ? rect.size : sd; set => sd = value; }
         public Vector2 pivot { get => pv; set => pv = value; }
-        public Vector2 offsetMin
-        {
-            get => ap - Vector2.Scale(sd, pv);
-            set { var o = value - offsetMin; sd -= o; ap += Vector2.Scale(o, Vector2.one - pv); }
-        }
-        public Vector2 offsetMax
-        {
-            get => ap + Vector2.Scale(sd, Vector2.one - pv);
-            set { var o = value - offsetMax; sd += o; ap += Vector2.Scale(o, pv); }
-        }
 
         /// <summary>A root Canvas (no canvas above it) that is not in world space covers the screen (divided by its scale factor);
         /// its size is the screen's.</summary>
@@ -220,39 +182,10 @@ namespace UnityEngine
                 lp.z = value.z;
             }
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            var s = sd;
-            s[i] = size - ParentSize[i] * (amax[i] - amin[i]);
-            sd = s;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            amin[i] = amax[i] = end ? 1 : 0;
-            sd[i] = size;
-            ap[i] = end ? -inset - size * (1 - pv[i]) : inset + size * pv[i];
-        }
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax);
-            corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            GetLocalCorners(corners);
-            for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
-        }
-        public void ForceUpdateRectTransforms() { }
     }
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 }

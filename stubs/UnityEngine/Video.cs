@@ -49,8 +49,6 @@ namespace UnityEngine.Video
             Debug.Log("Video: " + Path.GetFileName(url) + " plays (" + length + " s)" + (muted ? " muted" : ""));
         }
 
-        public void Pause() => isPlaying = false;
-
         public void Stop()
         {
             isPlaying = isPrepared = preparing = false;

@@ -1,6 +1,5 @@
 // Stand-in for a tap on Unity's immediate-mode GUI: OnGUI is not run each frame; the host's tap runs
 // the OnGUI of every active behaviour once, and the GUI.Button under the tap answers true.
-using System.Linq;
 
 namespace UnityEngine
 {

@@ -2,7 +2,6 @@
 // answered to a listener. There is no store and no payment here, so it answers unpaid: every
 // purchase comes back cancelled by the user. Only a test's own call, PayNextPurchase(productId),
 // lets the next purchase of that product succeed; no host command, setting or key reaches it.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing

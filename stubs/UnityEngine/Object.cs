@@ -56,11 +56,11 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => Found(typeof(T), false).Cast<T>().ToArray();
 
         // ---- Instantiate ----
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays);
 
-        static Object Clone(Object original, Transform parent, bool stays, Vector3? pos, Quaternion? rot)
+        static Object Clone(Object original, Transform parent, bool stays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -83,10 +83,10 @@ namespace UnityEngine
                 foreach (var pair in map.ToArray()) if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
                 // Without a parent, or in world space, the copy takes the original's world pose; under a parent it keeps the local one.
                 if (parent != null) root.transform.SetParent(parent, false);
-                if (pos.HasValue || parent == null || stays)
+                if (parent == null || stays)
                 {
-                    root.transform.position = pos ?? srcGo.transform.position;
-                    root.transform.rotation = rot ?? srcGo.transform.rotation;
+                    root.transform.position = srcGo.transform.position;
+                    root.transform.rotation = srcGo.transform.rotation;
                 }
             }
             finally { Player.suspend--; }

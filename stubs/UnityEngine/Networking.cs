@@ -11,7 +11,7 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] bytes = new byte[0];
-        public string text => new System.Text.UTF8Encoding(false).GetString(bytes ?? new byte[0]).TrimStart('\uFEFF');
+        public string text => TextAsset.Text(bytes ?? new byte[0]);
         internal virtual void Receive(byte[] body) { bytes = body; }
         internal virtual void Abort() { }
         public void Dispose() { }
@@ -107,7 +107,7 @@ namespace UnityEngine
             if (error != null) data = new byte[0];
         }
 
-        public string text => new System.Text.UTF8Encoding(false).GetString(data).TrimStart('\uFEFF');
+        public string text => TextAsset.Text(data);
 
         public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(data);
 

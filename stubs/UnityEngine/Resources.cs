@@ -77,7 +77,9 @@ namespace UnityEngine
     {
         readonly byte[] data;
         internal TextAsset(byte[] bytes) { data = bytes; }
-        public string text => new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF');
+        public string text => Text(data);
+        /// <summary>Bytes read as UTF-8 text, a leading byte-order mark dropped (a text asset's, a download's).</summary>
+        internal static string Text(byte[] bytes) => new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');
         public override string ToString() => text;
     }
 

@@ -207,6 +207,19 @@ namespace UnityEngine
     {
         public float alpha = 1;
         public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+
+        /// <summary>Every enabled group from <paramref name="from"/> upwards, up to one that ignores its parents, allows it.</summary>
+        internal static bool AllAllow(Transform from, Func<CanvasGroup, bool> allows)
+        {
+            for (var t = from; t != null; t = t.parentT)
+                foreach (var g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled) continue;
+                    if (!allows(g)) return false;
+                    if (g.ignoreParentGroups) return true;
+                }
+            return true;
+        }
     }
     public class CanvasRenderer : Component
     {

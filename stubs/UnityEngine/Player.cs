@@ -426,12 +426,7 @@ namespace UnityEngine
         public static bool Click(GameObject go)
         {
             if (go == null || !go.activeInHierarchy) return false;
-            for (var t = go.transform; t != null; t = t.parentT)   // a CanvasGroup that doesn't block raycasts lets the pointer through
-            {
-                var g = t.gameObject.comps.OfType<CanvasGroup>().FirstOrDefault(c => c.enabled);
-                if (g != null && !g.blocksRaycasts) return false;
-                if (g != null && g.ignoreParentGroups) break;
-            }
+            if (!CanvasGroup.AllAllow(go.transform, g => g.blocksRaycasts)) return false;   // a CanvasGroup that doesn't block raycasts lets the pointer through
             var data = new PointerEventData { button = PointerEventData.InputButton.Left };
             for (var t = go.transform; t != null; t = t.parentT)
             {

@@ -56,18 +56,7 @@ namespace UnityEngine.UI
         public bool interactable { get => inter; set => inter = value; }
         public Graphic targetGraphic;
         /// <summary>Interactable, and every enclosing CanvasGroup (up to one that ignores its parents) lets it be.</summary>
-        public virtual bool IsInteractable()
-        {
-            if (!inter) return false;
-            for (var t = transform; t != null; t = t.parentT)
-                foreach (var g in t.GetComponents<CanvasGroup>())
-                {
-                    if (!g.enabled) continue;
-                    if (!g.interactable) return false;
-                    if (g.ignoreParentGroups) return true;
-                }
-            return true;
-        }
+        public virtual bool IsInteractable() => inter && CanvasGroup.AllAllow(transform, g => g.interactable);
     }
 
     public class Button : Selectable, IPointerClickHandler

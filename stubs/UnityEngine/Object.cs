@@ -33,7 +33,7 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsNull(o);
 
-        public static void Destroy(Object obj) => Player.ScheduleDestroy(obj, 0);
+        public static void Destroy(Object obj) => Player.ScheduleDestroy(obj);
         public static void DestroyImmediate(Object obj) => Player.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
@@ -42,18 +42,18 @@ namespace UnityEngine
         }
 
         // ---- Find ----
-        static IEnumerable<Object> Found(Type type, bool includeInactive)
+        static IEnumerable<Object> Found(Type type)
         {
             foreach (var go in Player.AllObjects())
             {
-                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (var c in go.comps.ToArray()) if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object FindObjectOfType(Type type) => Found(type, false).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object => Found(typeof(T), false).Cast<T>().ToArray();
+        public static Object FindObjectOfType(Type type) => Found(type).FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() where T : Object => Found(typeof(T)).Cast<T>().ToArray();
 
         // ---- Instantiate ----
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false);

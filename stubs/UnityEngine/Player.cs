@@ -21,7 +21,7 @@ namespace UnityEngine
         internal static readonly List<Behaviour> behs = new List<Behaviour>();
         internal static readonly List<Coroutine> cos = new List<Coroutine>();
         internal static readonly List<Inv> invokes = new List<Inv>();
-        static readonly List<(Object o, double at)> destroys = new List<(Object, double)>();
+        static readonly List<Object> destroys = new List<Object>();
         internal static int suspend, fixedCount, phase; // phase: 0 idle/update, 2 end of frame, 3 fixed
         internal static bool inFrame;
         static bool quitDone;
@@ -261,22 +261,19 @@ namespace UnityEngine
         }
 
         // ---------------- destroy ----------------
-        internal static void ScheduleDestroy(Object o, float t)
+        internal static void ScheduleDestroy(Object o)
         {
             if (o is null || o.destroyed) return;
-            if (t <= 0)
-            {
-                if (o is GameObject g) foreach (var x in g.Tree(true)) foreach (var b in x.comps.OfType<Behaviour>()) b.dying = true;
-                if (o is Behaviour bh) bh.dying = true;
-            }
-            destroys.Add((o, t <= 0 ? double.MinValue : Time.timeD + t));
+            if (o is GameObject g) foreach (var x in g.Tree(true)) foreach (var b in x.comps.OfType<Behaviour>()) b.dying = true;
+            if (o is Behaviour bh) bh.dying = true;
+            destroys.Add(o);
         }
 
         static void RunDestroys()
         {
-            var due = destroys.Where(d => d.at <= Time.timeD + 1e-6).ToList();
-            destroys.RemoveAll(d => d.at <= Time.timeD + 1e-6);
-            foreach (var d in due) DestroyNow(d.o);
+            var due = destroys.ToArray();
+            destroys.Clear();
+            foreach (var o in due) DestroyNow(o);
         }
 
         internal static void DestroyNow(Object o)

@@ -10,8 +10,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    internal interface ITick { void Tick(float dt); }
-
     public static class Player
     {
         public const float FrameStep = 1f / 30f;
@@ -23,7 +21,7 @@ namespace UnityEngine
         internal static readonly List<Behaviour> behs = new List<Behaviour>();
         internal static readonly List<Coroutine> cos = new List<Coroutine>();
         internal static readonly List<Inv> invokes = new List<Inv>();
-        static readonly List<(Object o, double at)> destroys = new List<(Object, double)>();
+        static readonly List<Object> destroys = new List<Object>();
         internal static int suspend, fixedCount, phase; // phase: 0 idle/update, 2 end of frame, 3 fixed
         internal static bool inFrame;
         static bool quitDone;
@@ -89,7 +87,6 @@ namespace UnityEngine
             cos.Clear(); invokes.Clear(); destroys.Clear(); AudioSource.sources.Clear();
             suspend = 0; inFrame = false; phase = 0; fixedCount = 0; QuitRequested = false; quitDone = false;
             SceneManager.Reset(); Time.Reset(); Input.Reset(); Resources.ResetCache();
-            AudioListener.pause = false; AudioListener.volume = 1;
             var root = Path.GetFullPath(dataFolder);
             Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(root, "persistent")).FullName;
             Application.temporaryCachePath = Directory.CreateDirectory(Path.Combine(root, "cache")).FullName;
@@ -264,22 +261,19 @@ namespace UnityEngine
         }
 
         // ---------------- destroy ----------------
-        internal static void ScheduleDestroy(Object o, float t)
+        internal static void ScheduleDestroy(Object o)
         {
             if (o is null || o.destroyed) return;
-            if (t <= 0)
-            {
-                if (o is GameObject g) foreach (var x in g.Tree(true)) foreach (var b in x.comps.OfType<Behaviour>()) b.dying = true;
-                if (o is Behaviour bh) bh.dying = true;
-            }
-            destroys.Add((o, t <= 0 ? double.MinValue : Time.timeD + t));
+            if (o is GameObject g) foreach (var x in g.Tree(true)) foreach (var b in x.comps.OfType<Behaviour>()) b.dying = true;
+            if (o is Behaviour bh) bh.dying = true;
+            destroys.Add(o);
         }
 
         static void RunDestroys()
         {
-            var due = destroys.Where(d => d.at <= Time.timeD + 1e-6).ToList();
-            destroys.RemoveAll(d => d.at <= Time.timeD + 1e-6);
-            foreach (var d in due) DestroyNow(d.o);
+            var due = destroys.ToArray();
+            destroys.Clear();
+            foreach (var o in due) DestroyNow(o);
         }
 
         internal static void DestroyNow(Object o)
@@ -328,7 +322,7 @@ namespace UnityEngine
         }
 
         // ---------------- coroutines ----------------
-        internal static Coroutine StartCo(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine StartCo(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("Coroutine couldn't be started because the routine is null"); return null; }
             if (owner.destroyed || !owner.go.activeInHierarchy)
@@ -336,7 +330,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, routine = routine, method = method };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             cos.Add(c);
             Step(c);
@@ -421,40 +415,25 @@ namespace UnityEngine
 
         // ---------------- input ----------------
         public static void KeyDown(KeyCode key) => Input.pendingKeys.Add(key);
-        public static void SetMouse(bool down, Vector2 position) { Input.pendingMouse = down; Input.mousePosition = position; }
         /// <summary>One finger on the screen (down) at a pixel position, or lifted; phases follow from frame to frame.</summary>
         public static void SetTouch(bool down, Vector2 position) { Input.pendingTouch = down; Input.pendingTouchPos = position; }
 
-        /// <summary>A click as Unity's event system delivers it: unless a CanvasGroup above lets rays through, pointer down, up and click
-        /// go to the first object from go upwards that handles each. True if a click handler was found.</summary>
+        /// <summary>A click as Unity's event system delivers it: unless a CanvasGroup above lets rays through, the click goes to
+        /// the first object from go upwards that handles it. True if a click handler was found.</summary>
         public static bool Click(GameObject go)
         {
             if (go == null || !go.activeInHierarchy) return false;
-            for (var t = go.transform; t != null; t = t.parentT)   // a CanvasGroup that doesn't block raycasts lets the pointer through
+            if (!CanvasGroup.AllAllow(go.transform, g => g.blocksRaycasts)) return false;   // a CanvasGroup that doesn't block raycasts lets the pointer through
+            var data = new PointerEventData { button = PointerEventData.InputButton.Left };
+            for (var t = go.transform; t != null; t = t.parentT)
             {
-                var g = t.gameObject.comps.OfType<CanvasGroup>().FirstOrDefault(c => c.enabled);
-                if (g != null && !g.blocksRaycasts) return false;
-                if (g != null && g.ignoreParentGroups) break;
+                var handlers = t.gameObject.comps.Where(c => c is IPointerClickHandler && !c.destroyed && (!(c is Behaviour b) || b.isActiveAndEnabled)).ToArray();
+                if (handlers.Length == 0) continue;
+                foreach (IPointerClickHandler h in handlers)
+                    try { h.OnPointerClick(data); } catch (Exception e) { Debug.LogException(e); }
+                return true;
             }
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
-            data.position = data.pressPosition = go.transform is RectTransform rt ? (Vector2)rt.TransformPoint(rt.rect.center) : Vector2.zero;
-            data.pointerCurrentRaycast = data.pointerPressRaycast = new RaycastResult { gameObject = go };
-            bool Send<T>(Action<T> call) where T : class
-            {
-                for (var t = go.transform; t != null; t = t.parentT)
-                {
-                    var handlers = t.gameObject.comps.Where(c => c is T && !c.destroyed && (!(c is Behaviour b) || b.isActiveAndEnabled)).ToArray();
-                    if (handlers.Length == 0) continue;
-                    data.pointerPress = t.gameObject;
-                    foreach (var h in handlers)
-                        try { call(h as T); } catch (Exception e) { Debug.LogException(e); }
-                    return true;
-                }
-                return false;
-            }
-            Send<IPointerDownHandler>(h => h.OnPointerDown(data));
-            Send<IPointerUpHandler>(h => h.OnPointerUp(data));
-            return Send<IPointerClickHandler>(h => h.OnPointerClick(data));
+            return false;
         }
     }
 }

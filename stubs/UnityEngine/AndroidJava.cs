@@ -111,8 +111,7 @@ namespace UnityEngine
             ParameterInfo[] parameters = method.GetParameters();
             object[] values = new object[args.Length];
             for (int i = 0; i < args.Length; i++)
-                values[i] = parameters[i].ParameterType == typeof(AndroidJavaObject) && args[i] != null && !(args[i] is AndroidJavaObject)
-                    ? AndroidJavaObject.Wrap(args[i]) : JavaClasses.ConvertTo(args[i], parameters[i].ParameterType);
+                values[i] = JavaClasses.ConvertTo(args[i], parameters[i].ParameterType);
             object result;
             try { result = method.Invoke(this, values); }
             catch (TargetInvocationException e) { throw e.InnerException ?? e; }

@@ -169,9 +169,15 @@ public static class Program
 		Player.Frame();
 	}
 
-	/// Taps the immediate-mode GUI (OnGUI) at X Y, pixels from the top left.
+	/// Taps the immediate-mode GUI (OnGUI) at X Y, pixels from the top left; with no X Y, prints what it draws.
 	static void TapGUI(string arg)
 	{
+		if(arg == "")
+		{
+			List<string> texts = GUIInput.Draw();
+			Console.WriteLine(texts.Count == 0 ? "gui: nothing drawn" : string.Join("\n", texts.Select(t => "gui \"" + t + "\"")));
+			return;
+		}
 		float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
 		if(!GUIInput.Tap(xy[0], xy[1]))
 			Console.WriteLine("gui: no button at " + arg);
@@ -268,7 +274,9 @@ public static class Program
 					.FirstOrDefault(m => m.GetParameters().Length == 0 && m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == item));
 				if(method == null)
 					continue;
-				method.Invoke(c, null);
+				// As in the editor, an item that throws is logged and the session goes on.
+				try { method.Invoke(c, null); }
+				catch(TargetInvocationException e) { Debug.LogException(e.InnerException); }
 				Player.Frame();
 				return;
 			}

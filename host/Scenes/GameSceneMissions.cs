@@ -31,6 +31,7 @@ static partial class GameScene
 		passenger.randomSkeletonAnimation = randomSkin;
 		passenger.skeletonAnimation = skeleton;
 		passenger.indicatorArrow = Obj("IndicatorArrow", passengerObject.transform, new Vector3(0, 3, 0));
+		Set(passengerObject.AddComponent<SpineChecker>(), "skAnimation", skeleton);
 		passengerObject.SetActive(false);
 
 		// the criminals' car
@@ -322,7 +323,18 @@ static partial class GameScene
 		characters.charactesContainer = Obj("Characters").transform;
 		Obj<GameManager>("GameManager").coinsManager = coinsManager;
 		Obj<FPSDisplay>("FPSDisplay");
-		Obj<SceneChanger>("SceneChanger");
+		// the serializer gives a component's serialized lists empty values
+		var sceneChanger = Obj<SceneChanger>("SceneChanger");
+		sceneChanger.donorsObjects = new List<Transform>();
+		sceneChanger.nameOfObjectToFind = new List<string>();
+		sceneChanger.roadParts = new List<MeshRenderer>();
+		sceneChanger.listToSet = new List<Transform>();
+
+		var missionsUI = Obj<MissionsControllerUI>("MissionsControllerUI");
+		missionsUI.missionsPanel = UI(canvas, "MissionsPanel", Vector2.zero, new Vector2(800, 1000));
+		ButtonUI(missionsUI.missionsPanel.transform, "CloseMissionsPanelButton", new Vector2(0, -400), missionsUI.CloseMissionsPanel, "Close");
+		missionsUI.missionsPanel.SetActive(false);
+		missionsUI.missionsButton = ButtonUI(canvas, "MissionsButton", new Vector2(-440, -760), missionsUI.OpenMissionsPanel, "Missions").gameObject;
 
 		var soundTest = Obj<SoundTestController>("SoundTestController");
 		soundTest.policeCutscene = policeCutscene;

@@ -50,7 +50,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
+        // True in the editor (and development builds), false in a release player.
+        public static bool isDebugBuild => Application.isEditor;
 
         static void Write(LogType type, string prefix, object message)
         {

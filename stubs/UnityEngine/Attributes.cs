@@ -33,7 +33,7 @@ namespace UnityEngine
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType = RuntimeInitializeLoadType.AfterSceneLoad) { this.loadType = loadType; }
     }
 
-    // ---- immediate-mode GUI: OnGUI runs only on the host's tap (GUIInput), so these mostly keep their arguments' shape ----
+    // ---- immediate-mode GUI: OnGUI runs only on the host's gui command (GUIInput), which these tell what they draw ----
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public class GUIStyleState { public Color textColor = Color.black; }
     public class GUIStyle
@@ -45,8 +45,8 @@ namespace UnityEngine
     public static class GUI
     {
         public static Color color = Color.white;
-        public static void Label(Rect position, string text, GUIStyle style = null) { }
-        public static void Box(Rect position, string text, GUIStyle style = null) { }
-        public static bool Button(Rect position, string text, GUIStyle style = null) => GUIInput.Press(position);
+        public static void Label(Rect position, string text, GUIStyle style = null) => GUIInput.Drawn(text);
+        public static void Box(Rect position, string text, GUIStyle style = null) => GUIInput.Drawn(text);
+        public static bool Button(Rect position, string text, GUIStyle style = null) { GUIInput.Drawn(text); return GUIInput.Press(position); }
     }
 }

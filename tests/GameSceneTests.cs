@@ -91,6 +91,38 @@ public class GameSceneTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ObstaclesOnTheRoadsStunTheCarButGoWhenHitJustAfterATurnOrOnATaxiStop()
+	{
+		LoadGame(true);
+		Player.RunSeconds(2);
+		var obstacles = Object.FindObjectsOfType<Obstacle>();
+		Assert.Equal(3, obstacles.Length);
+		CarController.instance.transform.position = obstacles[0].transform.position.SetY(0.36f);
+		Player.Frame();
+		Assert.True(obstacles[0].gameObject.activeSelf);
+		Assert.True(CarController.instance.stunStarsRef.activeSelf);
+
+		LoadGame(true);
+		var car = CarController.instance;
+		Finger(true, 540, 500);
+		Finger(true, 540, 700, 1);
+		Finger(true, 800, 600);
+		for (int i = 0; i < 150 && car.movingDirection != Direction.E; i++)
+			Player.Frame();
+		Assert.Equal(Direction.E, car.movingDirection);
+		var obstacle = Object.FindObjectOfType<Obstacle>();
+		car.transform.position = obstacle.transform.position.SetY(0.36f);
+		Player.Frame();
+		Assert.False(obstacle.gameObject.activeSelf);
+		Assert.False(car.stunStarsRef.activeSelf);
+		Finger(false, 800, 600);
+
+		Road stop = NavigationController.instance.roadsAllowedToStop.First(r => r.GenerateObstacle());
+		MissionsController.instance.PlaceMissioncharacterAtCity(stop.coordinates);
+		Assert.False(stop.HasItem);
+	}
+
+	[Fact]
 	public void PauseResumeReloadAndMenu()
 	{
 		LoadGame(true);

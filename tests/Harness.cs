@@ -22,10 +22,12 @@ public static class Game
 		started = true;
 	}
 
-	/// The Game scene loaded at normal time, with the tutorial done or not and the coins given (if any).
+	/// The Game scene loaded at normal time, with the tutorial done or not and the coins given (if any); the
+	/// random state is set first, so that the city's coins and obstacles stand where they stood the last time.
 	public static void LoadGameScene(bool tutorialDone = true, int? coins = null)
 	{
 		Start();
+		UnityEngine.Random.InitState(1);
 		Time.timeScale = 1;
 		GameSettings.SetTutorialComplete(tutorialDone);
 		if(coins != null)

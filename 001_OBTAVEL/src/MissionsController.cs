@@ -384,6 +384,7 @@ public class MissionsController : MonoBehaviour
 
     public void PlaceMissioncharacterAtCity(RoadCoordinates roadCoordinates)
     {
+        navigationController[roadCoordinates].DestroyObstacle();
         taxiCharacter.InitializeCharacterOnCity(NavigationController.GetCharacterPosition(roadCoordinates), carController);
         taxiCutsceneController.SetTaxiCharacter(taxiCharacter);
     }
@@ -410,7 +411,9 @@ public class MissionsController : MonoBehaviour
 
         currentDestinationDistrict = navigationController.GetRandomDistrict();
         stage = Stage.TaxiToDestination;
-        navigationController.SetNewDestinationPoint(navigationController.GetRandomRoadAtDistrict(currentDestinationDistrict));
+        RoadCoordinates destination = navigationController.GetRandomRoadAtDistrict(currentDestinationDistrict);
+        navigationController[destination].DestroyObstacle();
+        navigationController.SetNewDestinationPoint(destination);
     }
 
     #endregion

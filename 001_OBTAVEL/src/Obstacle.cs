@@ -5,11 +5,8 @@ using UnityEngine;
 /// </summary>
 public class Obstacle : MonoBehaviour
 {
-    [HideInInspector]
-    public Road roadReference;
-
     /// <summary>
-    /// Breaks the obstacle with the destroy effect and frees its road.
+    /// Breaks the obstacle with the destroy effect.
     /// </summary>
     public void DestroyObstacle()
     {

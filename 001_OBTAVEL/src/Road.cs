@@ -117,11 +117,7 @@ public class Road : MonoBehaviour
     /// </summary>
     public bool GenerateObstacle()
     {
-        GameObject obstacle = isStraight ? PlaceItem("Obstacle", true) : null;
-        if (obstacle == null)
-            return false;
-        obstacle.GetComponent<Obstacle>().roadReference = this;
-        return true;
+        return isStraight && PlaceItem("Obstacle", true) != null;
     }
 
     public bool GenerateBarrel()

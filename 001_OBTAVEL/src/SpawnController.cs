@@ -78,6 +78,7 @@ public class SpawnController : MonoBehaviour
       // Computed after chests have used up roads, so the share applies only to what remains.
       int roadsWithCoinsAmount = (int)(roadsWithCoinsPersent * emptyRoads.Count);
       GenerateCityCoins(roadsWithCoinsAmount);
+      GenerateCityObstacles(obstaclesAmount);
    }
 
    public void GenerateWaterBarrels()

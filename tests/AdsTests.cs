@@ -130,7 +130,8 @@ public class AdsTests
 		string[] ids = merged.providers.Select(p => p.identifier).ToArray();
 		Assert.Equal(new[] { "AdMob_High", "AdMob_Low", "OBTAVELTarget_Low" }, merged.Interstitial.Select(i => ids[i]));
 		Assert.Contains("admob-high-banner", merged.providers[Array.IndexOf(ids, "AdMob_High")].settings);
-		Assert.Empty(merged.Rewarded);
+		Assert.Equal(new[] { "AdMobRewarded", "OBTAVELTarget_Low" }, merged.Rewarded.Select(i => ids[i]));
+		Assert.Contains("admob-rewarded", merged.providers[merged.Rewarded[0]].settings);
 
 		string web = Web.WebServer.BaseUrl;
 		Web.WebServer.BaseUrl = "http://127.0.0.1:9";

@@ -116,6 +116,7 @@ public static class Program
 			case "close": CloseAd(); break;
 			case "gui": TapGUI(arg); break;
 			case "type": TypeText(arg); break;
+			case "slide": Slide(arg); break;
 			case "targetad": TargetAd(arg); break;
 			case "quit": return false;
 			default: Console.WriteLine("unknown command: " + words[0]); break;
@@ -198,6 +199,21 @@ public static class Program
 		input.ActivateInputField();
 		input.text = nameText.Length > 1 ? nameText[1] : "";
 		input.DeactivateInputField();
+		Player.Frame();
+	}
+
+	/// Moves the slider NAME to VALUE as a drag does, which fires its onValueChanged ("slide NAME VALUE").
+	static void Slide(string arg)
+	{
+		int space = arg.LastIndexOf(' ');
+		GameObject target = space > 0 ? Find(arg.Substring(0, space)) : null;
+		Slider slider = target ? target.GetComponent<Slider>() : null;
+		if(slider == null || !target.activeInHierarchy || !slider.IsInteractable())
+		{
+			Console.WriteLine("slide: no active slider " + arg);
+			return;
+		}
+		slider.value = float.Parse(arg.Substring(space + 1), CultureInfo.InvariantCulture);
 		Player.Frame();
 	}
 

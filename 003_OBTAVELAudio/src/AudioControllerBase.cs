@@ -45,7 +45,6 @@ namespace OBTAVEL.Audio
 			switch(group)
 			{
 				case StreamGroup.MUSIC: return new AudioGroupSettings(true, true);
-				case StreamGroup.AMBIENT: return new AudioGroupSettings(false, true);
 				default: return new AudioGroupSettings(false, false);
 			}
 		}

@@ -8,7 +8,7 @@ namespace OBTAVEL.Audio
 	{
 		/// a new sound stops the others of the group
 		public bool isSoloGroup;
-		/// background sound (music, ambience): may be muted in background and outlives a scene change
+		/// background music: may be muted in background and outlives a scene change
 		public bool isMusicLike;
 		/// group volume is multiplied by this for its streams
 		public float volume_multiplier = 1f;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using OBTAVEL.Audio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -89,9 +90,12 @@ namespace OBTAVEL.SceneManagement
 			yield return NetworkReachabilityHandler.WaitAllowLoading();
 			target = AskOffers(GetCurrentSceneName(), target);
 			if (OnLoadProgressChange != null) OnLoadProgressChange(0);
+			// The sounds of the scene left stop; the music-like ones play on.
+			AudioControllerBase.ReleaseOnChangeScene();
 			SceneManager.LoadScene(target);
 			// The load takes effect at the end of the frame.
 			yield return null;
+			AudioControllerBase.ReleaseOnChangeScene(true);
 			if (OnLoadProgressChange != null) OnLoadProgressChange(1);
 			ServiceFade.HideLoadingUI();
 			yield return Fade(0, FADE_DURATION);

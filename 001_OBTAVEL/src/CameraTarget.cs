@@ -9,7 +9,6 @@ using UnityEngine;
 public class CameraTarget : MonoBehaviour
 {
     public Transform carTransform;
-    public Transform carModelTransform;
     public float turnChangeTime = 0.6f;
 
     [SerializeField]
@@ -60,7 +59,7 @@ public class CameraTarget : MonoBehaviour
 
     public void SetCarModelAsTarget()
     {
-        _target = carModelTransform != null ? carModelTransform : CarController.instance.CarModel.transform;
+        _target = CarController.instance.CarModel.transform;
     }
 
     public void LerpOffset(Vector3 newOffset, float time)

@@ -24,7 +24,7 @@ namespace OBTAVEL
         public static event Action OnInterstitialClosed;
         public static event Action OnRewardedClosed;
 
-        static bool ads_enabled = true;
+        static readonly bool ads_enabled = true;
         static float last_interstitial_time;
         static Action rewarded_success, rewarded_fail;
         static bool rewarded_completed;
@@ -60,16 +60,6 @@ namespace OBTAVEL
         public static bool IsAdmobEnabled()
         {
             return ads_enabled;
-        }
-
-        /// <summary>
-        /// Turns the banner and interstitial on or off (the rewarded video stays).
-        /// </summary>
-        public static void SetAdsEnabled(bool enabled)
-        {
-            ads_enabled = enabled;
-            AdsInterop.EnableAds(enabled);
-            if (OnAdsEnabled != null) OnAdsEnabled(enabled);
         }
 
         public static void SetConsent(bool consent)

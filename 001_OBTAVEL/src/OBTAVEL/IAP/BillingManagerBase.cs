@@ -7,16 +7,14 @@ namespace OBTAVEL.IAP
     /// <summary>
     /// The game's way to the store: the products of OBTAVELSettings.settings.products_SKU (a
     /// Products name and its store sku), their purchase, and what has been bought, kept in
-    /// PlayerPrefs. A purchase comes back through PurchaseSucceded; a failed one is handed on by
-    /// OnPurchaseCancelled and leaves what was bought before; PurchaseCancelled (the hidden window's
-    /// toggle) takes a purchase back.
+    /// PlayerPrefs. A purchase comes back through PurchaseSucceded; a failed one is logged and leaves
+    /// what was bought before; PurchaseCancelled (the hidden window's toggle) takes a purchase back.
     /// </summary>
     public static class BillingManagerBase
     {
         const string purchased_pref = "OBTAVELPurchased_";
 
         public static event Action<ProductProperties> OnPurchaseSucceded;
-        public static event Action<ProductProperties> OnPurchaseCancelled;
 
         static StoreController store;
 
@@ -59,10 +57,8 @@ namespace OBTAVEL.IAP
 
         static void PurchaseCancelled(string sku)
         {
-            ProductProperties prop = GetPropertyBySku(sku);
             PlayerPrefs.DeleteKey(purchased_pref + sku);
             NextFrameCall.SavePrefs();
-            if (OnPurchaseCancelled != null) OnPurchaseCancelled(prop);
         }
 
         class StoreListener : IStoreListener
@@ -75,7 +71,6 @@ namespace OBTAVEL.IAP
             public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
             {
                 Debug.Log("Billing: purchase of " + product.id + " failed: " + reason);
-                if (OnPurchaseCancelled != null) OnPurchaseCancelled(GetPropertyBySku(product.id));
             }
         }
     }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using OBTAVEL;
+using UnityEngine.Purchasing;
 
 namespace OBTAVEL.IAP
 {

@@ -88,11 +88,9 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
         internal static void Raise(string text, LogType type)
         {
             logMessageReceived?.Invoke(text, "", type);
-            logMessageReceivedThreaded?.Invoke(text, "", type);
         }
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;

@@ -8,15 +8,12 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int nextId;
         [NonSerialized] internal int id = --nextId;
         [NonSerialized] internal bool destroyed;
         [NonSerialized] string objName;
-        public HideFlags hideFlags;
 
         public virtual string name { get => objName ?? ""; set => objName = value; }
         public int GetInstanceID() => id;

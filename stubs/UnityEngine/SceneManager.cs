@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -40,10 +39,6 @@ namespace UnityEngine.SceneManagement
         static readonly List<Pending> pending = new List<Pending>();
         static int nextHandle = 1, activeHandle, buildingHandle;
         static bool loading;
-
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         /// <summary>Host: a scene name with its build index and the builder that makes its objects.</summary>
         public static void RegisterScene(string name, int buildIndex, Action build) => registry[name] = (buildIndex, build);
@@ -124,7 +119,6 @@ namespace UnityEngine.SceneManagement
 
         static void Load(string name, LoadSceneMode mode)
         {
-            var old = GetActiveScene();
             var first = Get(activeHandle);
             bool adoptBoot = first != null && first.buildIndex < 0 && first.name == "" && mode == LoadSceneMode.Single;
             if (mode == LoadSceneMode.Single)
@@ -143,9 +137,6 @@ namespace UnityEngine.SceneManagement
             catch (Exception e) { Debug.LogException(e); }
             finally { Player.suspend--; buildingHandle = 0; }
             Player.Settle();
-            var scene = new Scene(data.handle);
-            if (mode == LoadSceneMode.Single && old != scene) Player.Safe(activeSceneChanged, old, scene);
-            Player.Safe(sceneLoaded, scene, mode);
         }
 
         static void Unload(Data d)
@@ -154,7 +145,6 @@ namespace UnityEngine.SceneManagement
                 Player.DestroyNow(g);
             d.loaded = false;
             scenes.Remove(d);
-            Player.Safe(sceneUnloaded, new Scene(d.handle));
         }
 
         public static bool UnloadScene(string sceneName) => UnloadScene(GetSceneByName(sceneName));
@@ -164,10 +154,7 @@ namespace UnityEngine.SceneManagement
             if (d == null || !d.loaded || scene.handle == DontDestroyHandle) return false;
             Unload(d);
             if (activeHandle == d.handle)
-            {
                 activeHandle = scenes.FirstOrDefault(s => s.loaded)?.handle ?? 0;
-                if (activeHandle != 0) Player.Safe(activeSceneChanged, scene, new Scene(activeHandle));
-            }
             return true;
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Unloaded(UnloadScene(sceneName));

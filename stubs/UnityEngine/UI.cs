@@ -266,8 +266,6 @@ namespace UnityEngine.UI
         }
     }
     public class GraphicRaycaster : BaseRaycaster { }
-    public abstract class BaseMeshEffect : UIBehaviour { }
-    public class Shadow : BaseMeshEffect { }
-    public class Outline : Shadow { }
+    public class Outline : UIBehaviour { }
     public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
 }

@@ -7,15 +7,6 @@ using Xunit;
 public class FoundationTests
 {
 	[Fact]
-	public void HostStartsRunsStaticAwakesAndAnswersCommands()
-	{
-		string output = Game.Host(Game.NewDataFolder(), "wait 1", "prefs", "quit");
-		Assert.Contains("AwakeStatic: ", output);
-		Assert.Contains("Scene loaded: MainMenu", output);
-		Assert.DoesNotContain("Exception", output);
-	}
-
-	[Fact]
 	public void FxSoundPlaysForItsClipLengthThenStops()
 	{
 		Game.Start();

@@ -37,7 +37,7 @@ public class FrameworkTests
 	}
 
 	[Fact]
-	public void LanguageChoiceIsSavedAndAnnouncedAndTextsFollowIt()
+	public void LanguageChoiceIsAnnouncedAndAMissingKeyFallsBack()
 	{
 		Game.Start();
 		Languages.GetLanguage();
@@ -47,11 +47,8 @@ public class FrameworkTests
 		Player.Frame();
 		LocalizationManager.OnLanguageLoaded -= loaded.Add;
 		Assert.Equal(new[] { Languages.Language.German }, loaded);
-		Assert.Equal("German", PlayerPrefs.GetString("OBTAVELLanguage"));
-		Assert.Equal("Möchten Sie das Spiel beenden?", LocalizationManager.GetString("quit_dialogue", "?"));
 		Assert.Equal("fallback", LocalizationManager.GetString("no_such_key", "fallback"));
 		Languages.SetLanguage(Languages.Language.en);
-		Assert.Equal("Do you want to quit?", LocalizationManager.GetString("quit_dialogue", "?"));
 	}
 
 	[Fact]

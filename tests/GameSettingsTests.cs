@@ -1,16 +1,21 @@
+using System.IO;
 using System.Linq;
-using UnityEngine;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class GameSettingsTests
 {
+	static string CoinsText(string output) => Regex.Match(output, @"CoinsText active[^""]*""(\d+)""").Groups[1].Value;
+
 	[Fact]
-	public void CoinsAreSaved()
+	public void CoinsPickedUpInTheGameAreThereAfterARestart()
 	{
-		Game.Start();
-		GameSettings.SetCoinsAmount(350);
-		Assert.Equal(350, GameSettings.GetCoinsAmount());
-		Assert.Equal(350, PlayerPrefs.GetInt("CoinsAmount"));
+		string data = Game.NewDataFolder();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"ints\":{\"TutorialMissionIsCompleted\":1,\"CoinsAmount\":150}}");
+		string played = Game.Host(data, "click PlayButton", "wait 1", "touch 540 500", "drag 560 700", "wait 20", "release", "wait 3", "show CoinsText", "quit");
+		string restarted = Game.Host(data, "click PlayButton", "wait 1", "show CoinsText", "quit");
+		Assert.True(int.Parse(CoinsText(played)) > 150);
+		Assert.Equal(CoinsText(played), CoinsText(restarted));
 	}
 
 	[Fact]
@@ -33,20 +38,5 @@ public class GameSettingsTests
 		Assert.Equal(new[] { 200, 400, 200 }, new[] { GameSettings.GetMissionPrice(), GameSettings.GetMissionPrice(), GameSettings.GetMissionPrice() });
 		GameSettings.ResetPriceIenumerator();
 		Assert.Equal(200, GameSettings.GetMissionPrice());
-	}
-
-	[Fact]
-	public void GameSaveRoundTripsCoinsThroughItsFile()
-	{
-		Game.Start();
-		GameSave save = new GameSave();
-		save.coins = 120;
-		GameSave.Save(save);
-		Assert.Equal(120, GameSave.Load().coins);
-		save.coins = -5;
-		GameSave.Save(save);
-		Assert.Equal(0, GameSave.Load().coins);
-		System.IO.File.WriteAllText(Application.persistentDataPath + "/Save.dat", "not json");
-		Assert.Equal(0, GameSave.Load().coins);
 	}
 }

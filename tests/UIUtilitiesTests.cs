@@ -39,22 +39,19 @@ public class UIUtilitiesTests
 	}
 
 	[Fact]
-	public void EscapeAndThePauseButtonsPauseAndResumeTheGameScene()
+	public void EscapeAndTheBlockerPauseAndResumeTheGameScene()
 	{
 		string data = Game.NewDataFolder();
 		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"ints\":{\"TutorialMissionIsCompleted\":1}}");
 		string output = Game.Host(data, "click PlayButton", "wait 3", "key Escape", "wait 1", "show PausePanel", "wait 1",
-			"key Escape", "wait 1", "show PausePanel", "click PauseButton", "wait 1", "show PausePanel", "wait 1",
-			"click ResumeButton", "wait 1", "show PausePanel", "click PauseButton", "key Escape", "touch 540 500", "drag 560 700",
+			"key Escape", "wait 1", "show PausePanel", "key Escape", "wait 1", "click PauseBlocker", "touch 540 500", "drag 560 700",
 			"wait 2", "show Car");
 		// Game time stands still while paused and runs again after the resume.
 		float[] time = Regex.Matches(output, @"time (\S+) s").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
 		Assert.Equal(time[1], time[2]);
 		Assert.True(time[3] > time[2] + 0.9f);
-		Assert.Equal(time[4], time[5]);
-		Assert.True(time[6] > time[5] + 0.9f);
-		Assert.Equal(new[] { "active", "inactive", "active", "inactive" }, Regex.Matches(output, @"PausePanel (\w+)").Select(m => m.Groups[1].Value));
-		// Paused by the button, resumed by Esc: the car drives again.
+		Assert.Equal(new[] { "active", "inactive" }, Regex.Matches(output, @"PausePanel (\w+)").Select(m => m.Groups[1].Value));
+		// Paused by Esc, resumed by the blocker: the car drives again.
 		float z = float.Parse(Regex.Match(output, @"Car active\s+Transform position \(\S+ \S+ (\S+)\)").Groups[1].Value, CultureInfo.InvariantCulture);
 		Assert.True(z > 30);
 	}

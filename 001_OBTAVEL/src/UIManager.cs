@@ -162,7 +162,7 @@ public class UIManager : MonoBehaviour
 
     private void OnDisable()
     {
-        // Only the complete-panel handler is removed. Panel handlers added in Start stay attached.
+        // The complete-panel and pause handlers are removed. Panel handlers added in Start stay attached.
         _missionCompletePanel.OnPanelHidden -= OnCompleteMissionPanelClosed;
         PauseManager.OnPause -= OnPause;
     }

@@ -23,11 +23,6 @@ namespace OBTAVEL.ADS
         public static bool interstitial_shown { get; private set; }
         public static bool rewarded_shown { get; private set; }
 
-        public static void EnableAds(bool enabled)
-        {
-            if (OnAdsEnabled != null) OnAdsEnabled(enabled);
-        }
-
         public static void RefreshBannerAd(AdPosition position, AdSize size)
         {
             if (OnRefreshBannerAd != null) OnRefreshBannerAd(position, size);

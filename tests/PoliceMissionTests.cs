@@ -120,6 +120,26 @@ public class PoliceMissionTests : IDisposable
 	}
 
 	[Fact]
+	public void ACarAheadOfTheCriminalsAtTheHighwayEntryIsTurnedSouthOnceAndDrivesOn()
+	{
+		StartPoliceMission(Kind.CriminalsCatch);
+		DriveToTheRam();
+		// The finger held straight up: north to row 1, west along it and into [3,1] ahead of the criminals.
+		var lines = Game.Logged(() =>
+		{
+			Player.SetTouch(true, new Vector2(540, 800));
+			for(int i = 0; i < 60 * 30 && !(car.currentRoad.coordinates.Equals(new RoadCoordinates(3, 1)) && car.state == CarController.State.MovingCity); i++)
+				Frames(1);
+			Frames(2 * 30);
+		});
+		Assert.Single(lines, line => line.StartsWith("Not allowed to enter highway"));
+		Assert.Equal(Direction.S, car.movingDirection);
+		Assert.Equal(180, car.transform.eulerAngles.y, 1);
+		Assert.Equal(3, car.currentRoad.coordinates.x);
+		Assert.InRange(car.transform.position.z, 12, 420);
+	}
+
+	[Fact]
 	public void EveryGatheredMoneyBagIsCountedAndTheLastCompletesTheMission()
 	{
 		StartPoliceMission(Kind.MoneyGathering);

@@ -128,8 +128,7 @@ public class PoliceMissionTests : IDisposable
 		var lines = Game.Logged(() =>
 		{
 			Player.SetTouch(true, new Vector2(540, 800));
-			for(int i = 0; i < 60 * 30 && !(car.currentRoad.coordinates.Equals(new RoadCoordinates(3, 1)) && car.state == CarController.State.MovingCity); i++)
-				Frames(1);
+			Game.Until(() => car.currentRoad.coordinates.Equals(new RoadCoordinates(3, 1)) && car.state == CarController.State.MovingCity, 60);
 			Frames(2 * 30);
 		});
 		Assert.Single(lines, line => line.StartsWith("Not allowed to enter highway"));

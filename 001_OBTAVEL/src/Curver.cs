@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -18,8 +17,8 @@ public static class Curver
             return points;
         }
 
-        int steps = points.Length * Mathf.Max(1, Mathf.RoundToInt(smoothness));
-        List<Vector3> curve = new List<Vector3>();
+        int steps = points.Length * Mathf.RoundToInt(smoothness);
+        Vector3[] curve = new Vector3[steps + 1];
         Vector3[] work = new Vector3[points.Length];
         for (int s = 0; s <= steps; s++)
         {
@@ -33,8 +32,8 @@ public static class Curver
                     work[i] = work[i] + (work[i + 1] - work[i]) * t;
                 }
             }
-            curve.Add(work[0]);
+            curve[s] = work[0];
         }
-        return curve.ToArray();
+        return curve;
     }
 }

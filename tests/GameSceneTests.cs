@@ -207,4 +207,14 @@ public class GameSceneTests : System.IDisposable
 		Assert.Equal(0, CoinsManager.instance.Coins);
 		Assert.Equal(0, PlayerPrefs.GetInt("CoinsAmount"));
 	}
+
+	[Fact]
+	public void AFewCoinsAddedWithTheCountUpAreCountedToTheEnd()
+	{
+		LoadGame(true, 100);
+		CoinsManager.instance.AddCoinsWithAnimation(10, 1);
+		Player.RunSeconds(1.5f);
+		Assert.Equal(110, CoinsManager.instance.Coins);
+		Assert.Equal(110, PlayerPrefs.GetInt("CoinsAmount"));
+	}
 }

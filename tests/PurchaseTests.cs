@@ -47,4 +47,20 @@ public class PurchaseTests : System.IDisposable
 		BillingManagerBase.Purchase("SKU_COINS");
 		Assert.True(BillingManagerBase.IsProductPurchased("SKU_COINS"));
 	}
+
+	[Fact]
+	public void ACoinPickedWhileAPurchaseCountsUpStaysInTheBalance()
+	{
+		Game.LoadGameScene(true, 70);
+		Player.RunSeconds(1);
+		UIManager.instance.SelectMissionHolder(MissionType.Police, 400);
+		Click("StartMissionByCoinsButton");
+		StoreController.PayNextPurchase("sku_coins");
+		Click("PurchaseBuyButton");
+		Player.RunSeconds(1);
+		CarController.instance.transform.position = Object.FindObjectOfType<Coin>().transform.position.SetY(0.36f);
+		Player.RunSeconds(1.5f);
+		Assert.Equal(5071, CoinsManager.instance.Coins);
+		Assert.Equal(5071, PlayerPrefs.GetInt("CoinsAmount"));
+	}
 }

@@ -246,8 +246,6 @@ public class CoinsManager : MonoBehaviour
 
     private IEnumerator ChangeValueGradualyCoroutine(int valueToAdd, float duration, bool mute = false, Action OnCoinsCountChanged = null)
     {
-        // The target is fixed at the start, so changes to Coins during the loop are overwritten
-        // step by step.
         int targetCoinsValue = Coins + valueToAdd;
         
         if (duration > 0)
@@ -258,13 +256,16 @@ public class CoinsManager : MonoBehaviour
             // The rate is coins per second, so the whole change takes about the given duration;
             // e.g. 5000 over 2 s is 2500 per second.
             float multiplier = 1f / duration * Mathf.Abs(Coins - targetCoinsValue);
+            float countedCoins = 0;
 
-            while (Coins != targetCoinsValue)
+            while (countedCoins != valueToAdd)
             {
-                // The cast to int drops the fraction, so a frame's step smaller than one coin does
-                // not move a count going up; a count going down drops by one at once. A target
-                // below zero never ends the loop, because the setter clamps at zero.
-                Coins = (int)Mathf.MoveTowards(Coins, targetCoinsValue, Time.deltaTime * multiplier);
+                // The count keeps its fraction between frames, so steps smaller than one coin add
+                // up; only the whole coins counted this frame change Coins, so coins earned or lost
+                // meanwhile stay in the balance.
+                float counted = Mathf.MoveTowards(countedCoins, valueToAdd, Time.deltaTime * multiplier);
+                Coins += (int)counted - (int)countedCoins;
+                countedCoins = counted;
                 _coinsPanel.UpdateCoinsText(Coins, false);
                 yield return null;
             }

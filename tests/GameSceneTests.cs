@@ -217,4 +217,12 @@ public class GameSceneTests : System.IDisposable
 		Assert.Equal(110, CoinsManager.instance.Coins);
 		Assert.Equal(110, PlayerPrefs.GetInt("CoinsAmount"));
 	}
+
+	[Fact]
+	public void TheFpsLabelIsNotDrawnInAReleaseBuild()
+	{
+		LoadGame(true);
+		Player.Frame();
+		Assert.DoesNotContain(GUIInput.Draw(), text => text.Contains("fps"));
+	}
 }

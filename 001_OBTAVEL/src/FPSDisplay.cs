@@ -6,8 +6,8 @@ public class FPSDisplay : MonoBehaviour
 
     private void Start()
     {
-        // The overlay is turned off in builds where Debug.isDebugBuild is true.
-        if( Debug.isDebugBuild )
+        // The overlay is for developers: it is turned off in release builds (Debug.isDebugBuild false).
+        if( !Debug.isDebugBuild )
         {
             enabled = false;
         }

@@ -150,4 +150,14 @@ public class FireMissionTests : IDisposable
 		}
 		Assert.Equal(2, sides.Count);
 	}
+
+	[Fact]
+	public void AnEmptyWindowHoldsNoAnimal()
+	{
+		Game.LoadGameScene();
+		Fire.InitHouseWithFire();
+		int animals = UnityEngine.Object.FindObjectsOfType<FireMissionCharacter>().Length;
+		Fire.CurrentHouseWithFire.windowsList[0].Init(FireWindow.WindowType.Empty);
+		Assert.Equal(animals, UnityEngine.Object.FindObjectsOfType<FireMissionCharacter>().Length);
+	}
 }

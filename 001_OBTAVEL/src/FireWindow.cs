@@ -35,10 +35,9 @@ public class FireWindow : MonoBehaviour
 				.GetComponent<FireParticleController>();
 			fireState = 1.0f;
 		}
-		else
+		else if ( currentWindowType == WindowType.Animal )
 		{
-			// Both Animal and Empty get a character from the pool, since every type other than
-			// Fire takes this branch.
+			// Only an animal's window gets a character from the pool; an empty window holds nothing.
 			fireCharacterRef = FireMissionController.instance.fireMissionCharacterPool
 				.GetPooledObject( transform.position, pickupWithRespawn: true )
 				.GetComponent<FireMissionCharacter>();

@@ -153,4 +153,27 @@ public class TaxiMissionTests : System.IDisposable
 		Assert.True(passenger.gameObject.activeSelf);
 		Assert.Contains(missions.highwayController.passengerSeatZones, zone => Mathf.Abs(zone.transform.position.z - car.transform.position.z) < 1);
 	}
+
+	[Fact]
+	public void APassengerWithASuitcaseGetsInWithIt()
+	{
+		Game.Start();
+		foreach (Mission mission in GameSettings.AllMissions)
+			mission.IsCompleted = mission.MissionType != MissionType.Taxi;
+		Game.LoadGameScene(true, 100);
+		MissionsController.instance.taxiHighwayChance = 0;
+		Player.RunSeconds(6);
+		Player.Click(GameObject.Find("TaxiMissionButton"));
+		Player.Frame();
+		// a random state that places a Normal passenger, who waits with a suitcase
+		UnityEngine.Random.InitState(3);
+		Player.Click(GameObject.Find("StartMissionButton"));
+		Player.Frame();
+		var passenger = MissionsController.instance.taxiCharacter;
+		System.Func<string> animation = () => passenger.skeletonAnimation.state.GetCurrent(0).animation.name;
+		Assert.StartsWith("CallTheTaxiWithSuitCase", animation());
+		Assert.True(Drive(() => CameraController.instance.CameraMode == CameraMode.TaxiCutscene));
+		Assert.True(Drive(() => animation() == "GetInTheCarWithSuitCase", 30 * 3));
+		Assert.True(Drive(() => TouchController.Active && !passenger.gameObject.activeSelf, 30 * 20));
+	}
 }

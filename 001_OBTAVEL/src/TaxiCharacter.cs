@@ -253,7 +253,18 @@ public class TaxiCharacter : MonoBehaviour
 
     void StartEnterCarBehaviour()
     {
-        StartCoroutine(TrevelerTaxiEnter());
+        switch (type)
+        {
+            case CharacterType.Normal:
+                StartCoroutine(NormalTaxiEnter());
+                break;
+            case CharacterType.Hurrying:
+                StartCoroutine(HurryingTaxiEnter());
+                break;
+            case CharacterType.Traveler:
+                StartCoroutine(TrevelerTaxiEnter());
+                break;
+        }
     }
 
     /// <summary>

@@ -30,8 +30,10 @@ public class SteamParticleController : MonoBehaviour
 			gameObject.SetActive( true );
 		}
 
-		// Clearing this flag cancels a pending deactivation that is still waiting.
+		// Clearing this flag and stopping the countdown cancels a pending deactivation that is
+		// still waiting.
 		delayedDeactivating = false;
+		StopAllCoroutines();
 		var main = particleRef.main;
 		main.startColor = startColor;
 	}

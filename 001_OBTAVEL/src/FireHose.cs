@@ -71,8 +71,8 @@ public class FireHose : MonoBehaviour
 
         if (isActive)
         {
-            // A running loop stops by itself once isActive is false, so toggling back on starts a
-            // fresh loop.
+            // A loop still waiting from an earlier turn-on is stopped, so only one loop runs.
+            StopAllCoroutines();
             StartCoroutine(RaysastToWindow());
             Game.AudioHandler.StartHoseSound();
         }

@@ -67,6 +67,26 @@ public class AdsTests
 		}
 	}
 
+	/// A data folder for a host of its own whose cached rules, fresh for the hour, are the JSON given.
+	static string DataWithRules(string rules)
+	{
+		string data = Game.NewDataFolder();
+		Directory.CreateDirectory(Path.Combine(data, "cache"));
+		File.WriteAllText(Path.Combine(data, "cache", "AdsRemoteOrder"), rules);
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"strings\":{\"adsremotelasttime\":\"" + DateTime.UtcNow.ToBinary() + "\"}}");
+		return data;
+	}
+
+	/// Unity Ads, which is ready only after a poll, serves the banner and the interstitial: the banner
+	/// starts it, and the interstitial, which finds it starting, hears of the start too and loads.
+	[Fact]
+	public void ProviderStartedByTheBannerAlsoLoadsTheInterstitial()
+	{
+		const string unity = """{"net":"Unity","label":"","settings":"{\"GameID\":\"1\",\"banner_PlacementID\":\"banner\",\"inter_PlacementID\":\"video\"}"}""";
+		string output = Game.Host(DataWithRules("""{"Banner":[""" + unity + """],"Interstitial":[""" + unity + """],"Rewarded":[]}"""), "wait 6", "quit");
+		Assert.Contains("AdSdk: UnityAds placement video requested", output);
+	}
+
 	[Fact]
 	public void SmallBannerIsShownInTheGameAndHiddenInTheMainMenu()
 	{

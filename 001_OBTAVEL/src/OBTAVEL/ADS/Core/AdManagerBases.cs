@@ -348,7 +348,7 @@ namespace OBTAVEL.ADS.Core
                         switch (provider.state)
                         {
                             case AdStatus.Unknown: provider.SubscribeOnInit(this); provider.Init(); filled++; continue;
-                            case AdStatus.Loading: filled++; continue;
+                            case AdStatus.Loading: provider.SubscribeOnInit(this); filled++; continue;
                             case AdStatus.Succeeded: CreateListener(i); continue;
                             case AdStatus.Error: handler.type = AdStatus.Disposed; continue;
                         }
@@ -875,7 +875,7 @@ namespace OBTAVEL.ADS.Core
                         switch (provider.state)
                         {
                             case AdStatus.Unknown: provider.SubscribeOnInit(this); provider.Init(); filled++; continue;
-                            case AdStatus.Loading: filled++; continue;
+                            case AdStatus.Loading: provider.SubscribeOnInit(this); filled++; continue;
                             case AdStatus.Succeeded: CreateListener(i); continue;
                             case AdStatus.Error: handler.type = AdStatus.Disposed; continue;
                         }

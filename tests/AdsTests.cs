@@ -5,6 +5,7 @@ using AdSdk;
 using OBTAVEL;
 using OBTAVEL.ADS;
 using OBTAVEL.ADS.Core;
+using OBTAVEL.ADS.Core.Mediation.Common;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
 using Xunit;
@@ -85,6 +86,12 @@ public class AdsTests
 		const string unity = """{"net":"Unity","label":"","settings":"{\"GameID\":\"1\",\"banner_PlacementID\":\"banner\",\"inter_PlacementID\":\"video\"}"}""";
 		string output = Game.Host(DataWithRules("""{"Banner":[""" + unity + """],"Interstitial":[""" + unity + """],"Rewarded":[]}"""), "wait 6", "quit");
 		Assert.Contains("AdSdk: UnityAds placement video requested", output);
+	}
+
+	[Fact]
+	public void RequestWithoutConsentIsNonPersonalizedAlsoWithoutContentSettings()
+	{
+		Assert.Equal("1", GoogleAdsRequest.Build(null, false).extras["npa"]);
 	}
 
 	[Fact]

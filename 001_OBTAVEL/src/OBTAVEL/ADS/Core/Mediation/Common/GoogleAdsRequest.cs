@@ -12,8 +12,8 @@ namespace OBTAVEL.ADS.Core.Mediation.Common
         }
 
         /// <summary>
-        /// Settings are added only when content settings exist, so a null argument also drops the
-        /// non-personalized flag ("npa"=1) that would be set when consent is missing.
+        /// Content settings are added only when they exist; the non-personalized flag ("npa"=1) is
+        /// set whenever consent is missing.
         /// </summary>
         public static AdRequest Build(AdContentSettings ad_content_settings, bool consent)
         {
@@ -30,10 +30,9 @@ namespace OBTAVEL.ADS.Core.Mediation.Common
 
                 if (ad_content_settings.is_designed_for_families)
                     request_builder = request_builder.AddExtra("is_designed_for_families", "true");
-
-                if (!consent)
-                    request_builder = request_builder.AddExtra("npa", "1");
             }
+            if (!consent)
+                request_builder = request_builder.AddExtra("npa", "1");
             return request_builder.Build();
 
         }

@@ -88,6 +88,14 @@ public class AdsTests
 		Assert.Contains("AdSdk: UnityAds placement video requested", output);
 	}
 
+	/// Rules with no ads at all are rules too: read from the cache, not downloaded again.
+	[Fact]
+	public void RulesWithAllOrdersEmptyAreRead()
+	{
+		string output = Game.Host(DataWithRules("""{"Banner":[],"Interstitial":[],"Rewarded":[],"Location":"US"}"""), "wait 2", "quit");
+		Assert.Contains("AdsRemoteSettings loaded from cache", output);
+	}
+
 	[Fact]
 	public void RequestWithoutConsentIsNonPersonalizedAlsoWithoutContentSettings()
 	{

@@ -365,13 +365,12 @@ namespace OBTAVEL.ADS.Core
 
         /// <summary>
         /// Builds a provider list from all three orders plus the low-priority entry, then converts
-        /// each order to indices into that list. At least one order or the added entry keeps
-        /// provider_list from being null only if some order is non-empty; otherwise Add is called
-        /// on null.
+        /// each order to indices into that list. With all orders empty or missing the list holds
+        /// only the low-priority entry.
         /// </summary>
         internal void ParseAndOverwriteTo(AdsSettingsData data)
         {
-            HashSet<MediationInfo> provider_list = null;
+            HashSet<MediationInfo> provider_list = new HashSet<MediationInfo>();
             AddUniqueProviders(Banner, ref provider_list);
             AddUniqueProviders(Interstitial, ref provider_list);
             AddUniqueProviders(Rewarded, ref provider_list);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using AdSdk;
 using OBTAVEL;
 using OBTAVEL.ADS;
@@ -110,6 +111,45 @@ public class AdsTests
 		Game.Until(() => LastShown(AdType.Banner) == "AdMob_High");
 		GoTo("MainMenu");
 		Assert.Null(LastShown(AdType.Banner));
+	}
+
+	/// The rules read again (as InitAds reads them) from the cache, made fresh with the JSON given.
+	static void ReadRules(string rules)
+	{
+		File.WriteAllText(Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder"), rules);
+		PlayerPrefs.SetString("adsremotelasttime", DateTime.UtcNow.ToBinary().ToString());
+		AdsInterop.manager.InitAds(true);
+	}
+
+	/// AdMob High's banner is shown, then Unity Ads' banner, first in the order but started later, loads
+	/// and waits out the shown one's minimum time; the rules read again meanwhile, the rebuilt manager
+	/// shows it when the time is up.
+	[Fact]
+	public void RebuiltBannerManagerShowsTheBannerThatWaitedForTheShownOne()
+	{
+		Game.Start();
+		GoTo("MainMenu");
+		string cache = Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder");
+		Game.Until(() => File.Exists(cache) && Status(AdType.Banner, "AdMob_High").IsReady());
+		string rules = File.ReadAllText(cache);
+		JsonNode unity_first = JsonNode.Parse(rules);
+		unity_first["Banner"].AsArray().Insert(0, JsonNode.Parse("""{"net":"Unity","label":"","settings":"{\"GameID\":\"1\",\"banner_PlacementID\":\"banner\"}"}"""));
+		try
+		{
+			ReadRules(unity_first.ToJsonString());
+			GoTo("Game");
+			Game.Until(() => LastShown(AdType.Banner) == "AdMob_High");
+			Game.Until(() => Status(AdType.Banner, "Unity").status == AdStatus.Succeeded && Status(AdType.Banner, "Unity").IsReady());
+			ReadRules(unity_first.ToJsonString());
+			Player.RunSeconds(5);
+			AdsInterop.manager.GetLastInfo(AdType.Banner, out string shown, out _);
+			Assert.Equal("Unity", shown);
+		}
+		finally
+		{
+			GoTo("MainMenu");
+			ReadRules(rules);
+		}
 	}
 
 	[Fact]

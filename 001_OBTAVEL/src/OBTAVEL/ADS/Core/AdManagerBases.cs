@@ -827,7 +827,9 @@ namespace OBTAVEL.ADS.Core
                 size = source.size;
                 visible = source.visible;
                 last_shown_timestamp = source.last_shown_timestamp;
-                update_visible_delayed = source.update_visible_delayed;
+                CoroutineHandler.Stop(source.update_visible_delayed);
+                if (source.update_visible_delayed != null)
+                    DelayedUpdateVisible();
             }
 
             AdsInterop.OnRefreshBannerAd += RefreshBannerAd;

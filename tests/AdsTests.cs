@@ -97,6 +97,26 @@ public class AdsTests
 		Assert.Contains("AdsRemoteSettings loaded from cache", output);
 	}
 
+	/// Consent given, then the rules read again (their JSON has no flags): the consent stays.
+	[Fact]
+	public void ConsentIsKeptWhenTheRulesAreReadAgain()
+	{
+		Game.Start();
+		Game.Until(() => File.Exists(Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder")));
+		ManagerGoogle.SetConsent(true);
+		try
+		{
+			AdsSettingsData loaded = null;
+			AdsSettings.Load(data => loaded = data);
+			Game.Until(() => loaded != null);
+			Assert.True(loaded.askConsent);
+		}
+		finally
+		{
+			ManagerGoogle.SetConsent(false);
+		}
+	}
+
 	[Fact]
 	public void RequestWithoutConsentIsNonPersonalizedAlsoWithoutContentSettings()
 	{

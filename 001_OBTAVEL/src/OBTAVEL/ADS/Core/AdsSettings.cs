@@ -485,7 +485,8 @@ namespace OBTAVEL.ADS.Core
 
         /// <summary>
         /// Parses jsonData either in the local format (with providers) or the remote format. Flags
-        /// absent from the JSON remain 2 during parsing and are restored afterwards.
+        /// absent from the JSON remain 2 for the merge with the bundled settings; they are restored
+        /// only when parsing fails.
         /// </summary>
         internal bool Overwrite(string jsonData)
         {
@@ -533,12 +534,13 @@ namespace OBTAVEL.ADS.Core
                 }
             }
 
-            // 2 means the JSON did not set the flag; the previous value is put back.
-            if (children_tagged == 2)
+            // 2 means the JSON did not set the flag; if parsing failed, the previous value is put
+            // back.
+            if (!result && children_tagged == 2)
                 children_tagged = lock_children_tagged;
-            if (for_families == 2)
+            if (!result && for_families == 2)
                 for_families = lock_for_families;
-            if (ask_consent == 2)
+            if (!result && ask_consent == 2)
                 ask_consent = lock_ask_consent;
 
             return result;

@@ -130,15 +130,11 @@ namespace OBTAVEL.ADS.Core
         {
             if (type == AdType.Banner)
             {
-                try
-                {
-                    return provider.RequestAd(type, pos != banner_loaded_position, banner_size_changed);
-                }
-                finally
-                {
-                    banner_size_changed = false;
-                    banner_loaded_position = pos;
-                }
+                if (!provider.RequestAd(type, pos != banner_loaded_position, banner_size_changed))
+                    return false;
+                banner_size_changed = false;
+                banner_loaded_position = pos;
+                return true;
             }
             return provider.RequestAd(type, true, true);
         }

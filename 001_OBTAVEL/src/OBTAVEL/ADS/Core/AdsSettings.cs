@@ -402,8 +402,8 @@ namespace OBTAVEL.ADS.Core
 
         /// <summary>
         /// Maps each entry to its index in providers and appends append_index. Example: order of 2
-        /// with append_index 3 gives [a, b, 3]. An index of 0 is treated as "none" and not
-        /// appended; unmatched entries stay 0.
+        /// with append_index 3 gives [a, b, 3]. A negative index is "none" and not appended;
+        /// unmatched entries stay 0.
         /// </summary>
         private static int[] GenerateOrder(MediationInfo[] order, MediationInfo[] providers, int append_index)
         {
@@ -411,7 +411,7 @@ namespace OBTAVEL.ADS.Core
                 return new int[0];
 
             int length = order.Length;
-            int[] result = new int[append_index > 0 ? length + 1 : length];
+            int[] result = new int[append_index >= 0 ? length + 1 : length];
             for (int i = 0; i < length; i++)
             {
                 MediationInfo provider = order[i];
@@ -425,7 +425,7 @@ namespace OBTAVEL.ADS.Core
                 }
             }
 
-            if (append_index > 0) result[length] = append_index;
+            if (append_index >= 0) result[length] = append_index;
 
             return result;
         }

@@ -186,7 +186,7 @@ public abstract class AdProviderBase : IAdProvider, IAdAgentFactory {
 		}
 	}
 
-	public virtual string ToString() {
+	public override string ToString() {
 		return GetNetwork();
 	}
 

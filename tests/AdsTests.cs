@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using AdSdk;
 using OBTAVEL;
 using OBTAVEL.ADS;
 using OBTAVEL.ADS.Core;
+using OBTAVEL.ADS.Core.Mediation.Common;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
 using Xunit;
@@ -67,6 +69,60 @@ public class AdsTests
 		}
 	}
 
+	/// A data folder for a host of its own whose cached rules, fresh for the hour, are the JSON given.
+	static string DataWithRules(string rules)
+	{
+		string data = Game.NewDataFolder();
+		Directory.CreateDirectory(Path.Combine(data, "cache"));
+		File.WriteAllText(Path.Combine(data, "cache", "AdsRemoteOrder"), rules);
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"strings\":{\"adsremotelasttime\":\"" + DateTime.UtcNow.ToBinary() + "\"}}");
+		return data;
+	}
+
+	/// Unity Ads, which is ready only after a poll, serves the banner and the interstitial: the banner
+	/// starts it, and the interstitial, which finds it starting, hears of the start too and loads.
+	[Fact]
+	public void ProviderStartedByTheBannerAlsoLoadsTheInterstitial()
+	{
+		const string unity = """{"net":"Unity","label":"","settings":"{\"GameID\":\"1\",\"banner_PlacementID\":\"banner\",\"inter_PlacementID\":\"video\"}"}""";
+		string output = Game.Host(DataWithRules("""{"Banner":[""" + unity + """],"Interstitial":[""" + unity + """],"Rewarded":[]}"""), "wait 6", "quit");
+		Assert.Contains("AdSdk: UnityAds placement video requested", output);
+	}
+
+	/// Rules with no ads at all are rules too: read from the cache, not downloaded again.
+	[Fact]
+	public void RulesWithAllOrdersEmptyAreRead()
+	{
+		string output = Game.Host(DataWithRules("""{"Banner":[],"Interstitial":[],"Rewarded":[],"Location":"US"}"""), "wait 2", "quit");
+		Assert.Contains("AdsRemoteSettings loaded from cache", output);
+	}
+
+	/// Consent given, then the rules read again (their JSON has no flags): the consent stays.
+	[Fact]
+	public void ConsentIsKeptWhenTheRulesAreReadAgain()
+	{
+		Game.Start();
+		Game.Until(() => File.Exists(Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder")));
+		ManagerGoogle.SetConsent(true);
+		try
+		{
+			AdsSettingsData loaded = null;
+			AdsSettings.Load(data => loaded = data);
+			Game.Until(() => loaded != null);
+			Assert.True(loaded.askConsent);
+		}
+		finally
+		{
+			ManagerGoogle.SetConsent(false);
+		}
+	}
+
+	[Fact]
+	public void RequestWithoutConsentIsNonPersonalizedAlsoWithoutContentSettings()
+	{
+		Assert.Equal("1", GoogleAdsRequest.Build(null, false).extras["npa"]);
+	}
+
 	[Fact]
 	public void SmallBannerIsShownInTheGameAndHiddenInTheMainMenu()
 	{
@@ -75,6 +131,45 @@ public class AdsTests
 		Game.Until(() => LastShown(AdType.Banner) == "AdMob_High");
 		GoTo("MainMenu");
 		Assert.Null(LastShown(AdType.Banner));
+	}
+
+	/// The rules read again (as InitAds reads them) from the cache, made fresh with the JSON given.
+	static void ReadRules(string rules)
+	{
+		File.WriteAllText(Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder"), rules);
+		PlayerPrefs.SetString("adsremotelasttime", DateTime.UtcNow.ToBinary().ToString());
+		AdsInterop.manager.InitAds(true);
+	}
+
+	/// AdMob High's banner is shown, then Unity Ads' banner, first in the order but started later, loads
+	/// and waits out the shown one's minimum time; the rules read again meanwhile, the rebuilt manager
+	/// shows it when the time is up.
+	[Fact]
+	public void RebuiltBannerManagerShowsTheBannerThatWaitedForTheShownOne()
+	{
+		Game.Start();
+		GoTo("MainMenu");
+		string cache = Path.Combine(Application.temporaryCachePath, "AdsRemoteOrder");
+		Game.Until(() => File.Exists(cache) && Status(AdType.Banner, "AdMob_High").IsReady());
+		string rules = File.ReadAllText(cache);
+		JsonNode unity_first = JsonNode.Parse(rules);
+		unity_first["Banner"].AsArray().Insert(0, JsonNode.Parse("""{"net":"Unity","label":"","settings":"{\"GameID\":\"1\",\"banner_PlacementID\":\"banner\"}"}"""));
+		try
+		{
+			ReadRules(unity_first.ToJsonString());
+			GoTo("Game");
+			Game.Until(() => LastShown(AdType.Banner) == "AdMob_High");
+			Game.Until(() => Status(AdType.Banner, "Unity").status == AdStatus.Succeeded && Status(AdType.Banner, "Unity").IsReady());
+			ReadRules(unity_first.ToJsonString());
+			Player.RunSeconds(5);
+			AdsInterop.manager.GetLastInfo(AdType.Banner, out string shown, out _);
+			Assert.Equal("Unity", shown);
+		}
+		finally
+		{
+			GoTo("MainMenu");
+			ReadRules(rules);
+		}
 	}
 
 	[Fact]

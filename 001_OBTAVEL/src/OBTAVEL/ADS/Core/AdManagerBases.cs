@@ -130,15 +130,11 @@ namespace OBTAVEL.ADS.Core
         {
             if (type == AdType.Banner)
             {
-                try
-                {
-                    return provider.RequestAd(type, pos != banner_loaded_position, banner_size_changed);
-                }
-                finally
-                {
-                    banner_size_changed = false;
-                    banner_loaded_position = pos;
-                }
+                if (!provider.RequestAd(type, pos != banner_loaded_position, banner_size_changed))
+                    return false;
+                banner_size_changed = false;
+                banner_loaded_position = pos;
+                return true;
             }
             return provider.RequestAd(type, true, true);
         }
@@ -348,7 +344,7 @@ namespace OBTAVEL.ADS.Core
                         switch (provider.state)
                         {
                             case AdStatus.Unknown: provider.SubscribeOnInit(this); provider.Init(); filled++; continue;
-                            case AdStatus.Loading: filled++; continue;
+                            case AdStatus.Loading: provider.SubscribeOnInit(this); filled++; continue;
                             case AdStatus.Succeeded: CreateListener(i); continue;
                             case AdStatus.Error: handler.type = AdStatus.Disposed; continue;
                         }
@@ -827,7 +823,9 @@ namespace OBTAVEL.ADS.Core
                 size = source.size;
                 visible = source.visible;
                 last_shown_timestamp = source.last_shown_timestamp;
-                update_visible_delayed = source.update_visible_delayed;
+                CoroutineHandler.Stop(source.update_visible_delayed);
+                if (source.update_visible_delayed != null)
+                    DelayedUpdateVisible();
             }
 
             AdsInterop.OnRefreshBannerAd += RefreshBannerAd;
@@ -875,7 +873,7 @@ namespace OBTAVEL.ADS.Core
                         switch (provider.state)
                         {
                             case AdStatus.Unknown: provider.SubscribeOnInit(this); provider.Init(); filled++; continue;
-                            case AdStatus.Loading: filled++; continue;
+                            case AdStatus.Loading: provider.SubscribeOnInit(this); filled++; continue;
                             case AdStatus.Succeeded: CreateListener(i); continue;
                             case AdStatus.Error: handler.type = AdStatus.Disposed; continue;
                         }

@@ -365,13 +365,12 @@ namespace OBTAVEL.ADS.Core
 
         /// <summary>
         /// Builds a provider list from all three orders plus the low-priority entry, then converts
-        /// each order to indices into that list. At least one order or the added entry keeps
-        /// provider_list from being null only if some order is non-empty; otherwise Add is called
-        /// on null.
+        /// each order to indices into that list. With all orders empty or missing the list holds
+        /// only the low-priority entry.
         /// </summary>
         internal void ParseAndOverwriteTo(AdsSettingsData data)
         {
-            HashSet<MediationInfo> provider_list = null;
+            HashSet<MediationInfo> provider_list = new HashSet<MediationInfo>();
             AddUniqueProviders(Banner, ref provider_list);
             AddUniqueProviders(Interstitial, ref provider_list);
             AddUniqueProviders(Rewarded, ref provider_list);
@@ -403,8 +402,8 @@ namespace OBTAVEL.ADS.Core
 
         /// <summary>
         /// Maps each entry to its index in providers and appends append_index. Example: order of 2
-        /// with append_index 3 gives [a, b, 3]. An index of 0 is treated as "none" and not
-        /// appended; unmatched entries stay 0.
+        /// with append_index 3 gives [a, b, 3]. A negative index is "none" and not appended;
+        /// unmatched entries stay 0.
         /// </summary>
         private static int[] GenerateOrder(MediationInfo[] order, MediationInfo[] providers, int append_index)
         {
@@ -412,7 +411,7 @@ namespace OBTAVEL.ADS.Core
                 return new int[0];
 
             int length = order.Length;
-            int[] result = new int[append_index > 0 ? length + 1 : length];
+            int[] result = new int[append_index >= 0 ? length + 1 : length];
             for (int i = 0; i < length; i++)
             {
                 MediationInfo provider = order[i];
@@ -426,7 +425,7 @@ namespace OBTAVEL.ADS.Core
                 }
             }
 
-            if (append_index > 0) result[length] = append_index;
+            if (append_index >= 0) result[length] = append_index;
 
             return result;
         }
@@ -486,7 +485,8 @@ namespace OBTAVEL.ADS.Core
 
         /// <summary>
         /// Parses jsonData either in the local format (with providers) or the remote format. Flags
-        /// absent from the JSON remain 2 during parsing and are restored afterwards.
+        /// absent from the JSON remain 2 for the merge with the bundled settings; they are restored
+        /// only when parsing fails.
         /// </summary>
         internal bool Overwrite(string jsonData)
         {
@@ -534,12 +534,13 @@ namespace OBTAVEL.ADS.Core
                 }
             }
 
-            // 2 means the JSON did not set the flag; the previous value is put back.
-            if (children_tagged == 2)
+            // 2 means the JSON did not set the flag; if parsing failed, the previous value is put
+            // back.
+            if (!result && children_tagged == 2)
                 children_tagged = lock_children_tagged;
-            if (for_families == 2)
+            if (!result && for_families == 2)
                 for_families = lock_for_families;
-            if (ask_consent == 2)
+            if (!result && ask_consent == 2)
                 ask_consent = lock_ask_consent;
 
             return result;

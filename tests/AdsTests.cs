@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using AdSdk;
+using ChartboostSDK;
 using OBTAVEL;
 using OBTAVEL.ADS;
 using OBTAVEL.ADS.Core;
+using OBTAVEL.ADS.Core.Mediation;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
 using Xunit;
@@ -152,5 +156,51 @@ public class AdsTests
 		{
 			Web.WebServer.BaseUrl = web;
 		}
+	}
+
+	/// Hears one provider as the manager does: its init results, and the ads of a listener it was given.
+	class ProviderListener : IAdProviderListener, IRewardedListener
+	{
+		public readonly List<bool> inits = new List<bool>();
+		public int loaded;
+		public AdPosition position = AdPosition.Bottom;
+		public void OnInitialized(bool success, IAdAgentFactory factory, string message) { inits.Add(success); }
+		public void Log(string message) { }
+		public void LogError(string message) { }
+		public void OnClick() { }
+		public void OnLoaded() { loaded++; }
+		public void OnFailedToLoad(string error) { }
+		public AdPosition GetPosition() { return position; }
+		public AdSize GetSize() { return AdSize.Standard_banner_320x50; }
+		public void OnShown() { }
+		public void OnClosed() { }
+		public void OnCompleted() { }
+	}
+
+	/// A provider of its own: Create makes some only once a process (the game already holds AdMobRewarded's).
+	static T New<T>() { return (T)Activator.CreateInstance(typeof(T), true); }
+
+	static ProviderListener Init(IAdProvider provider, string settings)
+	{
+		var listener = new ProviderListener();
+		provider.Init(new MediationInfo("Test", "", settings), listener, false, false);
+		return listener;
+	}
+
+	[Fact]
+	public void ProvidersReportAFailedInitOnlyAsAFailure()
+	{
+		Game.Start();
+		foreach(IAdProvider provider in new IAdProvider[] { New<AppLovinProvider>(), New<FacebookProvider>(), New<InMobiProvider>() })
+			Assert.Equal(new[] { false }, Init(provider, "").inits);
+
+		Assert.Equal(new[] { true }, Init(New<AppLovinProvider>(), "{\"SDK_KEY\":\"applovin-key\",\"inter_zoneID\":\"applovin-inter\"}").inits);
+		Assert.Equal(new[] { false }, Init(New<AppLovinProvider>(), "{\"SDK_KEY\":\"other-key\",\"inter_zoneID\":\"applovin-inter\"}").inits);
+
+		ProviderListener chartboost = Init(New<ChartboostProvider>(), "{\"AppID\":\"app\",\"AppSignature\":\"signature\"}");
+		// The SDK answers that it failed to start (the stand-in's own start always succeeds).
+		var didInitialize = (Action<bool>)typeof(Chartboost).GetField("didInitialize", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		didInitialize(false);
+		Assert.Equal(new[] { false }, chartboost.inits);
 	}
 }

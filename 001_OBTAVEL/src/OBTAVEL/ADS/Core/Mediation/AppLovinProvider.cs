@@ -490,17 +490,15 @@ namespace OBTAVEL.ADS.Core.Mediation
 			// json_settings must not be null, or Equals throws before any validation.
 			bool is_test = json_settings.Equals(demo_id);
 			settings = is_test ? new AppLovinParams(demo_SDK_KEY, demo_banner_zone, demo_interstitial_zone, demo_rewarded_zone) : JsonUtility.FromJson<AppLovinParams>(json_settings);
-			// If the JSON does not parse, settings may be null here, and this call runs before the
-			// null check below.
-			LogMessage("processing params " + settings.GetNotEmptyParams(), false);
+			LogMessage("processing params " + settings?.GetNotEmptyParams(), false);
 
 			if (settings != null && settings.IsValid())
 			{
-				// A different key reports failure, but the code keeps going and reports success
-				// below as well.
+				// A different key reports failure only; the SDK keeps the first key.
 				if (!string.IsNullOrEmpty(SDK_KEY) && !SDK_KEY.Equals(settings.SDK_KEY))
 				{
 					OnInitialized(false, "Initialization failed: ApplovinSDK is already initialized with other SDK key.");
+					return;
 				}
 
 				// The SDK is set up only once per process; later providers with the same key reuse

@@ -221,7 +221,7 @@ namespace OBTAVEL.ADS.Core.Mediation
 			if (settings != null && settings.IsValid())
 			{
 				LogMessage("initializing with " + settings.GetNotEmptyParams(), false);
-				// Success is reported later from didInitialize, not here.
+				// Success or failure is reported later from didInitialize, not here.
 				Chartboost.CreateWithAppId(settings.AppID, settings.AppSignature);
 			}
 			else
@@ -308,8 +308,7 @@ namespace OBTAVEL.ADS.Core.Mediation
 			initialized = status;
 			LogMessage(string.Format("didInitialize: {0}", status), false);
 			SetUpSDKSettings ();
-			// Reports success even when status is false; the status only goes to the log.
-			OnInitialized(true, string.Empty);
+			OnInitialized(status, status ? string.Empty : "init failure, SDK did not initialize");
 		} 
 
 		private void didFailToLoadInterstitial(CBLocation location, CBImpressionError error)

@@ -102,8 +102,7 @@ public class FacebookProvider : AdProviderBase {
 			new FacebookParams(demo_banner_placement, demo_interstitial_placement, demo_rewarded_placement) :
 			JsonUtility.FromJson<FacebookParams>(json_settings);
 
-		// If parsing produced null, this line throws before the null check below can run.
-		LogMessage("processing params " + settings.GetNotEmptyParams());
+		LogMessage("processing params " + settings?.GetNotEmptyParams());
 
 		// Valid means at least one placement is set. The child-directed flag is applied only on
 		// success.

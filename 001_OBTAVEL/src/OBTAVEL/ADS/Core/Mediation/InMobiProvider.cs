@@ -134,7 +134,7 @@ namespace OBTAVEL.ADS.Core.Mediation
 			settings = json_settings.Equals(demo_id) ? new InMobiParams(demo_app_id,demo_banner_id,demo_interstitial_id,demo_rewarded_id) : 
 				JsonUtility.FromJson<InMobiParams>(json_settings);
 
-			LogMessage (string.Concat("processing params ",settings.GetNotEmptyParams()));
+			LogMessage (string.Concat("processing params ",settings?.GetNotEmptyParams()));
 
 			// Valid means an AccountID plus at least one placement. Only then is the plugin
 			// created with the current consent, so UpdateConsent does nothing until this has run.

@@ -187,6 +187,17 @@ public class AdsTests
 		return listener;
 	}
 
+	/// Where the provider shows its banner asked at pos, as the SDK stand-in logs it.
+	static string ShownAt(IAdProvider provider, ProviderListener listener, AdPosition pos)
+	{
+		listener.position = pos;
+		provider.RequestAd(AdType.Banner, true, false);
+		Game.Until(() => provider.IsAdReady(AdType.Banner));
+		string line = Game.Logged(() => provider.ShowAd(AdType.Banner)).Single(l => l.Contains(" shown at "));
+		provider.HideAd(AdType.Banner);
+		return line.Substring(line.IndexOf(" shown at ") + 10);
+	}
+
 	[Fact]
 	public void ProvidersReportAFailedInitOnlyAsAFailure()
 	{
@@ -202,5 +213,31 @@ public class AdsTests
 		var didInitialize = (Action<bool>)typeof(Chartboost).GetField("didInitialize", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		didInitialize(false);
 		Assert.Equal(new[] { false }, chartboost.inits);
+	}
+
+	[Fact]
+	public void BannersShowAtTheEdgeAndSideAsked()
+	{
+		Game.Start();
+		var kidoz = New<KidozProvider>();
+		ProviderListener listener = Init(kidoz, "{\"AppID\":\"app\",\"Token\":\"token\"}");
+		Game.Until(() => listener.inits.Count > 0);
+		Assert.True(kidoz.TrySetBannerListener(listener));
+		var inmobi = New<InMobiProvider>();
+		ProviderListener inmobi_listener = Init(inmobi, "{\"AccountID\":\"account\",\"banner_PlacementID\":\"inmobi-banner\"}");
+		Assert.True(inmobi.TrySetBannerListener(inmobi_listener));
+		foreach(var (pos, kidoz_place, inmobi_place) in new[] { (AdPosition.Top, "TOP", "TopCenter"),
+			(AdPosition.TopLeft, "TOP_LEFT", "TopLeft"), (AdPosition.TopRight, "TOP_RIGHT", "TopRight"), (AdPosition.Bottom, "BOTTOM", "BottomCenter"),
+			(AdPosition.BottomLeft, "BOTTOM_LEFT", "BottomLeft"), (AdPosition.BottomRight, "BOTTOM_RIGHT", "BottomRight") })
+		{
+			Assert.Equal(kidoz_place, ShownAt(kidoz, listener, pos));
+			Assert.Equal(inmobi_place + " 320x50", ShownAt(inmobi, inmobi_listener, pos));
+		}
+
+		var applovin = New<AppLovinProvider>();
+		listener = Init(applovin, "{\"SDK_KEY\":\"applovin-key\",\"banner_zoneID\":\"applovin-banner\"}");
+		Assert.True(applovin.TrySetBannerListener(listener));
+		string bottom = ShownAt(applovin, listener, AdPosition.BottomCenter);
+		Assert.Equal(bottom.Split(' ')[0], ShownAt(applovin, listener, AdPosition.TopCenter).Split(' ')[0]);
 	}
 }

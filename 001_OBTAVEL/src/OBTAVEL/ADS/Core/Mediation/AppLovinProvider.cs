@@ -198,7 +198,7 @@ namespace OBTAVEL.ADS.Core.Mediation
 				{
 					case AdPosition.TopCenter:
 					case AdPosition.top_center:
-						x = -20000f;
+						x = -10000f;
 						y = -50000;
 						break;
 					case AdPosition.top_left:

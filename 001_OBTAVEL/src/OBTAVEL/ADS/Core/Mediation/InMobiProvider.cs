@@ -334,25 +334,25 @@ namespace OBTAVEL.ADS.Core.Mediation
 				switch (pos) {
 				case AdPosition.StickyTop:
 				case AdPosition.Top:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomCenter;
+					pos_ = InMobiAds.Api.InMobiAdPosition.TopCenter;
 					break;
 				case AdPosition.StickyTopLeft:
 				case AdPosition.TopLeft:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomLeft;
+					pos_ = InMobiAds.Api.InMobiAdPosition.TopLeft;
 					break;
 				case AdPosition.StickyTopRight:
 				case AdPosition.TopRight:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomRight;
+					pos_ = InMobiAds.Api.InMobiAdPosition.TopRight;
 					break;
 
 				case AdPosition.Bottom:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopCenter;
+					pos_ = InMobiAds.Api.InMobiAdPosition.BottomCenter;
 					break;
 				case AdPosition.BottomLeft:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopRight;
+					pos_ = InMobiAds.Api.InMobiAdPosition.BottomLeft;
 					break;
 				case AdPosition.BottomRight:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopLeft;
+					pos_ = InMobiAds.Api.InMobiAdPosition.BottomRight;
 					break;
 				}
 

@@ -119,25 +119,25 @@ namespace OBTAVEL.ADS.Core.Mediation
 			switch (pos) {
 			case AdPosition.StickyTop:
 			case AdPosition.Top:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM;
+				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP;
 				break;
 			case AdPosition.StickyTopLeft:
 			case AdPosition.TopLeft:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_LEFT;
+				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP_LEFT;
 				break;
 			case AdPosition.StickyTopRight:
 			case AdPosition.TopRight:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_RIGHT;
+				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP_RIGHT;
 				break;
 
 			case AdPosition.Bottom:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP;
+				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM;
 				break;
 			case AdPosition.BottomLeft:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP_RIGHT;
+				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_LEFT;
 				break;
 			case AdPosition.BottomRight:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP_LEFT;
+				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_RIGHT;
 				break;
 			}
 

@@ -240,4 +240,18 @@ public class AdsTests
 		string bottom = ShownAt(applovin, listener, AdPosition.BottomCenter);
 		Assert.Equal(bottom.Split(' ')[0], ShownAt(applovin, listener, AdPosition.TopCenter).Split(' ')[0]);
 	}
+
+	[Fact]
+	public void ARewardedListenerReplacedHearsNoMoreOfTheSharedVideo()
+	{
+		Game.Start();
+		var rewarded = New<GoogleRewardedProvider>();
+		Assert.Equal(new[] { true }, Init(rewarded, "{\"reward_AdUnit\":\"admob-rewarded\"}").inits);
+		ProviderListener replaced = new ProviderListener(), current = new ProviderListener();
+		Assert.True(rewarded.TrySetRewardedListener(replaced));
+		Assert.True(rewarded.TrySetRewardedListener(current));
+		rewarded.RequestAd(AdType.Rewarded, true, true);
+		Game.Until(() => current.loaded > 0);
+		Assert.Equal(0, replaced.loaded);
+	}
 }

@@ -73,11 +73,13 @@ namespace OBTAVEL.ADS.Core.Mediation
 
         protected override Agents.IRewardedAgent GetReweardedAgent() { return rewarded; }
         /// <summary>
-        /// Each call creates a new agent that subscribes the same shared plugin instance again.
-        /// Handlers from earlier agents are never removed, so events reach every agent.
+        /// Each call creates a new agent that subscribes the same shared plugin instance again;
+        /// the earlier agent is unsubscribed first, so events reach only the last one.
         /// </summary>
         public override bool TrySetRewardedListener(IRewardedListener listener)
         {
+            if (rewarded != null)
+                rewarded.RemoveHandlers();
             rewarded = new RewardedAgent(listener);
             if (TrySetRewardedAdParams())
                 return true;
@@ -111,6 +113,18 @@ namespace OBTAVEL.ADS.Core.Mediation
                     rewarded.OnAdLoaded += OnAdLoaded;
                     rewarded.OnAdRewarded += OnAdRewarded;
                     rewarded.OnAdOpening += OnAdOpening;
+                }
+            }
+            public void RemoveHandlers()
+            {
+                if (rewarded != null)
+                {
+                    rewarded.OnAdClosed -= OnAdClosed;
+                    rewarded.OnAdFailedToLoad -= OnAdFailedToLoad;
+                    rewarded.OnAdLeavingApplication -= OnAdLeavingApplication;
+                    rewarded.OnAdLoaded -= OnAdLoaded;
+                    rewarded.OnAdRewarded -= OnAdRewarded;
+                    rewarded.OnAdOpening -= OnAdOpening;
                 }
             }
             #region interface methods

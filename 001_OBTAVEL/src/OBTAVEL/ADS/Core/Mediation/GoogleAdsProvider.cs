@@ -193,7 +193,7 @@ namespace OBTAVEL.ADS.Core.Mediation {
             /// </summary>
             public void OnOrientationChanged()
             {
-                bool orientation_changed = (listener.GetSize().Equals(AdSize.Smart_banner) && ad_loading) || IsAdReady();
+                bool orientation_changed = listener.GetSize().Equals(AdSize.Smart_banner) && (ad_loading || IsAdReady());
                 if ( orientation_changed)
                 {
                     DisposeAd();

@@ -152,8 +152,8 @@ namespace OBTAVEL.ADS.Core.Mediation {
         bool IsSupported() { return Monetization.isSupported; }
 
         /// <summary>
-        /// Each call replaces the previous agent; the old interstitial agent stays subscribed to
-        /// the static SDK event.
+        /// Each call replaces the previous agent; an old interstitial or rewarded agent is first
+        /// unsubscribed from the static SDK event.
         /// </summary>
         public override bool TrySetBannerListener(IBannerListener listener) {
             if (IsSupported()) {
@@ -164,6 +164,7 @@ namespace OBTAVEL.ADS.Core.Mediation {
         }
         public override bool TrySetInterListener(IInterstitialListener listener) {
             if (IsSupported()) {
+                if (interstitial != null) { interstitial.RemoveListeners(); }
                 interstitial = new InterstitialAgent(listener);
                 return TrySetInterstitialAdParams();
             }
@@ -171,6 +172,7 @@ namespace OBTAVEL.ADS.Core.Mediation {
         }
         public override bool TrySetRewardedListener(IRewardedListener listener) {
             if (IsSupported()) {
+                if (rewarded != null) { rewarded.RemoveListeners(); }
                 rewarded = new ReweardedAgent(listener);
                 return TrySetRewardedAdParams();
             }
@@ -306,6 +308,8 @@ namespace OBTAVEL.ADS.Core.Mediation {
                 // agent's placement.
                 Monetization.onPlacementContentStateChange += onPlacementContentStateChange;
             }
+
+            public void RemoveListeners() { Monetization.onPlacementContentStateChange -= onPlacementContentStateChange; }
 
             private void onPlacementContentStateChange(object sender, PlacementContentStateChangeEventArgs e) {
                 if (placementId.Equals(e.placementId)) {

@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using AdSdk;
+using ChartboostSDK;
 using OBTAVEL;
 using OBTAVEL.ADS;
 using OBTAVEL.ADS.Core;
+using OBTAVEL.ADS.Core.Mediation;
 using OBTAVEL.ADS.Core.Mediation.Common;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
@@ -247,5 +251,102 @@ public class AdsTests
 		{
 			Web.WebServer.BaseUrl = web;
 		}
+	}
+
+	/// Hears one provider as the manager does: its init results, and the ads of a listener it was given.
+	class ProviderListener : IAdProviderListener, IRewardedListener
+	{
+		public readonly List<bool> inits = new List<bool>();
+		public int loaded;
+		public AdPosition position = AdPosition.Bottom;
+		public void OnInitialized(bool success, IAdAgentFactory factory, string message) { inits.Add(success); }
+		public void Log(string message) { }
+		public void LogError(string message) { }
+		public void OnClick() { }
+		public void OnLoaded() { loaded++; }
+		public void OnFailedToLoad(string error) { }
+		public AdPosition GetPosition() { return position; }
+		public AdSize GetSize() { return AdSize.Standard_banner_320x50; }
+		public void OnShown() { }
+		public void OnClosed() { }
+		public void OnCompleted() { }
+	}
+
+	/// A provider of its own: Create makes some only once a process (the game already holds AdMobRewarded's).
+	static T New<T>() { return (T)Activator.CreateInstance(typeof(T), true); }
+
+	static ProviderListener Init(IAdProvider provider, string settings)
+	{
+		var listener = new ProviderListener();
+		provider.Init(new MediationInfo("Test", "", settings), listener, false, false);
+		return listener;
+	}
+
+	/// Where the provider shows its banner asked at pos, as the SDK stand-in logs it.
+	static string ShownAt(IAdProvider provider, ProviderListener listener, AdPosition pos)
+	{
+		listener.position = pos;
+		provider.RequestAd(AdType.Banner, true, false);
+		Game.Until(() => provider.IsAdReady(AdType.Banner));
+		string line = Game.Logged(() => provider.ShowAd(AdType.Banner)).Single(l => l.Contains(" shown at "));
+		provider.HideAd(AdType.Banner);
+		return line.Substring(line.IndexOf(" shown at ") + 10);
+	}
+
+	[Fact]
+	public void ProvidersReportAFailedInitOnlyAsAFailure()
+	{
+		Game.Start();
+		foreach(IAdProvider provider in new IAdProvider[] { New<AppLovinProvider>(), New<FacebookProvider>(), New<InMobiProvider>() })
+			Assert.Equal(new[] { false }, Init(provider, "").inits);
+
+		Assert.Equal(new[] { true }, Init(New<AppLovinProvider>(), "{\"SDK_KEY\":\"applovin-key\",\"inter_zoneID\":\"applovin-inter\"}").inits);
+		Assert.Equal(new[] { false }, Init(New<AppLovinProvider>(), "{\"SDK_KEY\":\"other-key\",\"inter_zoneID\":\"applovin-inter\"}").inits);
+
+		ProviderListener chartboost = Init(New<ChartboostProvider>(), "{\"AppID\":\"app\",\"AppSignature\":\"signature\"}");
+		// The SDK answers that it failed to start (the stand-in's own start always succeeds).
+		var didInitialize = (Action<bool>)typeof(Chartboost).GetField("didInitialize", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		didInitialize(false);
+		Assert.Equal(new[] { false }, chartboost.inits);
+	}
+
+	[Fact]
+	public void BannersShowAtTheEdgeAndSideAsked()
+	{
+		Game.Start();
+		var kidoz = New<KidozProvider>();
+		ProviderListener listener = Init(kidoz, "{\"AppID\":\"app\",\"Token\":\"token\"}");
+		Game.Until(() => listener.inits.Count > 0);
+		Assert.True(kidoz.TrySetBannerListener(listener));
+		var inmobi = New<InMobiProvider>();
+		ProviderListener inmobi_listener = Init(inmobi, "{\"AccountID\":\"account\",\"banner_PlacementID\":\"inmobi-banner\"}");
+		Assert.True(inmobi.TrySetBannerListener(inmobi_listener));
+		foreach(var (pos, kidoz_place, inmobi_place) in new[] { (AdPosition.Top, "TOP", "TopCenter"),
+			(AdPosition.TopLeft, "TOP_LEFT", "TopLeft"), (AdPosition.TopRight, "TOP_RIGHT", "TopRight"), (AdPosition.Bottom, "BOTTOM", "BottomCenter"),
+			(AdPosition.BottomLeft, "BOTTOM_LEFT", "BottomLeft"), (AdPosition.BottomRight, "BOTTOM_RIGHT", "BottomRight") })
+		{
+			Assert.Equal(kidoz_place, ShownAt(kidoz, listener, pos));
+			Assert.Equal(inmobi_place + " 320x50", ShownAt(inmobi, inmobi_listener, pos));
+		}
+
+		var applovin = New<AppLovinProvider>();
+		listener = Init(applovin, "{\"SDK_KEY\":\"applovin-key\",\"banner_zoneID\":\"applovin-banner\"}");
+		Assert.True(applovin.TrySetBannerListener(listener));
+		string bottom = ShownAt(applovin, listener, AdPosition.BottomCenter);
+		Assert.Equal(bottom.Split(' ')[0], ShownAt(applovin, listener, AdPosition.TopCenter).Split(' ')[0]);
+	}
+
+	[Fact]
+	public void ARewardedListenerReplacedHearsNoMoreOfTheSharedVideo()
+	{
+		Game.Start();
+		var rewarded = New<GoogleRewardedProvider>();
+		Assert.Equal(new[] { true }, Init(rewarded, "{\"reward_AdUnit\":\"admob-rewarded\"}").inits);
+		ProviderListener replaced = new ProviderListener(), current = new ProviderListener();
+		Assert.True(rewarded.TrySetRewardedListener(replaced));
+		Assert.True(rewarded.TrySetRewardedListener(current));
+		rewarded.RequestAd(AdType.Rewarded, true, true);
+		Game.Until(() => current.loaded > 0);
+		Assert.Equal(0, replaced.loaded);
 	}
 }

@@ -134,7 +134,7 @@ namespace OBTAVEL.ADS.Core.Mediation
 			settings = json_settings.Equals(demo_id) ? new InMobiParams(demo_app_id,demo_banner_id,demo_interstitial_id,demo_rewarded_id) : 
 				JsonUtility.FromJson<InMobiParams>(json_settings);
 
-			LogMessage (string.Concat("processing params ",settings.GetNotEmptyParams()));
+			LogMessage (string.Concat("processing params ",settings?.GetNotEmptyParams()));
 
 			// Valid means an AccountID plus at least one placement. Only then is the plugin
 			// created with the current consent, so UpdateConsent does nothing until this has run.
@@ -334,25 +334,25 @@ namespace OBTAVEL.ADS.Core.Mediation
 				switch (pos) {
 				case AdPosition.StickyTop:
 				case AdPosition.Top:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomCenter;
+					pos_ = InMobiAds.Api.InMobiAdPosition.TopCenter;
 					break;
 				case AdPosition.StickyTopLeft:
 				case AdPosition.TopLeft:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomLeft;
+					pos_ = InMobiAds.Api.InMobiAdPosition.TopLeft;
 					break;
 				case AdPosition.StickyTopRight:
 				case AdPosition.TopRight:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomRight;
+					pos_ = InMobiAds.Api.InMobiAdPosition.TopRight;
 					break;
 
 				case AdPosition.Bottom:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopCenter;
+					pos_ = InMobiAds.Api.InMobiAdPosition.BottomCenter;
 					break;
 				case AdPosition.BottomLeft:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopRight;
+					pos_ = InMobiAds.Api.InMobiAdPosition.BottomLeft;
 					break;
 				case AdPosition.BottomRight:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopLeft;
+					pos_ = InMobiAds.Api.InMobiAdPosition.BottomRight;
 					break;
 				}
 

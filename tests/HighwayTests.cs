@@ -193,4 +193,26 @@ public class HighwayTests : IDisposable
 		Assert.Equal(before - taken, Coins);
 		Assert.DoesNotContain(stolen, o => o.activeSelf);
 	}
+
+	[Fact]
+	public void ALeavingPutOffForTheUFODoesNotCutTheNextVisitShort()
+	{
+		OnTheHighway();
+		Highway.ufoAppearChance = Highway.monsterAppearChance = 0;
+		Highway.averageHighwayStayTime = 1;
+		// The leaving delay ends while the UFO is there: the car leaves once it has gone.
+		Highway.LaunchUFO();
+		Highway.DelayedLeavingOfHighway();
+		Assert.True(WaitFor(() => Car.CurrentDriveMode == CarController.DriveMode.City, 90));
+
+		// The next visit: a monster passed there does not start the leaving, whose delay has not begun.
+		BeforeTheEntrance();
+		Highway.OnHighwayReached();
+		Assert.True(WaitFor(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 5));
+		HighwayTraficControler.instance.SetTraficEnableState(false, true);
+		Drive(400);
+		Highway.LaunchCrossroadMonster(0);
+		Assert.True(WaitFor(() => !Highway.crossroadMonster.gameObject.activeSelf, 30));
+		Assert.True(Highway.thirdHighwayLooper.active);
+	}
 }

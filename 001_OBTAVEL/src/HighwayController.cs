@@ -359,6 +359,7 @@ public class HighwayController : MonoBehaviour
 
     public void LeaveHighway()
     {
+        runLeaveHighway = false;
         // Offsets along z to each part's origin; the part with the smallest absolute offset is
         // treated as the one the car is on.
         var playerDeltaOnFirstLooper = playerCarTransform.position.z - firstHighwayLooper.transform.position.z;

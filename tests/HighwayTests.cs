@@ -215,4 +215,21 @@ public class HighwayTests : IDisposable
 		Assert.True(WaitFor(() => !Highway.crossroadMonster.gameObject.activeSelf, 30));
 		Assert.True(Highway.thirdHighwayLooper.active);
 	}
+
+	[Fact]
+	public void ABoostedCarStoppedByThePlayerStaysStoppedAfterTheBoost()
+	{
+		OnTheHighway();
+		// The finger lifted: the player's car halts, and the traffic car stays in sight.
+		Player.SetTouch(false, Vector2.zero);
+		CarAutopilot car = TrafficCar(Line.Right, HighwayTraficControler.instance.RightLineX, 10);
+		// A fast zone at its bumper boosts it for seven seconds; the player's car there then stops it.
+		car.OnCarInFront(new GameObject("HighwayFastZone") { tag = "HighwayFastZone" });
+		Player.Frame();
+		car.OnCarInFront(Car.gameObject);
+		Player.RunSeconds(7.5f);
+		Assert.True(car.gameObject.activeSelf);
+		Assert.Equal(CarAutopilot.State.Stoped, car.currentState);
+		Assert.Equal(0, car.currentMoveSpeed);
+	}
 }

@@ -395,9 +395,12 @@ public class CarAutopilot : MonoBehaviour
 
             yield return null;
         }
-        // The hold still runs if the ramp was cut short by a state change; the state is then set
-        // back to Deaccelerating.
+        // The hold still runs if the ramp was cut short by a state change; a stop or another
+        // behaviour that took over meanwhile keeps the speed, and the boost ends there.
         yield return new WaitForSeconds(acceleratedTime);
+
+        if (currentState != State.Accelerating)
+            yield break;
 
         SetState(State.Deaccelerating);
 
@@ -429,6 +432,9 @@ public class CarAutopilot : MonoBehaviour
             yield return null;
         }
         yield return new WaitForSeconds(acceleratedTime);
+
+        if (currentState != State.Accelerating)
+            yield break;
 
         SetState(State.Deaccelerating);
 

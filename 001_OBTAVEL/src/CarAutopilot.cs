@@ -53,6 +53,10 @@ public class CarAutopilot : MonoBehaviour
 
     private Coroutine collisionCheckerCoroutine;
 
+    private Tween speedTween;
+
+    private Tween destroyTween;
+
     private bool freezed;
 
     private bool slowDown;
@@ -146,6 +150,9 @@ public class CarAutopilot : MonoBehaviour
     {
         HighwayTraficControler.OnFreeze -= OnFreeze;
         HighwayTraficControler.OnUnfreeze -= OnUnfreeze;
+        // A car back in the pool takes no easing or delayed destroy into its next use.
+        speedTween.Kill();
+        destroyTween.Kill();
     }
 
     public void BumpCar()
@@ -183,7 +190,7 @@ public class CarAutopilot : MonoBehaviour
                 {
                     // Eases to the speed of the car ahead over one second; the tween keeps writing
                     // even if a coroutine changes the speed meanwhile.
-                    DOVirtual.Float(currentMoveSpeed, car.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
+                    speedTween = DOVirtual.Float(currentMoveSpeed, car.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
                     SetState(State.Slowed);
                 }
             }
@@ -192,7 +199,7 @@ public class CarAutopilot : MonoBehaviour
                 CarBumperTrigger car = carInFront.GetComponent<CarBumperTrigger>();
                 if (car != null)
                 {
-                    DOVirtual.Float(currentMoveSpeed, car.carReference.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
+                    speedTween = DOVirtual.Float(currentMoveSpeed, car.carReference.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
                     SetState(State.Slowed);
                 }
             }
@@ -241,7 +248,7 @@ public class CarAutopilot : MonoBehaviour
             {
                 // Forward cars meet the monster from behind, so they blow up one second later
                 // instead of at once.
-                DOVirtual.DelayedCall(1f, DestroyCar);
+                destroyTween = DOVirtual.DelayedCall(1f, DestroyCar);
             }
             else if (carInFront.tag == "Car")
             {
@@ -250,7 +257,7 @@ public class CarAutopilot : MonoBehaviour
                 {
                     if (!car.hittedPoliseCar)
                     {
-                        DOVirtual.Float(currentMoveSpeed, car.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
+                        speedTween = DOVirtual.Float(currentMoveSpeed, car.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
                         SetState(State.Slowed);
                     }
                     else
@@ -290,6 +297,9 @@ public class CarAutopilot : MonoBehaviour
                 yield return null;
             }
         }
+        if (currentState != State.Accelerating)
+            yield break;
+
         // Snaps to the exact target, since the last step can overshoot by up to acceleration times
         // deltaTime.
         currentMoveSpeed = tempSpeed;

@@ -347,6 +347,9 @@ public class UFO : MonoBehaviour
 
         StopCoroutine(behaviourCoroutine);
         behaviourCoroutine = null;
+        // Stopped while the beam was on, the behaviour never switched it off.
+        if (rayLingtObject.activeSelf)
+            StartCoroutine(SetRayEnable(false));
         
         // Clearing the lane makes the next appearance pick any lane.
         currentLineIndex = null;

@@ -193,4 +193,43 @@ public class HighwayTests : IDisposable
 		Assert.Equal(before - taken, Coins);
 		Assert.DoesNotContain(stolen, o => o.activeSelf);
 	}
+
+	[Fact]
+	public void ALeavingPutOffForTheUFODoesNotCutTheNextVisitShort()
+	{
+		OnTheHighway();
+		Highway.ufoAppearChance = Highway.monsterAppearChance = 0;
+		Highway.averageHighwayStayTime = 1;
+		// The leaving delay ends while the UFO is there: the car leaves once it has gone.
+		Highway.LaunchUFO();
+		Highway.DelayedLeavingOfHighway();
+		Assert.True(WaitFor(() => Car.CurrentDriveMode == CarController.DriveMode.City, 90));
+
+		// The next visit: a monster passed there does not start the leaving, whose delay has not begun.
+		BeforeTheEntrance();
+		Highway.OnHighwayReached();
+		Assert.True(WaitFor(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 5));
+		HighwayTraficControler.instance.SetTraficEnableState(false, true);
+		Drive(400);
+		Highway.LaunchCrossroadMonster(0);
+		Assert.True(WaitFor(() => !Highway.crossroadMonster.gameObject.activeSelf, 30));
+		Assert.True(Highway.thirdHighwayLooper.active);
+	}
+
+	[Fact]
+	public void ABoostedCarStoppedByThePlayerStaysStoppedAfterTheBoost()
+	{
+		OnTheHighway();
+		// The finger lifted: the player's car halts, and the traffic car stays in sight.
+		Player.SetTouch(false, Vector2.zero);
+		CarAutopilot car = TrafficCar(Line.Right, HighwayTraficControler.instance.RightLineX, 10);
+		// A fast zone at its bumper boosts it for seven seconds; the player's car there then stops it.
+		car.OnCarInFront(new GameObject("HighwayFastZone") { tag = "HighwayFastZone" });
+		Player.Frame();
+		car.OnCarInFront(Car.gameObject);
+		Player.RunSeconds(7.5f);
+		Assert.True(car.gameObject.activeSelf);
+		Assert.Equal(CarAutopilot.State.Stoped, car.currentState);
+		Assert.Equal(0, car.currentMoveSpeed);
+	}
 }

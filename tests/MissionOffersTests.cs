@@ -109,6 +109,29 @@ public class MissionOffersTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AReminderAsTheFingerGoesDownHighlightsTheOfferAndTheButtonsHideAfterIt()
+	{
+		Offer(300, MissionType.Police);
+		// The second button starts to shrink, the last one not yet.
+		Player.SetTouch(true, new Vector2(540, 500));
+		Player.RunFrames(2);
+		UIManager.instance.RemingAboutCurrentMission();
+		Game.Until(() => Panel(MissionType.Taxi).IsHighlighted, 1);
+		Game.Until(() => Panel(MissionType.FireFight).transform.localScale == Vector3.zero, 4);
+	}
+
+	[Fact]
+	public void HidingAHiddenButtonStillCallsBack()
+	{
+		Offer(300, MissionType.Police);
+		Player.SetTouch(true, new Vector2(540, 500));
+		Run(1);
+		bool hidden = false;
+		Panel(MissionType.FireFight).HidePanel(() => hidden = true);
+		Assert.True(hidden);
+	}
+
+	[Fact]
 	public void AMissionStartsFreeOrForItsPriceAndTooFewCoinsOfferCoinsInstead()
 	{
 		Offer(300, All);

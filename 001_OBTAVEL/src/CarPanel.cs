@@ -244,6 +244,10 @@ public class CarPanel : MonoBehaviour
                         }
                     });
             }
+            else if (onPanelHidden != null)
+            {
+                onPanelHidden();
+            }
         }
         else
         {
@@ -274,6 +278,10 @@ public class CarPanel : MonoBehaviour
                             onPanelShown();
                         }
                     });
+            }
+            else if (onPanelShown != null)
+            {
+                onPanelShown();
             }
         }
         else

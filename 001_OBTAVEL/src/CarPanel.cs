@@ -269,7 +269,7 @@ public class CarPanel : MonoBehaviour
         {
             if (transform.localScale != Vector3.one)
             {
-                _scalingTween = transform.DOScale(1f, 0.2f)
+                _scalingTween = transform.DOScale(1f, duration)
                     .SetEase(Ease.OutBack)
                     .OnComplete(() =>
                     {

@@ -86,7 +86,8 @@ public class MissionCompletePanel : MonoBehaviour
     public void HidePanel()
     {
         gameObject.SetActive(false);
-        // Stops the rotation so a later show waits again for the grow-in.
+        // Stops the grow-in and the rotation so a later show waits again for the grow-in.
+        _panel.DOKill();
         _canShinigRotate = false;
 
         OnPanelHidden?.Invoke();

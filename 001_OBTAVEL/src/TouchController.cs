@@ -89,7 +89,9 @@ public class TouchController : MonoBehaviour
             }
 
             instance.enableDeceleration = true;
-            instance.StartCoroutine(instance.StartDeceleration());
+            if (instance.decelerationCoroutine != null)
+               instance.StopCoroutine(instance.decelerationCoroutine);
+            instance.decelerationCoroutine = instance.StartCoroutine(instance.StartDeceleration());
             instance.EnableDisableJoystick(false);
          }
          else
@@ -106,6 +108,7 @@ public class TouchController : MonoBehaviour
    private float joystickRadius;
 
    private bool enableDeceleration = false;
+   private Coroutine decelerationCoroutine;
    private bool shouldPlayGasSound = true;
    private bool shouldPlayStartCarSound = false;
 
@@ -291,7 +294,9 @@ public class TouchController : MonoBehaviour
 
       EnableDisableJoystick(false);
 
-      StartCoroutine(StartDeceleration());
+      if (decelerationCoroutine != null)
+         StopCoroutine(decelerationCoroutine);
+      decelerationCoroutine = StartCoroutine(StartDeceleration());
    }
    
 

@@ -544,7 +544,6 @@ public class TutorialController : MonoBehaviour
 							tapLearned = true;
 							SetState (TutorialState.AxcelerationLearn);
 						});
-						yield return null;
 					}
 				} else if (!axcelerationLearned)
 				{
@@ -561,7 +560,6 @@ public class TutorialController : MonoBehaviour
 						TapTutorial();
 					}
 					UpdateProgressValue (stateSlider.value - progressDecrementDelta * Time.deltaTime);
-					yield return null;
 				}
 				yield return null;
 			}
@@ -586,11 +584,9 @@ public class TutorialController : MonoBehaviour
 							axcelerationLearned = true;
 							SetState (TutorialState.TurningLearn);
 						});
-						yield return null;
 					}
 				} else {
 					UpdateProgressValue (stateSlider.value - progressDecrementDelta * Time.deltaTime);
-					yield return null;
 				}
 			}
 			yield return null;

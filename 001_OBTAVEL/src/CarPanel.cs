@@ -244,6 +244,10 @@ public class CarPanel : MonoBehaviour
                         }
                     });
             }
+            else if (onPanelHidden != null)
+            {
+                onPanelHidden();
+            }
         }
         else
         {
@@ -265,7 +269,7 @@ public class CarPanel : MonoBehaviour
         {
             if (transform.localScale != Vector3.one)
             {
-                _scalingTween = transform.DOScale(1f, 0.2f)
+                _scalingTween = transform.DOScale(1f, duration)
                     .SetEase(Ease.OutBack)
                     .OnComplete(() =>
                     {
@@ -274,6 +278,10 @@ public class CarPanel : MonoBehaviour
                             onPanelShown();
                         }
                     });
+            }
+            else if (onPanelShown != null)
+            {
+                onPanelShown();
             }
         }
         else

@@ -154,6 +154,11 @@ namespace OBTAVEL.ADS.TargetAd {
                     Utils.LogException(e, "OBTAVEL Target Ads ");
                 }
             }
+            // Once the search has come round to where it began, every entry has been tried.
+            if (TargetAdManager.contentData.smallBannerIndex == startSearchContetnIndex) {
+                adapter.OnAdFailedToLoad(3);
+                return;
+            }
             //Try next frame with next content
             NextFrameCall.Add(FindNextCache);
         }

@@ -5,6 +5,7 @@ using System.Linq;
 using JavaStandIns;
 using OBTAVEL.ADS.TargetAd;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
 
@@ -133,5 +134,23 @@ public class TargetAdTests
 		Assert.True(new Texture2D(1, 1).LoadImage(banner.icon));
 		List<string> log = Game.Logged(() => TargetAdAdapter.ClickBanner());
 		Assert.Contains(log, l => l.StartsWith("Application.OpenURL https://play.google.com/store/apps/details?id=com.example.trainrun&"));
+	}
+
+	[Fact]
+	public void ABannerViewDestroysTheBackgroundOfTheContentBeforeAndTheLastOneOnDispose()
+	{
+		Game.Start();
+		var view = new BannerView();
+		RawImage bg = OBTAVEL.ServiceContainer.gameObject.transform.Find("BannerCanvas/BannerView/Background/bg").GetComponent<RawImage>();
+		byte[] image = new Texture2D(4, 2).EncodeToPNG();
+		view.SetContent(null, "Train Run", null, null, image);
+		Texture first = bg.texture;
+		view.SetContent(null, "Pizza Chef", null, null, image);
+		Texture second = bg.texture;
+		Player.Frame();
+		Assert.True(first == null && second != null);
+		view.Dispose();
+		Player.Frame();
+		Assert.True(second == null);
 	}
 }

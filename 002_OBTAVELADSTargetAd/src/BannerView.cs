@@ -247,6 +247,10 @@ namespace OBTAVEL.ADS.TargetAd {
             installImage.sprite = installIcon;
             time = 0;
             //Background
+            // The texture made for the content before is destroyed, as nothing else holds it.
+            if (bgImage.texture) {
+                UnityEngine.Object.Destroy(bgImage.texture);
+            }
             bool hasBackground = false;
             if (backgroundImage != null && backgroundImage.Length > 0) {
                 try {
@@ -319,8 +323,11 @@ namespace OBTAVEL.ADS.TargetAd {
         /// </summary>
         public void Dispose() {
             if (!disposed) {
-                // Destroying the canvas removes every child built in the constructor; the flag
-                // makes repeated calls harmless.
+                // Destroying the canvas removes every child built in the constructor, but not the
+                // background texture; the flag makes repeated calls harmless.
+                if (bgImage.texture) {
+                    UnityEngine.Object.Destroy(bgImage.texture);
+                }
                 UnityEngine.Object.Destroy(canvasObj);
                 disposed = true;
             }

@@ -182,6 +182,8 @@ namespace OBTAVEL.ADS.TargetAd {
                 cachedApp.DownloadImage(OnImageLoadedAfterVideo);
             } catch (Exception e) {
                 Utils.LogException(e, "OBTAVEL Target Ads ");
+                // The video is ready, so the ad still loads, without the background image.
+                NextFrameCall.Add(adapter.OnAdLoaded);
             }
         }
         /// <summary>

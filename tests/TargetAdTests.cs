@@ -132,7 +132,7 @@ public class TargetAdTests
 		Game.Until(() => banner.state != "requested");
 		Assert.Equal("Train Run", banner.name);
 		Assert.True(new Texture2D(1, 1).LoadImage(banner.icon));
-		List<string> log = Game.Logged(() => TargetAdAdapter.ClickBanner());
+		List<string> log = Game.Logged(() => { TargetAdAdapter.ClickBanner(); Player.Frame(); });
 		Assert.Contains(log, l => l.StartsWith("Application.OpenURL https://play.google.com/store/apps/details?id=com.example.trainrun&"));
 	}
 

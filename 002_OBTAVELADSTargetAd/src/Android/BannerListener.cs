@@ -43,9 +43,9 @@ namespace OBTAVEL.ADS.TargetAd.Android
                 Utils.LogException(ex, "Banner Install Icon");
                 install = new byte[0];
             }
-            // OnClick is wrapped as a Java Runnable, so native code runs it on its own thread, not
-            // on Unity's main thread.
-            adapter.Call("onAdLoaded", new AndroidJavaRunnable(OnClick), appName, icon, install, backgroundImage);
+            // OnClick is wrapped as a Java Runnable, which native code runs on its own thread, so
+            // the click is handed to the main thread for the next frame.
+            adapter.Call("onAdLoaded", new AndroidJavaRunnable(() => NextFrameCall.Add(OnClick)), appName, icon, install, backgroundImage);
         }
     }
 }

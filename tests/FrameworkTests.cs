@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using OBTAVEL;
 using OBTAVEL.Audio;
 using UnityEngine;
@@ -34,6 +35,19 @@ public class FrameworkTests
 		Assert.True(music.IsPlaying());
 		AudioControllerBase.ReleaseOnChangeScene(true);
 		Assert.True(AudioControllerBase.IsValidPlay());
+	}
+
+	[Fact]
+	public void AFadeOutAtPitchTwoPastTheMiddleLowersTheVolume()
+	{
+		Game.Start();
+		PlayingSound sound = AudioController.PlaySound("coin2", StreamGroup.FX, 1, false).Pitch(2);
+		AudioSource source = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.isPlaying && s.clip.name == "coin2");
+		Player.RunSeconds(sound.Length() * 0.6f);
+		float volume = source.volume;
+		sound.Stop(5);
+		Player.Frame();
+		Assert.True(source.volume < volume);
 	}
 
 	[Fact]

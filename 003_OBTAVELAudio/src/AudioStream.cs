@@ -135,10 +135,10 @@ namespace OBTAVEL.Audio
 		/// looping sounds always return end of one cycle time
 		public float timeLeft
 		{
-			// Divides by pitch, so a 10 s clip at pitch 2 and time 4 gives 1 s left. Pitch 0 gives
-			// an infinite or undefined result.
+			// The clip time left divided by pitch, so a 10 s clip at pitch 2 and time 4 gives 3 s
+			// left. Pitch 0 gives an infinite or undefined result.
 			get
-				{ return busy ? src.clip.length / src.pitch - src.time : 0; }
+				{ return busy ? (src.clip.length - src.time) / src.pitch : 0; }
 		}
 
 		/// linear audio volume

@@ -51,6 +51,20 @@ public class FrameworkTests
 	}
 
 	[Fact]
+	public void AVolumeSetAtOnceEndsTheGroupFade()
+	{
+		Game.Start();
+		AudioStreamContainer music = AudioController.GetGroup(StreamGroup.MUSIC);
+		float volume = music.Volume;
+		music.SetVolume(0, 2);
+		Player.RunSeconds(0.5f);
+		music.Volume = 0.8f;
+		Player.RunSeconds(2);
+		Assert.Equal(0.8f, music.Volume);
+		music.Volume = volume;
+	}
+
+	[Fact]
 	public void LanguageChoiceIsAnnouncedAndAMissingKeyFallsBack()
 	{
 		Game.Start();

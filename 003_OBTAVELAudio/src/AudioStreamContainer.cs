@@ -234,6 +234,8 @@ namespace OBTAVEL.Audio
 		/// Container volume setter
 		public void SetVolume(float volume, bool save_settings =false)
 		{
+			// A running group fade would go on toward its old target.
+			CoroutineHandler.Stop(fadeVolumeAction);
 			if(save_settings)
 			{
 				PlayerPrefs.SetFloat(settings_volume_pref + stream_type_name, volume);

@@ -308,4 +308,12 @@ public class UIUtilitiesTests
 		Assert.Contains("Application.Quit", output);
 		Assert.DoesNotContain("Cloud1 active", output);
 	}
+
+	[Fact]
+	public void AWeightedPickOfOneStaysInsideTheWeights()
+	{
+		// The seed's first Random.value is 1, and the last cumulative share of these weights is just below one.
+		UnityEngine.Random.InitState(24917099);
+		Assert.Equal(1, WeightedRandom.RandomW(new[] { 0.1f, 0.2f }));
+	}
 }

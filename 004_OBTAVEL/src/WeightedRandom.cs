@@ -48,8 +48,8 @@ namespace OBTAVEL{
 			if(lb != rb)
 				return index;
 			// When the bounds meet on a value below the needle, the next slot holds the first
-			// value that covers it.
-			return lookups[lb] < needle ? lb+1 : lb;
+			// value that covers it; past the last value (rounded just below one) the last is kept.
+			return lookups[lb] < needle && lb+1 < lookups.Length ? lb+1 : lb;
 		}
 
 		/// <summary>Returns an index in the array controlled by weights it contains.</summary>

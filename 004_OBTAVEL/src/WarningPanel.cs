@@ -408,10 +408,10 @@ namespace OBTAVEL
                 // is 0.
                 var position = Mathf.PingPong(Time.unscaledTime, 1f);
                 fillImage.fillAmount = position;
-                // Near either end the horizontal scale flips, so the fill appears to reverse. Y
-                // and z are reset to 1.
-                if (position < 0.01f || position > 0.99f)
-                    fillImage.transform.localScale = new Vector3(-fillImage.transform.localScale.x, 1, 1);
+                // The horizontal scale is flipped while the fill runs back, once per end reached
+                // whatever the frame rate, so the fill appears to reverse. Y and z are reset to 1.
+                float scaleX = Mathf.Abs(fillImage.transform.localScale.x);
+                fillImage.transform.localScale = new Vector3(Mathf.Repeat(Time.unscaledTime, 2f) < 1f ? scaleX : -scaleX, 1, 1);
 
                 // This never ends on its own. Only StopAllCoroutines or deactivation stops it.
                 return true;

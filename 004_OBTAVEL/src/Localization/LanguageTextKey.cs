@@ -34,8 +34,8 @@ namespace OBTAVEL.Localization{
 		public void Refresh(Language any_lang = Language.unknown){
 			Text _text_ = GetComponent<Text>();
 			
-			// The text as first shown is kept as the fallback for keys with no translation.
-			if(string.IsNullOrEmpty(defaultValue)){
+			// The text as first shown, empty too, is kept as the fallback for keys with no translation.
+			if(defaultValue == null){
 				defaultValue = _text_.text;
 			}
 			_text_.text = LocalizationManager.GetString(text_key, defaultValue);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using OBTAVEL;
 using OBTAVEL.Audio;
 using UnityEngine;
@@ -34,6 +35,33 @@ public class FrameworkTests
 		Assert.True(music.IsPlaying());
 		AudioControllerBase.ReleaseOnChangeScene(true);
 		Assert.True(AudioControllerBase.IsValidPlay());
+	}
+
+	[Fact]
+	public void AFadeOutAtPitchTwoPastTheMiddleLowersTheVolume()
+	{
+		Game.Start();
+		PlayingSound sound = AudioController.PlaySound("coin2", StreamGroup.FX, 1, false).Pitch(2);
+		AudioSource source = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.isPlaying && s.clip.name == "coin2");
+		Player.RunSeconds(sound.Length() * 0.6f);
+		float volume = source.volume;
+		sound.Stop(5);
+		Player.Frame();
+		Assert.True(source.volume < volume);
+	}
+
+	[Fact]
+	public void AVolumeSetAtOnceEndsTheGroupFade()
+	{
+		Game.Start();
+		AudioStreamContainer music = AudioController.GetGroup(StreamGroup.MUSIC);
+		float volume = music.Volume;
+		music.SetVolume(0, 2);
+		Player.RunSeconds(0.5f);
+		music.Volume = 0.8f;
+		Player.RunSeconds(2);
+		Assert.Equal(0.8f, music.Volume);
+		music.Volume = volume;
 	}
 
 	[Fact]

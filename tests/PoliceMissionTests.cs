@@ -163,6 +163,15 @@ public class PoliceMissionTests : IDisposable
 	}
 
 	[Fact]
+	public void MoreMoneyBagsThanFreeRoadsAreLaidOnTheRoadsButTheCarsOwnAndTheGameGoesOn()
+	{
+		// The car's road refuses a bag; once every other road has one, the call must still return.
+		var laying = System.Threading.Tasks.Task.Run(() => SpawnController.instance.GenerateCityMoneyBags(1000));
+		Assert.True(laying.Wait(10000), "laying the bags did not end");
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MoneyBag>(), bag => bag.roadReference == car.currentRoad);
+	}
+
+	[Fact]
 	public void TheDeveloperButtonsReplayThePoliceAndTaxiCutscenes()
 	{
 		Player.Click(GameObject.Find("SoundTestButton"));

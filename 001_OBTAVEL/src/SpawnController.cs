@@ -100,8 +100,8 @@ public class SpawnController : MonoBehaviour
    }
 
    /// <summary>
-   /// If every remaining road refuses a chest, the loop keeps cycling through the same roads and
-   /// does not end.
+   /// Each road in the queue is tried once, so the loop ends even if every remaining road refuses
+   /// a chest.
    /// </summary>
    private void GenerateChests(int chestsToSpawnAmount)
    {
@@ -109,6 +109,7 @@ public class SpawnController : MonoBehaviour
          return;
 
       int amountToSpawn = 0;
+      int roadsToTry = emptyRoads.Count;
       while (amountToSpawn < chestsToSpawnAmount)
       {
          Road road = emptyRoads[0];
@@ -124,8 +125,9 @@ public class SpawnController : MonoBehaviour
          }
             
 
-         // The loop stops once the queue is empty and records how many chests are still missing.
-         if (emptyRoads.Count == 0)
+         // The loop stops once the queue is empty or every road has been tried, and records how
+         // many chests are still missing.
+         if (emptyRoads.Count == 0 || --roadsToTry == 0)
          {
             chestsNotGenerated = chestsToSpawnAmount - amountToSpawn;
             break;
@@ -145,6 +147,7 @@ public class SpawnController : MonoBehaviour
          return;
 
       int amountToSpawn = 0;
+      int roadsToTry = emptyRoads.Count;
       while (amountToSpawn < coinsToSpawnAmount)
       {
          Road road = emptyRoads[0];
@@ -159,7 +162,7 @@ public class SpawnController : MonoBehaviour
             emptyRoads.Add(road);
          }
 
-         if (emptyRoads.Count == 0)
+         if (emptyRoads.Count == 0 || --roadsToTry == 0)
          {
             break;
          }
@@ -177,6 +180,7 @@ public class SpawnController : MonoBehaviour
          return;
 
       int amountToSpawn = 0;
+      int roadsToTry = emptyRoads.Count;
       while (amountToSpawn < obstaclesAmount)
       {
          Road road = emptyRoads[0];
@@ -191,7 +195,7 @@ public class SpawnController : MonoBehaviour
             emptyRoads.Add(road);
          }
 
-         if (emptyRoads.Count == 0)
+         if (emptyRoads.Count == 0 || --roadsToTry == 0)
          {
             break;
          }
@@ -206,6 +210,7 @@ public class SpawnController : MonoBehaviour
          return;
 
       int amountToSpawn = 0;
+      int roadsToTry = emptyRoads.Count;
       while (amountToSpawn < barrelsToSpawnAmount)
       {
          Road road = emptyRoads[0];
@@ -220,7 +225,7 @@ public class SpawnController : MonoBehaviour
             emptyRoads.Add(road);
          }
 
-         if (emptyRoads.Count == 0)
+         if (emptyRoads.Count == 0 || --roadsToTry == 0)
          {
             break;
          }
@@ -235,6 +240,7 @@ public class SpawnController : MonoBehaviour
          return;
 
       int amountToSpawn = 0;
+      int roadsToTry = emptyRoads.Count;
       while (amountToSpawn < bagsToSpawnAmount)
       {
          Road road = emptyRoads[0];
@@ -249,7 +255,7 @@ public class SpawnController : MonoBehaviour
             emptyRoads.Add(road);
          }
 
-         if (emptyRoads.Count == 0)
+         if (emptyRoads.Count == 0 || --roadsToTry == 0)
          {
             break;
          }

@@ -139,6 +139,36 @@ public class PoliceMissionTests : IDisposable
 	}
 
 	[Fact]
+	public void TheCriminalsKeepTheirLaneIntoATurnWhicheverWayTheyHead()
+	{
+		StartPoliceMission(Kind.CarStealing);
+		DriveToTheRam();
+		// Through the first fifth of each turn (3 of 15 frames) the criminals still run along the road they leave.
+		var headings = new System.Collections.Generic.List<Direction>();
+		Vector3 before = criminals.transform.position;
+		Direction heading = criminals.currentMoveDirection;
+		int frame = 0;
+		Drive(() =>
+		{
+			Vector3 now = criminals.transform.position;
+			if(criminals.state != CriminalsAutopilot.State.Turning)
+			{
+				before = now;
+				heading = criminals.currentMoveDirection;
+				frame = 0;
+			}
+			else if(++frame <= 3)
+			{
+				if(frame == 1)
+					headings.Add(heading);
+				Assert.InRange(heading == Direction.E || heading == Direction.W ? now.z - before.z : now.x - before.x, -0.06f, 0.06f);
+			}
+			return headings.Count == 2 && frame >= 3;
+		}, 30);
+		Assert.Equal(new[] { Direction.N, Direction.W }, headings);
+	}
+
+	[Fact]
 	public void EveryGatheredMoneyBagIsCountedAndTheLastCompletesTheMission()
 	{
 		StartPoliceMission(Kind.MoneyGathering);

@@ -681,8 +681,8 @@ public class CriminalsAutopilot : MonoBehaviour
         Vector3[] pathArray = new Vector3[5];
 
         pathArray[0] = transform.position;
-        pathArray[1] = transform.position.AddToX(oldDirection == Direction.N || oldDirection == Direction.S ? 0 : (targetPointOnNewRoad.z - pathArray[0].z) * 0.75f);
-        pathArray[1] = transform.position.AddToZ(oldDirection == Direction.N || oldDirection == Direction.S ? (targetPointOnNewRoad.z - pathArray[0].z) * 0.75f : 0);
+        pathArray[1] = transform.position.AddToX(oldDirection == Direction.N || oldDirection == Direction.S ? 0 : (targetPointOnNewRoad.x - pathArray[0].x) * 0.75f);
+        pathArray[1] = pathArray[1].AddToZ(oldDirection == Direction.N || oldDirection == Direction.S ? (targetPointOnNewRoad.z - pathArray[0].z) * 0.75f : 0);
         pathArray[3] = targetPointOnNewRoad.AddToX(oldDirection == Direction.N || oldDirection == Direction.S ? (pathArray[0].x - targetPointOnNewRoad.x) * 0.75f : 0);
         pathArray[3] = pathArray[3].AddToZ(oldDirection == Direction.N || oldDirection == Direction.S ? 0 : (pathArray[0].z - targetPointOnNewRoad.z) * 0.75f);
         pathArray[4] = targetPointOnNewRoad;

@@ -169,6 +169,22 @@ public class PoliceMissionTests : IDisposable
 	}
 
 	[Fact]
+	public void CriminalsTurningOntoThePlayersWayHeadOnAreLeftToTheirTurn()
+	{
+		StartPoliceMission(Kind.MoneyGathering);
+		// The finger held straight up: after the ram the car is turned south at [3,1] as the criminals, coming east along
+		// row 29, are about to turn north at [3,29] towards it; they turn south, the car's way, instead.
+		Player.SetTouch(true, new Vector2(540, 500));
+		Frames(1);
+		Player.SetTouch(true, new Vector2(540, 800));
+		Game.Until(() => criminals.CurrentRoad != null && criminals.CurrentRoad.coordinates.Equals(new RoadCoordinates(3, 29)) && criminals.currentMoveDirection == Direction.S && car.currentRoad.coordinates.x == 3, 100);
+		Assert.Equal(CriminalsAutopilot.State.Turning, criminals.state);
+		Frames(15);
+		Assert.Equal(CriminalsAutopilot.State.NavigationMoving, criminals.state);
+		Assert.Equal(180, criminals.transform.eulerAngles.y, 1);
+	}
+
+	[Fact]
 	public void EveryGatheredMoneyBagIsCountedAndTheLastCompletesTheMission()
 	{
 		StartPoliceMission(Kind.MoneyGathering);

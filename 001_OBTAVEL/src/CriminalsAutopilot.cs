@@ -563,7 +563,10 @@ public class CriminalsAutopilot : MonoBehaviour
         UpdateNavInfo();
 
         driveMode = DriveMode.City;
-        state = State.NavigationMoving;
+        // A turn just started (the head-on check turns the car, then calls this) keeps its state;
+        // the turn sets NavigationMoving when it ends.
+        if (state != State.Turning)
+            state = State.NavigationMoving;
         movingSpeed = carController.CurrentMovingSpeed * 1.3f;
         autoUpdateMovingSpeed = true;
         // Each control coroutine is started only if none has been saved yet. The saved handles are

@@ -569,8 +569,8 @@ public class CriminalsAutopilot : MonoBehaviour
             state = State.NavigationMoving;
         movingSpeed = carController.CurrentMovingSpeed * 1.3f;
         autoUpdateMovingSpeed = true;
-        // Each control coroutine is started only if none has been saved yet. The saved handles are
-        // never cleared, so later calls will not start them again.
+        // Each control coroutine is started only if none has been saved yet. DisableCar clears the
+        // saved handles, so the next chase starts them again.
         if (sideMovingDirControllerCoroutine == null)
         {
             sideMovingDirControllerCoroutine = StartCoroutine(SideMovingDirectionController());

@@ -181,6 +181,21 @@ public class GameSceneTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AStreetRunningOnOffTheNorthEdgeLetsTheRoadBelowItBeAStop()
+	{
+		LoadGame(true);
+		var navigation = NavigationController.instance;
+		// [10,1] made a straight street that runs on north, off the map (as [1,1] runs onto the highway); the map is read again.
+		Road edge = navigation[new RoadCoordinates(10, 1)];
+		edge.allowedDirections = Direction.N | Direction.S;
+		edge.isStraight = true;
+		edge.isCrossRoad = false;
+		typeof(NavigationController).GetField("inited", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(navigation, false);
+		navigation.Init();
+		Assert.True(navigation[new RoadCoordinates(10, 2)].IsAllowedToStop);
+	}
+
+	[Fact]
 	public void ARoadIsFoundFromAPositionOnIt()
 	{
 		LoadGame(true);

@@ -295,7 +295,7 @@ public class NavigationController : MonoBehaviour
                 {
                     x = roadToCheck.coordinates.x;
                     y = roadToCheck.coordinates.y - 2;
-                    if (x > 0 && x < roadObjectsMap.GetLength(0) && roadToCheck.IsDirectionAllowed(Direction.N))
+                    if (y > 0 && y < roadObjectsMap.GetLength(1) && roadToCheck.IsDirectionAllowed(Direction.N))
                     {
                         if (!roadObjectsMap[x, y].isStraight || !roadObjectsMap[x, y].isPathable)
                         {
@@ -321,7 +321,7 @@ public class NavigationController : MonoBehaviour
                     {
                         x = roadToCheck.coordinates.x;
                         y = roadToCheck.coordinates.y + 2;
-                        if (x > 0 && x < roadObjectsMap.GetLength(0))
+                        if (y > 0 && y < roadObjectsMap.GetLength(1))
                         {
                             if (roadToCheck.IsDirectionAllowed(Direction.S))
                             {

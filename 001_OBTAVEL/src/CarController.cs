@@ -200,7 +200,7 @@ public class CarController : MonoBehaviour
     {
         get
         {
-            return moveSpeedCity * (1 + MaxSpeedBoost);
+            return moveSpeedHighway * (1 + MaxSpeedBoost);
         }
     }
 
@@ -547,7 +547,7 @@ public class CarController : MonoBehaviour
             movingCoef = forwardMoveCoef + touchController.VerticalDelta * maxSpeedBoostCity * forwardMoveCoef;
 
             Vector3 nextPosition = Vector3.MoveTowards(transformRef.position, destination.position, MoveSpeed * movingCoef * carSpeedCoef * Time.deltaTime);
-            nextPosition.y = cityYcarPos;
+            nextPosition.y = highwayYcarPos;
 
             transformRef.position = nextPosition;
 

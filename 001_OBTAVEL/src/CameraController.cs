@@ -380,7 +380,7 @@ public class CameraController : MonoBehaviour
 
     private void RevertTaxiSettings()
     {
-        DOVirtual.Float( cameraRef.nearClipPlane, 13f, 0.5f, value =>
+        DOVirtual.Float( cameraRef.nearClipPlane, defaultNearClipPlane, 0.5f, value =>
         {
             cameraRef.nearClipPlane = value;
         } );

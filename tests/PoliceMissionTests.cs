@@ -139,6 +139,52 @@ public class PoliceMissionTests : IDisposable
 	}
 
 	[Fact]
+	public void TheCriminalsKeepTheirLaneIntoATurnWhicheverWayTheyHead()
+	{
+		StartPoliceMission(Kind.CarStealing);
+		DriveToTheRam();
+		// Through the first fifth of each turn (3 of 15 frames) the criminals still run along the road they leave.
+		var headings = new System.Collections.Generic.List<Direction>();
+		Vector3 before = criminals.transform.position;
+		Direction heading = criminals.currentMoveDirection;
+		int frame = 0;
+		Drive(() =>
+		{
+			Vector3 now = criminals.transform.position;
+			if(criminals.state != CriminalsAutopilot.State.Turning)
+			{
+				before = now;
+				heading = criminals.currentMoveDirection;
+				frame = 0;
+			}
+			else if(++frame <= 3)
+			{
+				if(frame == 1)
+					headings.Add(heading);
+				Assert.InRange(heading == Direction.E || heading == Direction.W ? now.z - before.z : now.x - before.x, -0.06f, 0.06f);
+			}
+			return headings.Count == 2 && frame >= 3;
+		}, 30);
+		Assert.Equal(new[] { Direction.N, Direction.W }, headings);
+	}
+
+	[Fact]
+	public void CriminalsTurningOntoThePlayersWayHeadOnAreLeftToTheirTurn()
+	{
+		StartPoliceMission(Kind.MoneyGathering);
+		// The finger held straight up: after the ram the car is turned south at [3,1] as the criminals, coming east along
+		// row 29, are about to turn north at [3,29] towards it; they turn south, the car's way, instead.
+		Player.SetTouch(true, new Vector2(540, 500));
+		Frames(1);
+		Player.SetTouch(true, new Vector2(540, 800));
+		Game.Until(() => criminals.CurrentRoad != null && criminals.CurrentRoad.coordinates.Equals(new RoadCoordinates(3, 29)) && criminals.currentMoveDirection == Direction.S && car.currentRoad.coordinates.x == 3, 100);
+		Assert.Equal(CriminalsAutopilot.State.Turning, criminals.state);
+		Frames(15);
+		Assert.Equal(CriminalsAutopilot.State.NavigationMoving, criminals.state);
+		Assert.Equal(180, criminals.transform.eulerAngles.y, 1);
+	}
+
+	[Fact]
 	public void EveryGatheredMoneyBagIsCountedAndTheLastCompletesTheMission()
 	{
 		StartPoliceMission(Kind.MoneyGathering);
@@ -160,6 +206,15 @@ public class PoliceMissionTests : IDisposable
 		}
 		Frames(5 * 30);
 		Assert.True(Active("MissionCompletePanel"));
+	}
+
+	[Fact]
+	public void MoreMoneyBagsThanFreeRoadsAreLaidOnTheRoadsButTheCarsOwnAndTheGameGoesOn()
+	{
+		// The car's road refuses a bag; once every other road has one, the call must still return.
+		var laying = System.Threading.Tasks.Task.Run(() => SpawnController.instance.GenerateCityMoneyBags(1000));
+		Assert.True(laying.Wait(10000), "laying the bags did not end");
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MoneyBag>(), bag => bag.roadReference == car.currentRoad);
 	}
 
 	[Fact]

@@ -139,9 +139,11 @@ public class FacebookProvider : AdProviderBase {
 	public override bool TrySetBannerListener(IBannerListener listener) {
 		string placement = settings.banner_PlacementID;
 		if (!string.IsNullOrEmpty (placement)) {
+			if (banner != null)
+				OnOrientationChanged -= banner.OnOrientationChanged;
 			banner = new BannerAgent (placement, listener);
-			// Each call makes a new agent and adds a new handler. Earlier banner agents stay
-			// subscribed to rotation events.
+			// Each call makes a new agent and adds a new handler; the earlier banner agent is
+			// unsubscribed from rotation events first.
 			OnOrientationChanged += banner.OnOrientationChanged;
 			return true;
 		}

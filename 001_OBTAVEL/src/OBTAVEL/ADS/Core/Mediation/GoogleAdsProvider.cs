@@ -101,11 +101,13 @@ namespace OBTAVEL.ADS.Core.Mediation {
         /// </summary>
         public override bool TrySetBannerListener(IBannerListener listener)
         {
+            if (banner != null)
+                OnOrientationChanged -= banner.OnOrientationChanged;
             banner = new BannerAgent(listener);
             if (TrySetBannerAdParams())
             {
-                // Each successful call adds another subscription; an earlier agent's handler stays
-                // registered with the monitor.
+                // Each successful call subscribes the new agent; the earlier agent's handler was
+                // removed from the monitor above.
                 OnOrientationChanged += banner.OnOrientationChanged;
                 return true;
             }

@@ -232,4 +232,22 @@ public class HighwayTests : IDisposable
 		Assert.Equal(CarAutopilot.State.Stoped, car.currentState);
 		Assert.Equal(0, car.currentMoveSpeed);
 	}
+
+	[Fact]
+	public void ABoostWhileAStoppedCarStartsAgainTakesOverFromTheStartRamp()
+	{
+		OnTheHighway();
+		Player.SetTouch(false, Vector2.zero);
+		CarAutopilot car = TrafficCar(Line.Right, HighwayTraficControler.instance.RightLineX, 10);
+		car.OnCarInFront(Car.gameObject);
+		Player.RunSeconds(0.5f);
+		Assert.Equal(CarAutopilot.State.Stoped, car.currentState);
+		// The way clear again, the car ramps up; a fast zone met meanwhile boosts it past the ramp's target and holds.
+		car.StartMoving();
+		Player.Frame();
+		car.OnCarInFront(new GameObject("HighwayFastZone") { tag = "HighwayFastZone" });
+		Player.RunSeconds(1);
+		Assert.Equal(CarAutopilot.State.Accelerating, car.currentState);
+		Assert.True(car.currentMoveSpeed >= car.movingSpeed * 6);
+	}
 }

@@ -53,6 +53,8 @@ public class CarAutopilot : MonoBehaviour
 
     private Coroutine collisionCheckerCoroutine;
 
+    private Coroutine startCarCoroutine;
+
     private Tween speedTween;
 
     private Tween destroyTween;
@@ -171,7 +173,7 @@ public class CarAutopilot : MonoBehaviour
     {
         // Clears the police flag right after starting the ramp, so cars behind stop treating this
         // car as wrecked.
-        StartCoroutine(StartCar());
+        startCarCoroutine = StartCoroutine(StartCar());
         hittedPoliseCar = false;
     }
 
@@ -279,8 +281,8 @@ public class CarAutopilot : MonoBehaviour
 
         if (isCounterCar)
         {
-            // Each loop also ends when another coroutine changes currentState, so a later stop,
-            // bump or boost takes over the speed.
+            // Each loop also ends when another coroutine changes currentState, so a later stop or
+            // bump takes over the speed; a boost, which keeps Accelerating, stops this ramp.
             while (currentMoveSpeed > tempSpeed && currentState == State.Accelerating)
             {
                 currentMoveSpeed -= acceleration * Time.deltaTime;
@@ -394,6 +396,8 @@ public class CarAutopilot : MonoBehaviour
 
     IEnumerator AccelerateCar(float acceleratedTime = 0, float forceCoef = 1f)
     {
+        if (startCarCoroutine != null)
+            StopCoroutine(startCarCoroutine);
         SetState(State.Accelerating);
 
         // The boost target is four times movingSpeed times forceCoef, e.g. 5 × 4 × 1 = 20.
@@ -429,6 +433,8 @@ public class CarAutopilot : MonoBehaviour
 
     IEnumerator AccelerateCounterCar(float acceleratedTime = 0)
     {
+        if (startCarCoroutine != null)
+            StopCoroutine(startCarCoroutine);
         SetState(State.Accelerating);
 
         float tempSpeed = -movingSpeed * 4;

@@ -151,8 +151,7 @@ public class CameraController : MonoBehaviour
             else if( LookAtMonster )
             {
                 Vector3 currentRotation = transformRef.localEulerAngles;
-                var monsterPos = CrossroadMonstersController.instance.currentMonster;
-                Transform lookPos = monsterPos.transform;
+                Transform lookPos = CrossroadMonstersController.instance.currentMonster.transform;
                 
                 // The aim point is raised to a fixed height of 7.5, yaw is then zeroed, and the
                 // result is blended 10% per frame from the previous rotation. The camera eases
@@ -358,18 +357,16 @@ public class CameraController : MonoBehaviour
 
     private IEnumerator MoveCameraToPoint( Vector3 positionToMove )
     {
-        var value = ( transform.position - positionToMove ).sqrMagnitude;
+        var sqrDistanceLeft = ( transform.position - positionToMove ).sqrMagnitude;
         
         // MoveTowards lands exactly on the point, so the loop ends once the remaining distance
         // reaches zero. The camera moves at 50 units per second.
-        while( value > float.Epsilon )
+        while( sqrDistanceLeft > float.Epsilon )
         {
-            Vector3 newPosition = Vector3.MoveTowards( transform.position, positionToMove,
+            transform.position = Vector3.MoveTowards( transform.position, positionToMove,
                 _cameraMoveToSideSpeed * Time.deltaTime );
-            
-            transform.position = newPosition;
 
-            value = ( transform.position - positionToMove ).sqrMagnitude;
+            sqrDistanceLeft = ( transform.position - positionToMove ).sqrMagnitude;
             
             // The camera is re-aimed every step so it faces the look point throughout the move.
             transformRef.LookAt( _taxiLeftDoorLookPos );

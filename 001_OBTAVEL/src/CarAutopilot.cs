@@ -81,7 +81,7 @@ public class CarAutopilot : MonoBehaviour
         this.currentLine = currentLine;
         // Only line 0 carries oncoming traffic, so its cars get a negative speed and face
         // backwards.
-        isCounterCar = currentLine == 0 ? true : false;
+        isCounterCar = currentLine == Line.Left ? true : false;
         // Speed is spread by up to speedRandomless of movingSpeed either way, e.g. 5 with 0.2
         // gives a value between 4 and 6.
         float randMoveSpeed = movingSpeed + UnityEngine.Random.Range(-movingSpeed, movingSpeed) * speedRandomless;
@@ -179,7 +179,7 @@ public class CarAutopilot : MonoBehaviour
 
     public void OnCarInFront(GameObject carInFront)
     {
-        if (currentLine == 0)
+        if (currentLine == Line.Left)
         {
             if (carInFront.tag == "Player")
             {
@@ -198,10 +198,10 @@ public class CarAutopilot : MonoBehaviour
             }
             else if (carInFront.tag == "CarBumper")
             {
-                CarBumperTrigger car = carInFront.GetComponent<CarBumperTrigger>();
-                if (car != null)
+                CarBumperTrigger bumper = carInFront.GetComponent<CarBumperTrigger>();
+                if (bumper != null)
                 {
-                    speedTween = DOVirtual.Float(currentMoveSpeed, car.carReference.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
+                    speedTween = DOVirtual.Float(currentMoveSpeed, bumper.carReference.currentMoveSpeed, 1f, value => currentMoveSpeed = value);
                     SetState(State.Slowed);
                 }
             }
@@ -276,14 +276,14 @@ public class CarAutopilot : MonoBehaviour
     IEnumerator StartCar()
     {
         SetState(State.Accelerating);
-        float tempSpeed = movingSpeed + UnityEngine.Random.Range(-movingSpeed, movingSpeed) * speedRandomless;
-        tempSpeed *= isCounterCar ? -1 : 1;
+        float targetSpeed = movingSpeed + UnityEngine.Random.Range(-movingSpeed, movingSpeed) * speedRandomless;
+        targetSpeed *= isCounterCar ? -1 : 1;
 
         if (isCounterCar)
         {
             // Each loop also ends when another coroutine changes currentState, so a later stop or
             // bump takes over the speed; a boost, which keeps Accelerating, stops this ramp.
-            while (currentMoveSpeed > tempSpeed && currentState == State.Accelerating)
+            while (currentMoveSpeed > targetSpeed && currentState == State.Accelerating)
             {
                 currentMoveSpeed -= acceleration * Time.deltaTime;
 
@@ -292,7 +292,7 @@ public class CarAutopilot : MonoBehaviour
         }
         else
         {
-            while (currentMoveSpeed < tempSpeed && currentState == State.Accelerating)
+            while (currentMoveSpeed < targetSpeed && currentState == State.Accelerating)
             {
                 currentMoveSpeed += acceleration * Time.deltaTime;
 
@@ -304,7 +304,7 @@ public class CarAutopilot : MonoBehaviour
 
         // Snaps to the exact target, since the last step can overshoot by up to acceleration times
         // deltaTime.
-        currentMoveSpeed = tempSpeed;
+        currentMoveSpeed = targetSpeed;
 
         SetState(State.Moving);
     }
@@ -401,9 +401,9 @@ public class CarAutopilot : MonoBehaviour
         SetState(State.Accelerating);
 
         // The boost target is four times movingSpeed times forceCoef, e.g. 5 × 4 × 1 = 20.
-        float tempSpeed = movingSpeed * 4 * forceCoef;
+        float targetSpeed = movingSpeed * 4 * forceCoef;
 
-        while (currentMoveSpeed < tempSpeed && currentState == State.Accelerating)
+        while (currentMoveSpeed < targetSpeed && currentState == State.Accelerating)
         {
             currentMoveSpeed += acceleration * 4f * forceCoef * Time.deltaTime;
 
@@ -437,9 +437,9 @@ public class CarAutopilot : MonoBehaviour
             StopCoroutine(startCarCoroutine);
         SetState(State.Accelerating);
 
-        float tempSpeed = -movingSpeed * 4;
+        float targetSpeed = -movingSpeed * 4;
 
-        while (currentMoveSpeed > tempSpeed && currentState == State.Accelerating)
+        while (currentMoveSpeed > targetSpeed && currentState == State.Accelerating)
         {
             // Counter cars ramp at three times the acceleration, while forward cars ramp at four
             // times.

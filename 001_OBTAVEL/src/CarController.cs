@@ -959,26 +959,26 @@ public class CarController : MonoBehaviour
     {
         if (currentRoad.isCrossRoad && isTurningRight)
         {
-            bool isTooEarlyFromCentre = false;
+            bool isBeforeCentre = false;
             if (movingDirection == Direction.N)
             {
-                isTooEarlyFromCentre = transformRef.position.z < currentRoad.transform.position.z;
+                isBeforeCentre = transformRef.position.z < currentRoad.transform.position.z;
             }
             else
             if (movingDirection == Direction.E)
             {
-                isTooEarlyFromCentre = transformRef.position.x < currentRoad.transform.position.x;
+                isBeforeCentre = transformRef.position.x < currentRoad.transform.position.x;
             }
             else
             if (movingDirection == Direction.S)
             {
-                isTooEarlyFromCentre = transformRef.position.z > currentRoad.transform.position.z;
+                isBeforeCentre = transformRef.position.z > currentRoad.transform.position.z;
             }
             else
             {
-                isTooEarlyFromCentre = transformRef.position.x > currentRoad.transform.position.x;
+                isBeforeCentre = transformRef.position.x > currentRoad.transform.position.x;
             }
-            return isTooEarlyFromCentre;
+            return isBeforeCentre;
         }
 
         return true;
@@ -1152,9 +1152,9 @@ public class CarController : MonoBehaviour
 
         nextDirection = newDirection;
 
-        Vector3 angleOffset = transform.localEulerAngles;
+        Vector3 targetAngles = transform.localEulerAngles;
         float newAngle = transform.localEulerAngles.y + 90 * (turnRight ? 1 : -1);
-        angleOffset = angleOffset.SetY(newAngle);
+        targetAngles = targetAngles.SetY(newAngle);
         
         Vector3 destinationPosition;
         Direction targetDirection;
@@ -1203,14 +1203,14 @@ public class CarController : MonoBehaviour
         bezierPoints[3] = destinationPosition.AddToX((targetDirection == Direction.N || targetDirection == Direction.S) ? (bezierPoints[0].x - destinationPosition.x) * 0.75f : 0);
         bezierPoints[3] = bezierPoints[3].AddToZ((targetDirection == Direction.N || targetDirection == Direction.S) ? 0 : (bezierPoints[0].z - destinationPosition.z) * 0.75f);
         bezierPoints[4] = destinationPosition;
-        Vector3 tempVector = new Vector3();
+        Vector3 cornerPoint = new Vector3();
         // The corner point takes one axis from the point ahead of the start and the other from the
         // point before the destination. This keeps the curve bending through the crossing instead
         // of cutting it diagonally.
-        tempVector.x = (targetDirection == Direction.N || targetDirection == Direction.S) ? bezierPoints[1].x : bezierPoints[3].x;
-        tempVector.y = transformRef.position.y;
-        tempVector.z = (targetDirection == Direction.N || targetDirection == Direction.S) ? bezierPoints[3].z : bezierPoints[1].z;
-        bezierPoints[2] = tempVector;
+        cornerPoint.x = (targetDirection == Direction.N || targetDirection == Direction.S) ? bezierPoints[1].x : bezierPoints[3].x;
+        cornerPoint.y = transformRef.position.y;
+        cornerPoint.z = (targetDirection == Direction.N || targetDirection == Direction.S) ? bezierPoints[3].z : bezierPoints[1].z;
+        bezierPoints[2] = cornerPoint;
         // 8 is the smoothing factor passed to Curver, so the path has many more points than the
         // five control points.
         bezierPoints = Curver.MakeSmoothCurve(bezierPoints, 8);
@@ -1224,14 +1224,14 @@ public class CarController : MonoBehaviour
         // example, with 2 s the rotation runs from 0.6 s to 1.5 s.
         if (overrideTurnTime == -1)
         {
-            transform.DORotate(angleOffset, currentTurnTime).SetEase(Ease.Linear);
+            transform.DORotate(targetAngles, currentTurnTime).SetEase(Ease.Linear);
             RunTurnAnimation(currentTurnTime, turnRight);
         }
         else
         {
             DOVirtual.DelayedCall(currentTurnTime * 0.3f, () =>
             {
-                transform.DORotate(angleOffset, currentTurnTime * 0.45f).SetEase(rotartionEasing);
+                transform.DORotate(targetAngles, currentTurnTime * 0.45f).SetEase(rotartionEasing);
             });
         }
 
@@ -1403,7 +1403,6 @@ public class CarController : MonoBehaviour
         movingCoef = 0;
         EnableEngineSound(false);
 
-        Vector3 rotationStart = transformRef.eulerAngles;
         float parkingTimer = parkingTime * (parkingOnCity ? 1 : 2);
 
         transformRef.DOMove(parkingPosition.SetY(transformRef.position.y), parkingTimer, false).SetEase(Ease.Linear);
@@ -1489,24 +1488,20 @@ public class CarController : MonoBehaviour
         var currentCarModel = CarModel;
 
         GameObject newCarModel;
-        var heightOffset = Vector3.zero;
 
         switch (carToEnable)
         {
             case CarType.Taxi:
                 carModelRef = newCarModel = taxiMiddleModel;
-                heightOffset = heightOffset.SetY(3.54f);
                 carSpeedCoef = taxiCarSpeedCoef;
                 break;
             case CarType.Police:
                 carModelRef = newCarModel = policeMiddleModel;
-                heightOffset = heightOffset.SetY(3.54f);
                 carSpeedCoef = policeCarSpeedCoef;
                 break;
             case CarType.FireFight:
             default:
                 carModelRef = newCarModel = fireFightMiddleModel;
-                heightOffset = heightOffset.SetY(4.3f);
                 carSpeedCoef = fireCarSpeedCoef;
                 break;
         }
@@ -1654,7 +1649,6 @@ public class CarController : MonoBehaviour
         if (TouchController.instance.enabled && (state == State.MovingHighway || state == State.MovingCity))
         {
             var maxMovingSpeed = 1f + maxSpeedBoostCity;
-            var speedMinThreshold = movingSpeed - 0.5f;
             var koeff = movingSpeed > 1.2f ? Mathf.Clamp(movingSpeed / maxMovingSpeed, 0f, 1f) : 0f;
             emission.rateOverTime = Mathf.MoveTowards(emission.rateOverTime.constant, _maxSpeedEffectEmission * koeff, 70 * Time.deltaTime);
         }

@@ -246,15 +246,15 @@ public class CriminalsAutopilot : MonoBehaviour
             // N and W measure the offset one way from the road line and S and E the other way.
             // This sign maps sideTargetDelta back to world space so it matches the positionDelta
             // formulas above.
-            int sideDelta = ((currentMoveDirection == Direction.N || currentMoveDirection == Direction.W ? 1 : -1));
+            int sideSign = ((currentMoveDirection == Direction.N || currentMoveDirection == Direction.W ? 1 : -1));
 
             if (currentMoveDirection == Direction.N || currentMoveDirection == Direction.S)
             {
-                transformRef.position = transformRef.position.SetX(Mathf.Lerp(transformRef.position.x, roadConstantValue + sideTargetDelta * sideDelta, sideSpeed * Time.deltaTime));
+                transformRef.position = transformRef.position.SetX(Mathf.Lerp(transformRef.position.x, roadConstantValue + sideTargetDelta * sideSign, sideSpeed * Time.deltaTime));
             }
             else
             {
-                transformRef.position = transformRef.position.SetZ(Mathf.Lerp(transformRef.position.z, roadConstantValue + sideTargetDelta * sideDelta, sideSpeed * Time.deltaTime));
+                transformRef.position = transformRef.position.SetZ(Mathf.Lerp(transformRef.position.z, roadConstantValue + sideTargetDelta * sideSign, sideSpeed * Time.deltaTime));
             }
         }
         else
@@ -289,9 +289,7 @@ public class CriminalsAutopilot : MonoBehaviour
                 transformRef.position = transformRef.position.SetZ(carController.transform.position.z + 5);
             }
 
-            var pos = Vector3.MoveTowards(transformRef.position, destinationTransform.position, (movingSpeed + extraSpeedAddition) * Time.deltaTime);
-
-            transformRef.position = pos;
+            transformRef.position = Vector3.MoveTowards(transformRef.position, destinationTransform.position, (movingSpeed + extraSpeedAddition) * Time.deltaTime);
             var xDelta = Mathf.Abs(targetXHighwayPosition - transformRef.position.x);
 
             if (animator == null || animator.runtimeAnimatorController == null)
@@ -690,13 +688,13 @@ public class CriminalsAutopilot : MonoBehaviour
         pathArray[3] = pathArray[3].AddToZ(oldDirection == Direction.N || oldDirection == Direction.S ? 0 : (pathArray[0].z - targetPointOnNewRoad.z) * 0.75f);
         pathArray[4] = targetPointOnNewRoad;
 
-        Vector3 pos;
-        pos = new Vector3();
+        Vector3 cornerPoint;
+        cornerPoint = new Vector3();
 
-        pos.x = oldDirection == Direction.N || oldDirection == Direction.S ? pathArray[1].x : pathArray[3].x;
-        pos.y = transformRef.position.y;
-        pos.z = oldDirection == Direction.N || oldDirection == Direction.S ? pathArray[3].z : pathArray[1].z;
-        pathArray[2] = pos;
+        cornerPoint.x = oldDirection == Direction.N || oldDirection == Direction.S ? pathArray[1].x : pathArray[3].x;
+        cornerPoint.y = transformRef.position.y;
+        cornerPoint.z = oldDirection == Direction.N || oldDirection == Direction.S ? pathArray[3].z : pathArray[1].z;
+        pathArray[2] = cornerPoint;
 
         pathArray = Curver.MakeSmoothCurve(pathArray, 8);
 

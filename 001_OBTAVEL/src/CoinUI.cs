@@ -45,12 +45,12 @@ public class CoinUI : MonoBehaviour
     {
         rectTransform.localScale = new Vector3(.8f, .8f, .8f);
 
-        var mod = coinUIPosition - rectTransform.position;
+        var offset = coinUIPosition - rectTransform.position;
 
         // Both control points advance along the offset: p1 at 20–50% and p2 at 50–80%. An offset
         // of (400, 300) gives p1 x 80–200, y 60–150 and p2 x 200–320, y 150–240.
-        var p1 = Vector3.zero.SetX(Random.Range(mod.x * 0.2f, mod.x * 0.5f)).SetY(Random.Range(mod.y * 0.2f, mod.y * 0.5f));
-        var p2 = Vector3.zero.SetX(Random.Range(mod.x * 0.5f, mod.x * 0.8f)).SetY(Random.Range(mod.y * 0.5f, mod.y * 0.8f));
+        var p1 = Vector3.zero.SetX(Random.Range(offset.x * 0.2f, offset.x * 0.5f)).SetY(Random.Range(offset.y * 0.2f, offset.y * 0.5f));
+        var p2 = Vector3.zero.SetX(Random.Range(offset.x * 0.5f, offset.x * 0.8f)).SetY(Random.Range(offset.y * 0.5f, offset.y * 0.8f));
 
         Vector3[] path = new Vector3[] { transform.position + p1, transform.position + p2, coinUIPosition };
         rectTransform.DOPath(path, coinMoveTime, PathType.Linear, PathMode.Full3D, 10)
@@ -71,10 +71,10 @@ public class CoinUI : MonoBehaviour
     {
         rectTransform.localScale = new Vector3(.8f, .8f, .8f);
 
-        var mod = finalScreenPosition - rectTransform.position;
+        var offset = finalScreenPosition - rectTransform.position;
 
         // A single random point between 20% and 80% of the way.
-        var p1 = Vector3.zero.SetX(Random.Range(mod.x * 0.2f, mod.x * 0.8f)).SetY(Random.Range(mod.y * 0.2f, mod.y * 0.8f));
+        var p1 = Vector3.zero.SetX(Random.Range(offset.x * 0.2f, offset.x * 0.8f)).SetY(Random.Range(offset.y * 0.2f, offset.y * 0.8f));
 
         Vector3[] path = new Vector3[] { transform.position + p1, finalScreenPosition };
         rectTransform.DOPath(path, movingTime, PathType.Linear, PathMode.Full3D, 10)

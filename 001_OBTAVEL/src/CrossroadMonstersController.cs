@@ -45,7 +45,7 @@ public class CrossroadMonstersController : MonoBehaviour
         // excludes its max, so the index stays valid.
         if (monsterId == -1 || monstersList.Length <= monsterId || monsterId < 0)
         {
-            currentMonster = monstersList[(int) Random.Range(0, monstersList.Length)];
+            currentMonster = monstersList[Random.Range(0, monstersList.Length)];
         }
         else
         {

@@ -131,7 +131,7 @@ public class HouseWithFire : MonoBehaviour
 		if(OnFireProgressChanged != null && _currentFiresAmount > 0 && _startFiresAmount > 0 )
 		{
 			// With 4 starting fires and 3 left, this reports 0.75.
-			float fireEstState = (float)_currentFiresAmount / (float)_startFiresAmount;
+			float fireEstState = (float)_currentFiresAmount / _startFiresAmount;
 			OnFireProgressChanged.Invoke( fireEstState );
 		}
 

@@ -204,41 +204,40 @@ public class HighwayController : MonoBehaviour
         OBTAVEL.AnalyticsManager.LogEvent(GameEvents.LicationType.ToString(), "LeaveCity");
         TouchController.Mute = true;
         TouchController.instance.VerticalDelta = 0;
-        var vector = NavigationController.instance.roadObjectsMap[1, 1].transform.position;
-        var vector2 = playerCarTransform.eulerAngles;
+        var endPosition = NavigationController.instance.roadObjectsMap[1, 1].transform.position;
         cameraController.FreezeRotation(true);
-        var list = new List<Vector3>
+        var waypoints = new List<Vector3>
         {
             playerCarTransform.position
         };
 
-        var delta = vector - list[0];
+        var delta = endPosition - waypoints[0];
         // These waypoints are computed but only the start is used below: the tween moves straight
         // to the target.
-        list.Add(list[0] + new Vector3(delta.x * 3/8, playerCarTransform.position.y, delta.z / 8));
-        list.Add(list[0] + new Vector3(delta.x / 2, playerCarTransform.position.y, delta.z / 2));
-        list.Add(list[0] + new Vector3(delta.x * 5 / 8, playerCarTransform.position.y, delta.z * 7 / 8));
-        list.Add(vector.SetY(playerCarTransform.position.y));
+        waypoints.Add(waypoints[0] + new Vector3(delta.x * 3/8, playerCarTransform.position.y, delta.z / 8));
+        waypoints.Add(waypoints[0] + new Vector3(delta.x / 2, playerCarTransform.position.y, delta.z / 2));
+        waypoints.Add(waypoints[0] + new Vector3(delta.x * 5 / 8, playerCarTransform.position.y, delta.z * 7 / 8));
+        waypoints.Add(endPosition.SetY(playerCarTransform.position.y));
 
-        var f = 0.5f;
-        var autopiloteMoveTween =  playerCarTransform.DOMove(vector.SetY(playerCarTransform.position.y), f)
+        var moveTime = 0.5f;
+        var autopiloteMoveTween =  playerCarTransform.DOMove(endPosition.SetY(playerCarTransform.position.y), moveTime)
             .SetEase(Ease.Linear);
         playerCarTransform
             .DORotate(
-                Quaternion.LookRotation(vector - list[0], Vector3.zero).eulerAngles.SetX(0).SetZ(0),
-                f * 0.5f);
+                Quaternion.LookRotation(endPosition - waypoints[0], Vector3.zero).eulerAngles.SetX(0).SetZ(0),
+                moveTime * 0.5f);
         // The car faces the target for the first half of the 0.5 s move, then turns to 270° for
         // the second half.
-        yield return new WaitForSeconds(f * 0.5f);
+        yield return new WaitForSeconds(moveTime * 0.5f);
         
-        playerCarTransform.DORotate(new Vector3(0, 270, 0), f * 0.5f);
-        yield return new WaitForSeconds(f * 0.5f);  
+        playerCarTransform.DORotate(new Vector3(0, 270, 0), moveTime * 0.5f);
+        yield return new WaitForSeconds(moveTime * 0.5f);  
         
         // Stops the move if it is still running and snaps the car to the target, so a late tween
         // cannot fight the enter animation.
         if (autopiloteMoveTween != null && autopiloteMoveTween.IsActive())
             autopiloteMoveTween.Kill();
-        playerCarTransform.position = vector.SetY(playerCarTransform.position.y);
+        playerCarTransform.position = endPosition.SetY(playerCarTransform.position.y);
         
         cameraController.CameraMode = CameraMode.FollowModel;
         CarController.instance.RunEnterHighwayAnimation();
@@ -283,23 +282,22 @@ public class HighwayController : MonoBehaviour
         // The criminals end 4.11 units off the player's entry point on x, so the two cars do not
         // overlap.
         var endPosition = NavigationController.instance.roadObjectsMap[1, 1].transform.position - new Vector3(-4.11f, 0);
-        var rot = criminalsAutopilotTransform.eulerAngles;
-        var list = new List<Vector3>
+        var waypoints = new List<Vector3>
         {
             criminalsAutopilotTransform.position 
         };
-        var delta = endPosition - list[0];
+        var delta = endPosition - waypoints[0];
         
-        list.Add(list[0] + new Vector3(delta.x * 3/8, criminalsAutopilotTransform.position.y, delta.z / 8));
-        list.Add(list[0] + new Vector3(delta.x / 2, criminalsAutopilotTransform.position.y, delta.z / 2));
-        list.Add(list[0] + new Vector3(delta.x * 5 / 8, criminalsAutopilotTransform.position.y, delta.z * 7 / 8));
-        list.Add(endPosition.SetY(criminalsAutopilotTransform.position.y));
-        var f = 0.5f;
-        criminalsAutopilotTransform.DOMove(endPosition.SetY(criminalsAutopilotTransform.position.y), f).SetEase(Ease.Linear);
-        criminalsAutopilotTransform.DORotate(Quaternion.LookRotation(endPosition - list[0], Vector3.zero).eulerAngles.SetX(0).SetZ(0), f / 2);
-        yield return new WaitForSeconds(f * 0.5f);
-        criminalsAutopilotTransform.DORotate(new Vector3(0, 270, 0), f / 2);
-        yield return new WaitForSeconds(f * 0.5f);
+        waypoints.Add(waypoints[0] + new Vector3(delta.x * 3/8, criminalsAutopilotTransform.position.y, delta.z / 8));
+        waypoints.Add(waypoints[0] + new Vector3(delta.x / 2, criminalsAutopilotTransform.position.y, delta.z / 2));
+        waypoints.Add(waypoints[0] + new Vector3(delta.x * 5 / 8, criminalsAutopilotTransform.position.y, delta.z * 7 / 8));
+        waypoints.Add(endPosition.SetY(criminalsAutopilotTransform.position.y));
+        var moveTime = 0.5f;
+        criminalsAutopilotTransform.DOMove(endPosition.SetY(criminalsAutopilotTransform.position.y), moveTime).SetEase(Ease.Linear);
+        criminalsAutopilotTransform.DORotate(Quaternion.LookRotation(endPosition - waypoints[0], Vector3.zero).eulerAngles.SetX(0).SetZ(0), moveTime / 2);
+        yield return new WaitForSeconds(moveTime * 0.5f);
+        criminalsAutopilotTransform.DORotate(new Vector3(0, 270, 0), moveTime / 2);
+        yield return new WaitForSeconds(moveTime * 0.5f);
         
         CriminalsAutopilot.instance.RunEnterHighwayAnimation();
         // This reuses the player's enter clip length as the wait, so the criminals' animation is

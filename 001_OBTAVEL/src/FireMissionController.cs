@@ -202,13 +202,13 @@ public class FireMissionController : MonoBehaviour
         UIManager.instance.HideSpeedometer();
         ManagerGoogle.HideSmallBanner();
 
-        Vector3 hoseMinPosition = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.9f, Screen.height * 0.9f,hoseOffset));
-        maxHoseOriginY = hoseMinPosition.y;
-        maxHoseOriginX = hoseMinPosition.x;
+        Vector3 hoseBoundPosition = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.9f, Screen.height * 0.9f,hoseOffset));
+        maxHoseOriginY = hoseBoundPosition.y;
+        maxHoseOriginX = hoseBoundPosition.x;
 
-        hoseMinPosition = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.1f, Screen.height * 0.2f, hoseOffset));
-        minHoseOriginY = hoseMinPosition.y;
-        minHoseOriginX = hoseMinPosition.x;
+        hoseBoundPosition = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.1f, Screen.height * 0.2f, hoseOffset));
+        minHoseOriginY = hoseBoundPosition.y;
+        minHoseOriginX = hoseBoundPosition.x;
 
         // The clamp bounds come from screen corners turned into world space. When the camera looks
         // from the other side of the house, world x runs the opposite way to screen x. The bounds
@@ -527,9 +527,7 @@ public class FireMissionController : MonoBehaviour
     }
     private void OnTouchStart(Gesture gesture)
     {
-        Vector3 touchPosition = gesture.GetTouchToWorldPoint(hoseOffset);
-        // The hose sits 3 units above the finger so the finger does not cover the nozzle. The
-        // touch position read just above is not used.
+        // The hose sits 3 units above the finger so the finger does not cover the nozzle.
         hosePositionOffset = Vector3.zero.SetY(3f);
         hose.IsActive = true;
     }

@@ -121,12 +121,12 @@ public class DaytimeController : MonoBehaviour
 			this.prevPreset = this.nextPreset;
 			// Looks up the old next preset by position, so two presets sharing a position make the
 			// lookup stop at the first. Past the end it wraps to index 0.
-			int prevPresetIndex = this.presets.FindIndex(x => x.timelinePosition == this.nextPreset.timelinePosition) + 1;
-			if (prevPresetIndex >= this.presets.Count)
+			int nextPresetIndex = this.presets.FindIndex(x => x.timelinePosition == this.nextPreset.timelinePosition) + 1;
+			if (nextPresetIndex >= this.presets.Count)
 			{
-				prevPresetIndex = 0;
+				nextPresetIndex = 0;
 			}
-			this.nextPreset = this.presets[prevPresetIndex];
+			this.nextPreset = this.presets[nextPresetIndex];
 			// Snaps time onto the preset just reached, so drift from stepping does not build up
 			// between intervals.
 			this.currentTime = this.prevPreset.timelinePosition;

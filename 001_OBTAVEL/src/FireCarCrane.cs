@@ -54,18 +54,18 @@ public class FireCarCrane : MonoBehaviour
 		firstLadder.transform.DORotate(Quaternion.LookRotation(window.transform.position + windowPositionOffset - firstLadder.position).eulerAngles, movingToWindowTime).SetEase(Ease.InOutSine);
 
         // Ladder Elongation
-        float elongationVec = distance - minimalLadderLength;
+        float elongation = distance - minimalLadderLength;
         // The second section extends first, up to 4.6; any remaining length goes to the third,
         // which is not limited to 4.7 here. Example: 6 extra gives 4.6 and 1.4.
-        if (elongationVec <= maxSecondLadderShift)
+        if (elongation <= maxSecondLadderShift)
         {
-            secondLadder.DOLocalMoveZ(elongationVec, movingToWindowTime).SetEase(Ease.InOutSine);
+            secondLadder.DOLocalMoveZ(elongation, movingToWindowTime).SetEase(Ease.InOutSine);
             thirdLadder.DOLocalMoveZ(0, movingToWindowTime).SetEase(Ease.InOutSine);
         }
         else
         {
             secondLadder.DOLocalMoveZ(maxSecondLadderShift, movingToWindowTime).SetEase(Ease.InOutSine);
-            thirdLadder.DOLocalMoveZ(elongationVec - maxSecondLadderShift, movingToWindowTime).SetEase(Ease.InOutSine);
+            thirdLadder.DOLocalMoveZ(elongation - maxSecondLadderShift, movingToWindowTime).SetEase(Ease.InOutSine);
         }
 
         // Waits out the tweens, which share movingToWindowTime, before the window is told the

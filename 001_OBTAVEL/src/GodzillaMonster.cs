@@ -14,7 +14,7 @@ public class GodzillaMonster : CrossroadMonster
 {
     public SkeletonAnimation skeletonAnimation;
 
-    bool onApeapState;
+    bool onAppearState;
 
     private void OnEnable()
     {
@@ -64,7 +64,7 @@ public class GodzillaMonster : CrossroadMonster
     public override void RunAppearAnimation(Action onComplete)
     {
        
-        onApeapState = true;
+        onAppearState = true;
         float xOffset = 0;
 
         // Lane offset on X: Left is -2.8, Right is 2.8, and Central stays 0.

@@ -133,7 +133,7 @@ public static class GameSettings
 
 	private static void LoadCoinsAmount()
 	{
-		coinsAmount = PlayerPrefs.GetInt( "CoinsAmount", 0 );
+		coinsAmount = PlayerPrefs.GetInt( Constants.CoinsAmount, 0 );
 	}
 
 	public static int GetCoinsAmount()
@@ -144,7 +144,7 @@ public static class GameSettings
 	public static void SetCoinsAmount( int newCoinsAmount )
 	{
 		coinsAmount = newCoinsAmount;
-		PlayerPrefs.SetInt( "CoinsAmount", coinsAmount );
+		PlayerPrefs.SetInt( Constants.CoinsAmount, coinsAmount );
 		SaveSettings();
 	}
 
@@ -152,7 +152,7 @@ public static class GameSettings
 	{
 		// Tutorial completion uses the same key pattern as the missions, with the mission type
 		// name followed by "MissionIsCompleted".
-		string pref = MissionType.Tutorial.ToString() + "MissionIsCompleted";
+		string pref = MissionType.Tutorial.ToString() + Constants.MissionIsCompleted;
 		int i = PlayerPrefs.GetInt( pref, 0 );
 		tutorialComplete = i == 0 ? false : true;
 	}
@@ -165,7 +165,7 @@ public static class GameSettings
 	public static void SetTutorialComplete( bool isTutorialComplete )
 	{
 		tutorialComplete = isTutorialComplete;
-		PlayerPrefs.SetInt( MissionType.Tutorial.ToString() + "MissionIsCompleted", isTutorialComplete ? 1 : 0 );
+		PlayerPrefs.SetInt( MissionType.Tutorial.ToString() + Constants.MissionIsCompleted, isTutorialComplete ? 1 : 0 );
 		SaveSettings();
 	}
 
@@ -176,7 +176,7 @@ public static class GameSettings
 		if( mission != null)
 		{
 			mission.IsCompleted = true;
-			string pref = mission.MissionType.ToString() + "MissionIsCompleted";
+			string pref = mission.MissionType.ToString() + Constants.MissionIsCompleted;
 			PlayerPrefs.SetInt( pref, 1 );
 
 			AreAllMissionsCompleted();
@@ -208,7 +208,7 @@ public static class GameSettings
 		for(int i = 0; i < _allMissions.Count; i++)
 		{
 			Mission m = _allMissions[ i ];
-			string pref = m.MissionType.ToString() + "MissionIsCompleted";
+			string pref = m.MissionType.ToString() + Constants.MissionIsCompleted;
 			int j = PlayerPrefs.GetInt( pref, 0 );
 			m.IsCompleted = j == 0 ? false : true;
 		}

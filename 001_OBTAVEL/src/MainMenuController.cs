@@ -62,9 +62,9 @@ public class MainMenuController : MonoBehaviour
         int qualityLevel = 0;
 
         // A saved quality choice wins; otherwise the level comes from system memory in megabytes.
-        if (PlayerPrefs.HasKey("GraphicsQuality"))
+        if (PlayerPrefs.HasKey(Constants.GraphicsQuality))
         {
-            qualityLevel = PlayerPrefs.GetInt("GraphicsQuality");
+            qualityLevel = PlayerPrefs.GetInt(Constants.GraphicsQuality);
         }
         else
         {

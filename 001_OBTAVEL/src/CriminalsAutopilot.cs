@@ -633,7 +633,7 @@ public class CriminalsAutopilot : MonoBehaviour
         }
 
         currentMoveDirection = navInfo.nextDirection;
-        navInfo = navigationController.GetAutopilotNatInfo(navInfo);
+        navInfo = navigationController.GetAutopilotNavInfo(navInfo);
         destination = navInfo.nextCrossroad.transform.position;
 
 

@@ -374,7 +374,6 @@ public class NavigationController : MonoBehaviour
         int step = 0;
         while (shouldContinue)
         {
-            shouldContinue = false;
             // The border rows and columns are never scanned; only their -2 neighbours are read.
             for (i = 1; i < mapWidth - 1; i++)
             {
@@ -525,8 +524,8 @@ public class NavigationController : MonoBehaviour
 
         if (roadObjectsMap[nextPoint.x, nextPoint.y].isCrossRoad)
         {
-            RoadCoordinates crossroadDir = GetShortestWayOnCrossroad(nextPoint);
-            arrowTarget = roadObjectsMap[crossroadDir.x, crossroadDir.y].transform.position.SetY(navigationArrow.position.y);
+            RoadCoordinates crossroadExit = GetShortestWayOnCrossroad(nextPoint);
+            arrowTarget = roadObjectsMap[crossroadExit.x, crossroadExit.y].transform.position.SetY(navigationArrow.position.y);
         }
         else if (roadObjectsMap[nextPoint.x, nextPoint.y].isGasStation)
         {
@@ -545,9 +544,9 @@ public class NavigationController : MonoBehaviour
         {
             // On a turn road, the arrow aims past the bend at the cell the turn leads to, not at
             // the turn itself.
-            RoadCoordinates turnDir = roadObjectsMap[nextPoint.x, nextPoint.y].GetNextOnlyDirection
+            RoadCoordinates turnExit = roadObjectsMap[nextPoint.x, nextPoint.y].GetNextOnlyDirection
                 (carController.GetOpositeToNextMoveDirection(), carController.GetOpositeToMoveDirection());
-            arrowTarget = roadObjectsMap[turnDir.x, turnDir.y].transform.position.SetY(navigationArrow.position.y);
+            arrowTarget = roadObjectsMap[turnExit.x, turnExit.y].transform.position.SetY(navigationArrow.position.y);
         }
         else
         {
@@ -602,14 +601,13 @@ public class NavigationController : MonoBehaviour
         if (roadObjectsMap[nextPoint.x, nextPoint.y] == null)
         {
             Debug.LogError("no next road" + nextPoint + "  cur road: " + currentPosition + "  " + roadObjectsMap[currentPosition.x, currentPosition.y].name); // end road befor map edge
-            arrowTarget = carController.transform.position + carController.transform.forward * 50;
             return Vector3.zero;
         }
 
         if (roadObjectsMap[nextPoint.x, nextPoint.y].isCrossRoad)
         {
-            RoadCoordinates crossroadDir = GetShortestWayOnCrossroad(nextPoint);
-            arrowTarget = roadObjectsMap[crossroadDir.x, crossroadDir.y].transform.position.SetY(navigationArrow.position.y);
+            RoadCoordinates crossroadExit = GetShortestWayOnCrossroad(nextPoint);
+            arrowTarget = roadObjectsMap[crossroadExit.x, crossroadExit.y].transform.position.SetY(navigationArrow.position.y);
         }
         else if (roadObjectsMap[nextPoint.x, nextPoint.y].isGasStation)
         {
@@ -624,9 +622,9 @@ public class NavigationController : MonoBehaviour
         }
         else if (roadObjectsMap[nextPoint.x, nextPoint.y].isTurn)
         {
-            RoadCoordinates turnDir = roadObjectsMap[nextPoint.x, nextPoint.y].GetNextOnlyDirection
+            RoadCoordinates turnExit = roadObjectsMap[nextPoint.x, nextPoint.y].GetNextOnlyDirection
                 (carController.GetOpositeToNextMoveDirection(), carController.GetOpositeToMoveDirection());
-            arrowTarget = roadObjectsMap[turnDir.x, turnDir.y].transform.position.SetY(navigationArrow.position.y);
+            arrowTarget = roadObjectsMap[turnExit.x, turnExit.y].transform.position.SetY(navigationArrow.position.y);
         }
         else
         {
@@ -699,7 +697,7 @@ public class NavigationController : MonoBehaviour
     /// This walks from the given crossroad or turn along straight roads to the next crossroad, turn
     /// or destination. It returns null when the way leaves the map or has no road.
     /// </summary>
-    public AutopilotNavInfo GetAutopilotNatInfo(AutopilotNavInfo currentNavInfo)
+    public AutopilotNavInfo GetAutopilotNavInfo(AutopilotNavInfo currentNavInfo)
     {
         RoadCoordinates nextPoint = currentNavInfo.nextCrossroad.coordinates;
 
@@ -1072,8 +1070,6 @@ public class NavigationController : MonoBehaviour
     /// </summary>
     public void CheckForPoliceStart(RoadCoordinates currentPosition, Direction nextMovingDirection)
     {
-        RoadCoordinates prevPoint = currentPosition;
-
         if (roadObjectsMap[currentPosition.x, currentPosition.y].isStraight)
         {
             RoadCoordinates lastPoint = roadObjectsMap[currentPosition.x, currentPosition.y]
@@ -1231,24 +1227,24 @@ public class NavigationController : MonoBehaviour
     [ContextMenu("GetRandomDistantRoadToStop")]
     public RoadCoordinates GetRandomDistantRoadToStop()
     {
-        float maxSqrtMagnitude = 0;
-        Road farestRoad = GetFarestRoadAwaliableToStop(out maxSqrtMagnitude);
+        float maxSqrMagnitude = 0;
+        GetFarestRoadAwaliableToStop(out maxSqrMagnitude);
         // Both sides of this comparison are squared distances, so 0.7 of the squared maximum keeps
         // roads beyond about 0.84 of the farthest distance. For example, a farthest road 100 units
         // away gives 10000, a threshold of 7000, and roads further than about 83.7 units.
-        float minDistance = maxSqrtMagnitude * _minDistanceCoeficient;
+        float minDistance = maxSqrMagnitude * _minDistanceCoeficient;
 
-        Vector3 characterPosition = CarController.instance.transform.position;
+        Vector3 carPosition = CarController.instance.transform.position;
         List<Road> roadsForResult = new List<Road>();
 
         for (int i = 0; i < roadsAllowedToStop.Count; i++)
         {
             Road road = roadsAllowedToStop[i];
 
-            float sqrtMagnitude = (road.transform.position - characterPosition).sqrMagnitude;
+            float sqrMagnitude = (road.transform.position - carPosition).sqrMagnitude;
             // The comparison is strict, but the farthest road itself passes whenever its squared
             // distance is above zero. There must be at least one stop road.
-            if (sqrtMagnitude > minDistance)
+            if (sqrMagnitude > minDistance)
             {
                 roadsForResult.Add(road);
             }
@@ -1260,19 +1256,19 @@ public class NavigationController : MonoBehaviour
         return result.coordinates;
     }
 
-    private Road GetFarestRoadAwaliableToStop(out float maxSqrtMagnitude)
+    private Road GetFarestRoadAwaliableToStop(out float maxSqrMagnitude)
     {
         Road result = null;
-        maxSqrtMagnitude = 0;
-        Vector3 characterPosition = CarController.instance.transform.position;
+        maxSqrMagnitude = 0;
+        Vector3 carPosition = CarController.instance.transform.position;
 
         for (int i = 0; i < roadsAllowedToStop.Count; i++)
         {
             Road road = roadsAllowedToStop[i];
-            float sqrtMagnitude = (road.transform.position - characterPosition).sqrMagnitude;
-            if (sqrtMagnitude > maxSqrtMagnitude)
+            float sqrMagnitude = (road.transform.position - carPosition).sqrMagnitude;
+            if (sqrMagnitude > maxSqrMagnitude)
             {
-                maxSqrtMagnitude = sqrtMagnitude;
+                maxSqrMagnitude = sqrMagnitude;
                 result = road;
             }
         }

@@ -150,22 +150,18 @@ public class TutorialController : MonoBehaviour
 
 	IEnumerator StartFingerHelper (FingerHelperType helperType)
 	{
-		Vector2 targetFingerAnchoredPos = Vector2.one * 25f;
-		Vector2 currentFingerPosition = Vector2.zero;
-		bool freezeCoondition = true;
-		fingerRectTransform.anchoredPosition = targetFingerAnchoredPos;
+		Vector2 startFingerAnchoredPos = Vector2.one * 25f;
+		Vector2 targetFingerAnchoredPos = Vector2.zero;
+		fingerRectTransform.anchoredPosition = startFingerAnchoredPos;
 		switch (helperType) {
 		case FingerHelperType.Acceleration:
-			currentFingerPosition = new Vector2 (25, 145);
-			freezeCoondition = TouchController.instance.VerticalDelta > 1;
+			targetFingerAnchoredPos = new Vector2 (25, 145);
 			break;
 		case FingerHelperType.TurnLeft:
-			currentFingerPosition = new Vector2 (-145, 25);
-			freezeCoondition = TouchController.instance.SideDelta < -0.8f;
+			targetFingerAnchoredPos = new Vector2 (-145, 25);
 			break;
 		case FingerHelperType.TurnRight:
-			currentFingerPosition = new Vector2 (145, 25);
-			freezeCoondition = TouchController.instance.SideDelta > 0.8f;
+			targetFingerAnchoredPos = new Vector2 (145, 25);
 			break;
 		}
 		fingerSkeleton.gameObject.SetActive (true);
@@ -174,18 +170,18 @@ public class TutorialController : MonoBehaviour
 			// Outside the freeze condition the finger replays its slide from (25,25) to the target
 			// every 1.5 s; while the player already holds the shown gesture, it creeps toward the
 			// target and is checked every 0.3 s.
-			if (!GeFingertFreezeConditions (helperType, currentFingerPosition)) {
-				fingerRectTransform.anchoredPosition = targetFingerAnchoredPos;
-				fingerRectTransform.DOAnchorPos (currentFingerPosition, .5f);
+			if (!GetFingerFreezeConditions (helperType, targetFingerAnchoredPos)) {
+				fingerRectTransform.anchoredPosition = startFingerAnchoredPos;
+				fingerRectTransform.DOAnchorPos (targetFingerAnchoredPos, .5f);
 				yield return new WaitForSeconds (1.5f);
 			} else {
-				fingerRectTransform.anchoredPosition = Vector2.MoveTowards (fingerRectTransform.anchoredPosition, currentFingerPosition, Time.deltaTime * 2f);
+				fingerRectTransform.anchoredPosition = Vector2.MoveTowards (fingerRectTransform.anchoredPosition, targetFingerAnchoredPos, Time.deltaTime * 2f);
 				yield return new WaitForSeconds (.3f);
 			}
 		}
 	}
 
-	bool GeFingertFreezeConditions(FingerHelperType helperType, Vector2 targetFingerAnchoredPos)
+	bool GetFingerFreezeConditions(FingerHelperType helperType, Vector2 targetFingerAnchoredPos)
 	{
 		bool freezeConditionsResult = true;
         switch (helperType)
@@ -227,7 +223,6 @@ public class TutorialController : MonoBehaviour
 			Direction direction = CarController.instance.nextDirection;
 			Road closestTurn = NavigationController.instance.GetClosesTurnPart (CarController.instance.currentRoad.coordinates, direction);
 			if (closestTurn != null) {
-				Vector3 turnPosition = closestTurn.transform.position.SetY (0);
 				ShowTurnHelperCar (closestTurn, direction, turnHelperCar.transform);
 				// Uses lastTurnDirection as the previous helper call left it; ShowTurnHelperCar on
 				// the line above has just updated it for this turn.
@@ -415,7 +410,7 @@ public class TutorialController : MonoBehaviour
 		}
 	}
 
-	public  IEnumerator SetStateProgressValue (float valueToSet, float duration, float delayForAction, System.Action urgentOnprogressFilledAction)
+	public  IEnumerator SetStateProgressValue (float valueToSet, float duration, float delayForAction, System.Action onProgressFilled)
 	{
 		// Rate is chosen so the slider covers the gap in the given duration: moving from 0.4 to
 		// 1.0 over 0.3 s gives 2.0 per second of unscaled time, so the fill still runs while
@@ -429,10 +424,10 @@ public class TutorialController : MonoBehaviour
 
 		// The callback runs only when the slider ends full; a fill that stops short of 1 or goes
 		// down just stops without calling it.
-		if (stateSlider.value >= 1 && urgentOnprogressFilledAction != null) {
+		if (stateSlider.value >= 1 && onProgressFilled != null) {
 			stateSlider.gameObject.SetActive (false);
 			yield return new WaitForSeconds (delayForAction);
-			urgentOnprogressFilledAction ();
+			onProgressFilled ();
 		}
 	}
 

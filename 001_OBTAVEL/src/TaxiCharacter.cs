@@ -531,21 +531,21 @@ public class TaxiCharacter : MonoBehaviour
     /// It is called on spawn and on every OnTurnStart of the car. Example, X orientation: road at
     /// (10,0,10), character x greater than car x. Z gets -4 and X gets +2, giving (12, 0.35, 6).
     /// </summary>
-    public void UpdateCatchTaxiPosition(Transform currentCarPosition)
+    public void UpdateCatchTaxiPosition(Transform carTransform)
     {
         if (_catchPositionOrientation == CatchPositionOrientation.Xdirection)
         {
-            int xOffset = transform.position.x > currentCarPosition.position.x ? -4 : 4;
-            int zOffset = transform.position.x > currentCarPosition.position.x ? 2 : -2;
-            transform.position = currentRoadTrigger.roadReference.transform.position.AddToZ(xOffset).AddToX(zOffset).SetY(0.35f);
+            int zOffset = transform.position.x > carTransform.position.x ? -4 : 4;
+            int xOffset = transform.position.x > carTransform.position.x ? 2 : -2;
+            transform.position = currentRoadTrigger.roadReference.transform.position.AddToZ(zOffset).AddToX(xOffset).SetY(0.35f);
 
         }
         else
         {
             // Z orientation. If the character z is greater than the car z, X gets +4 and Z gets
             // +2, otherwise -4 and -2.
-            int xOffset = transform.position.z > currentCarPosition.position.z ? 4 : -4;
-            int zOffset = transform.position.z > currentCarPosition.position.z ? 2 : -2;
+            int xOffset = transform.position.z > carTransform.position.z ? 4 : -4;
+            int zOffset = transform.position.z > carTransform.position.z ? 2 : -2;
             transform.position = currentRoadTrigger.roadReference.transform.position.AddToX(xOffset).AddToZ(zOffset).SetY(0.35f);
         }
     }

@@ -108,16 +108,16 @@ public class SpawnController : MonoBehaviour
       if (emptyRoads.Count == 0)
          return;
 
-      int amountToSpawn = 0;
+      int spawnedAmount = 0;
       int roadsToTry = emptyRoads.Count;
-      while (amountToSpawn < chestsToSpawnAmount)
+      while (spawnedAmount < chestsToSpawnAmount)
       {
          Road road = emptyRoads[0];
          emptyRoads.RemoveAt(0);
 
          if (road.GenerateChest())
          {
-            amountToSpawn += 1;
+            spawnedAmount += 1;
          }
          else
          {
@@ -129,7 +129,7 @@ public class SpawnController : MonoBehaviour
          // many chests are still missing.
          if (emptyRoads.Count == 0 || --roadsToTry == 0)
          {
-            chestsNotGenerated = chestsToSpawnAmount - amountToSpawn;
+            chestsNotGenerated = chestsToSpawnAmount - spawnedAmount;
             break;
          }
          else
@@ -146,16 +146,16 @@ public class SpawnController : MonoBehaviour
       if (emptyRoads.Count == 0)
          return;
 
-      int amountToSpawn = 0;
+      int spawnedAmount = 0;
       int roadsToTry = emptyRoads.Count;
-      while (amountToSpawn < coinsToSpawnAmount)
+      while (spawnedAmount < coinsToSpawnAmount)
       {
          Road road = emptyRoads[0];
          emptyRoads.RemoveAt(0);
 
          if (road.GenerateCoin())
          {
-            amountToSpawn += 1;
+            spawnedAmount += 1;
          }
          else
          {
@@ -179,16 +179,16 @@ public class SpawnController : MonoBehaviour
       if (emptyRoads.Count == 0)
          return;
 
-      int amountToSpawn = 0;
+      int spawnedAmount = 0;
       int roadsToTry = emptyRoads.Count;
-      while (amountToSpawn < obstaclesAmount)
+      while (spawnedAmount < obstaclesAmount)
       {
          Road road = emptyRoads[0];
          emptyRoads.RemoveAt(0);
 
          if (road.GenerateObstacle())
          {
-            amountToSpawn += 1;
+            spawnedAmount += 1;
          }
          else
          {
@@ -209,16 +209,16 @@ public class SpawnController : MonoBehaviour
       if (emptyRoads.Count == 0)
          return;
 
-      int amountToSpawn = 0;
+      int spawnedAmount = 0;
       int roadsToTry = emptyRoads.Count;
-      while (amountToSpawn < barrelsToSpawnAmount)
+      while (spawnedAmount < barrelsToSpawnAmount)
       {
          Road road = emptyRoads[0];
          emptyRoads.RemoveAt(0);
 
          if (road.GenerateBarrel())
          {
-            amountToSpawn += 1;
+            spawnedAmount += 1;
          }
          else
          {
@@ -239,16 +239,16 @@ public class SpawnController : MonoBehaviour
       if (emptyRoads.Count == 0)
          return;
 
-      int amountToSpawn = 0;
+      int spawnedAmount = 0;
       int roadsToTry = emptyRoads.Count;
-      while (amountToSpawn < bagsToSpawnAmount)
+      while (spawnedAmount < bagsToSpawnAmount)
       {
          Road road = emptyRoads[0];
          emptyRoads.RemoveAt(0);
 
          if (GenerateMoneyBag(road))
          {
-            amountToSpawn += 1;
+            spawnedAmount += 1;
          }
          else
          {

@@ -253,7 +253,7 @@ public class TouchController : MonoBehaviour
 
       // X has a 1.2 gain and is clamped to ±1. Y is not clamped, but the radius limit keeps it
       // within about ±1.
-      Vector2 tmpDelta = new Vector2(
+      Vector2 newDelta = new Vector2(
          Mathf.Clamp((handlePosition.x - touchStartPosition.x) * 1.2f /  joystickRadius, -1f, 1f),
          (handlePosition.y - touchStartPosition.y) / joystickRadius);
 
@@ -261,14 +261,14 @@ public class TouchController : MonoBehaviour
       // sliding around the rim does not brake. A deliberate pull down still brakes.
       if (joystickHandleOnBorder)
       {
-         if (tmpDelta.y < joystickDelta.y && tmpDelta.y > -.3f)
+         if (newDelta.y < joystickDelta.y && newDelta.y > -.3f)
          {
             // Block brake
-            tmpDelta = tmpDelta.SetY(joystickDelta.y);
+            newDelta = newDelta.SetY(joystickDelta.y);
          }
       }
 
-      joystickDelta = tmpDelta;
+      joystickDelta = newDelta;
 
       // Counts as "on the border" from 95% of the radius, to allow for finger jitter.
       joystickHandleOnBorder = touchStartPosDistance >= joystickRadius * .95f;

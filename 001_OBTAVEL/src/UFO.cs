@@ -45,8 +45,8 @@ public class UFO : MonoBehaviour
 
     private Pool ufoStealStuffPool;
 
-    private Vector3 NLOdeffaultLocalPos;
-    private Quaternion NLOdefaultRotation;
+    private Vector3 ufoDefaultLocalPos;
+    private Quaternion ufoDefaultRotation;
 
     private Vector3 velocity = Vector3.zero;
 
@@ -84,8 +84,8 @@ public class UFO : MonoBehaviour
         _currentStealingStuff = new List<UFOStealStuff>();
         // The default pose is saved so it can be restored after the disappear animation moves the
         // model.
-        NLOdeffaultLocalPos = animatorRef.transform.localPosition;
-        NLOdefaultRotation = animatorRef.transform.rotation;
+        ufoDefaultLocalPos = animatorRef.transform.localPosition;
+        ufoDefaultRotation = animatorRef.transform.rotation;
         transformRef = transform;
         leftLineX = HighwayTraficControler.instance.LeftLineX;
         centralLineX = HighwayTraficControler.instance.CentralLineX;
@@ -144,10 +144,10 @@ public class UFO : MonoBehaviour
     
     private IEnumerator UFOBehaviour()
     {
-        animatorRef.transform.localPosition = NLOdeffaultLocalPos;
+        animatorRef.transform.localPosition = ufoDefaultLocalPos;
         animatorRef.Play("Idle");
         
-		float soundLength = Game.AudioHandler.PlayUFOAppearSound();
+		Game.AudioHandler.PlayUFOAppearSound();
         xPosition = centralLineX;
 
 		Game.AudioHandler.PlayFearEmotion();
@@ -366,8 +366,8 @@ public class UFO : MonoBehaviour
             HighwayController.instance.OnUFODisappeared();
             
             gameObject.SetActive(false);
-            animatorRef.transform.localPosition = NLOdeffaultLocalPos;
-            animatorRef.transform.rotation = NLOdefaultRotation;
+            animatorRef.transform.localPosition = ufoDefaultLocalPos;
+            animatorRef.transform.rotation = ufoDefaultRotation;
         }));
     }
     

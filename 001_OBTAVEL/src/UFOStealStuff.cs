@@ -74,8 +74,7 @@ public class UFOStealStuff : MonoBehaviour
 
 	private void RemoveCoin()
 	{
-		var coinsManager = CoinsManager.instance;
-		coinsManager.LoseSomeCoins(1, false, true);
+		CoinsManager.instance.LoseSomeCoins(1, false, true);
 	}
 	
 	private IEnumerator MoveToStuffToUFO(Action onStuffReachedUFO)

@@ -259,12 +259,12 @@ public class UIManager : MonoBehaviour
 
     public void UpdateMissionsIndicatorTimer(float timeToMissionChange)
     {
-        var t = System.TimeSpan.FromSeconds(timeToMissionChange);
+        var timeLeft = System.TimeSpan.FromSeconds(timeToMissionChange);
         if (currentActiveMissionPanel != null)
         {
             // Only the Minutes and Seconds parts are used and hours are dropped. 75 s shows as
             // "1:15".
-            currentActiveMissionPanel.UpdateTimer(string.Format("{0:D1}:{1:D2}", t.Minutes, t.Seconds));
+            currentActiveMissionPanel.UpdateTimer(string.Format("{0:D1}:{1:D2}", timeLeft.Minutes, timeLeft.Seconds));
         }
     }
     
@@ -810,14 +810,14 @@ public class UIManager : MonoBehaviour
     private IEnumerator FadeTransitionCoroutine(float duration, Action OnFadeStart = null, Action OnFadeTop = null, Action OnFadeFinish = null)
     {
         _fader.gameObject.SetActive(true);
-        float localDuration = duration / 2;
+        float halfDuration = duration / 2;
         
         OnFadeStart?.Invoke();
         // Each half takes half the duration, so 1 s gives 0.5 s to fade in and 0.5 s to fade out.
         // The top callback runs at full black.
-        yield return new WaitForSeconds(_fader.DOFade(1, localDuration).SetEase(Ease.Linear).Duration());
+        yield return new WaitForSeconds(_fader.DOFade(1, halfDuration).SetEase(Ease.Linear).Duration());
         OnFadeTop?.Invoke();
-        yield return new WaitForSeconds(_fader.DOFade(0, localDuration).SetEase(Ease.Linear).Duration());
+        yield return new WaitForSeconds(_fader.DOFade(0, halfDuration).SetEase(Ease.Linear).Duration());
         OnFadeFinish?.Invoke();
 
         _fader.gameObject.SetActive(false);

@@ -13,7 +13,7 @@ public class RobotMonster : CrossroadMonster
 {
     public SkeletonAnimation skeletonAnimation;
 
-    bool onApeapState;
+    bool onAppearState;
     /// <summary>
     /// Set on the first hit and reset in OnEnable.
     /// </summary>
@@ -67,7 +67,7 @@ public class RobotMonster : CrossroadMonster
 
     public override void RunAppearAnimation(Action onComplete)
     {
-        onApeapState = true;
+        onAppearState = true;
         float xOffset = 0;
 
         // Lane offset on X: Left is -2.8, Right is 2.8, and Central stays 0.

@@ -24,11 +24,11 @@ public class SceneChanger : MonoBehaviour
         List<Transform> transforms = new List<Transform>();
         for (int i = 0; i < donorsObjects.Count; i++)
         {
-            Transform temp = donorsObjects[i];
-            for(int j = 0; j < temp.childCount; j++)
+            Transform donor = donorsObjects[i];
+            for(int j = 0; j < donor.childCount; j++)
             {
-                if (IsObjectNecessary(temp.GetChild(j).name))
-                    transforms.Add(temp.GetChild(j));
+                if (IsObjectNecessary(donor.GetChild(j).name))
+                    transforms.Add(donor.GetChild(j));
             }
             
         }
@@ -111,9 +111,9 @@ public class SceneChanger : MonoBehaviour
         }
         while(transforms.Count > 0)
         {
-            Transform temp = transforms[0];
-            transforms.Remove(temp);
-            DestroyImmediate(temp.gameObject);
+            Transform toDelete = transforms[0];
+            transforms.Remove(toDelete);
+            DestroyImmediate(toDelete.gameObject);
         }
     }
 
@@ -141,9 +141,9 @@ public class SceneChanger : MonoBehaviour
     }
     public void RemoveAnimator(Transform transformToTurnOff)
     {
-        Animator col = transformToTurnOff.GetComponent<Animator>();
-        if (col != null)
-            DestroyImmediate(col);
+        Animator animator = transformToTurnOff.GetComponent<Animator>();
+        if (animator != null)
+            DestroyImmediate(animator);
         for (int i = 0; i < transformToTurnOff.childCount; i++)
         {
             RemoveAnimator(transformToTurnOff.GetChild(i));

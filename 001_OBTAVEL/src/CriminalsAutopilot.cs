@@ -631,7 +631,7 @@ public class CriminalsAutopilot : MonoBehaviour
         }
 
         currentMoveDirection = navInfo.nextDirection;
-        navInfo = navigationController.GetAutopilotNatInfo(navInfo);
+        navInfo = navigationController.GetAutopilotNavInfo(navInfo);
         destination = navInfo.nextCrossroad.transform.position;
 
 

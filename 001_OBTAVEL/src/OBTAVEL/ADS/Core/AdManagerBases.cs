@@ -175,25 +175,25 @@ namespace OBTAVEL.ADS.Core
 
                 try
                 {
-                    StatusListener new_handler = null;
-                    int ind = source == null ? -1 : source.IndexOf(provaider);
-                    if (ind > -1)
+                    StatusListener handler = null;
+                    int source_index = source == null ? -1 : source.IndexOf(provaider);
+                    if (source_index > -1)
                     {
-                        new_handler = source.status[ind];
-                        if (new_handler != null)
+                        handler = source.status[source_index];
+                        if (handler != null)
                         {
-                            new_handler.SetManager(this, index);
-                            if (source.active_index == ind)
+                            handler.SetManager(this, index);
+                            if (source.active_index == source_index)
                                 active_index = index;
                         }
                     }
-                    if (new_handler == null)
+                    if (handler == null)
                     {
-                        new_handler = new StatusListener();
-                        new_handler.SetManager(this, index);
+                        handler = new StatusListener();
+                        handler.SetManager(this, index);
                     }
                     providers[index] = provaider;
-                    status[index] = new_handler;
+                    status[index] = handler;
                     index++;
                 }
                 catch (Exception ex)
@@ -209,13 +209,13 @@ namespace OBTAVEL.ADS.Core
             }
             else if (providers.Length != index)
             {
-                ProviderStatus[] tmp = new ProviderStatus[index];
-                Array.Copy(providers, 0, tmp, 0, index);
-                providers = tmp;
+                ProviderStatus[] used_providers = new ProviderStatus[index];
+                Array.Copy(providers, 0, used_providers, 0, index);
+                providers = used_providers;
 
-                StatusListener[] tmp1 = new StatusListener[index];
-                Array.Copy(status, 0, tmp1, 0, index);
-                status = tmp1;
+                StatusListener[] used_status = new StatusListener[index];
+                Array.Copy(status, 0, used_status, 0, index);
+                status = used_status;
             }
 
             if (source != null)
@@ -800,11 +800,11 @@ namespace OBTAVEL.ADS.Core
                 try
                 {
                     var classType = Type.GetType("OBTAVEL.ADS.SmallBannerLifecycle, Assembly-CSharp", true);
-                    object o = Activator.CreateInstance(classType);
-                    if (o != null)
+                    object lifecycle = Activator.CreateInstance(classType);
+                    if (lifecycle != null)
                     {
-                        size = (AdSize)classType.GetMethod("GetSize", BindingFlags.Public | BindingFlags.Instance).Invoke(o, null);
-                        position = (AdPosition)classType.GetMethod("GetPosition", BindingFlags.Public | BindingFlags.Instance).Invoke(o, null);
+                        size = (AdSize)classType.GetMethod("GetSize", BindingFlags.Public | BindingFlags.Instance).Invoke(lifecycle, null);
+                        position = (AdPosition)classType.GetMethod("GetPosition", BindingFlags.Public | BindingFlags.Instance).Invoke(lifecycle, null);
                     }
                 }
                 catch (Exception ex)

@@ -276,12 +276,12 @@ public class FacebookProvider : AdProviderBase {
 				AdSize size = listener.GetSize ();
 				AudienceNetwork.AdSize bsize = ConvertSize (size);
 
-				double	x = 0;
-				double	y = 0;
+				double	x;
+				double	y;
 
 				ConvertPosition(listener.GetPosition(), out x, out y, bsize);
 
-				ad_view.Show(x, y, (double)size.w, (double)size.h);
+				ad_view.Show(x, y, size.w, size.h);
 
 				ad_visible = true;
 			}

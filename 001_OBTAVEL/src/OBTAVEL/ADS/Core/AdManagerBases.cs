@@ -120,7 +120,7 @@ namespace OBTAVEL.ADS.Core
             try { mediation_name = provider.GetMediationName(type); }
             catch { mediation_name = "Unknown"; }
 
-            PlayerPrefs.SetString("lastadsinfoshowmediation" + type.ToString(), provider_identifier + " " + mediation_name);
+            PlayerPrefs.SetString(AdsManager.last_info_prefs + type.ToString(), provider_identifier + " " + mediation_name);
             PlayerPrefs.Save();
             provider.ShowAd(type);
             return mediation_name;
@@ -328,7 +328,7 @@ namespace OBTAVEL.ADS.Core
             bool loading = false;
             int ver = update_stack_version;
 
-            for (int i = 0; i < providers.Length && filled < 2; i++)
+            for (int i = 0; i < providers.Length && filled < count_int_stack; i++)
             {
                 ProviderStatus provider = providers[i];
                 if (provider == null)
@@ -360,7 +360,7 @@ namespace OBTAVEL.ADS.Core
                         {
                             if (provider.provider.IsAdReady(type))
                             {
-                                filled = 2;
+                                filled = count_int_stack;
                                 break;
                             }
 
@@ -833,7 +833,7 @@ namespace OBTAVEL.ADS.Core
 
         protected override float GetMinimumRequestInterval()
         {
-            return 20f;
+            return AdsManager.minumum_request_interval;
         }
 
         public override AdPosition GetPosition()
@@ -1092,7 +1092,7 @@ namespace OBTAVEL.ADS.Core
 
         protected override float GetMinimumRequestInterval()
         {
-            return 20f;
+            return AdsManager.minumum_request_interval;
         }
 
         protected override void OnShown(StatusListener handler)

@@ -64,16 +64,16 @@ namespace OBTAVEL.ADS.Core {
 
             // The previous status array is kept so providers that already exist are reused by
             // matching MediationInfo rather than built again.
-            ProviderStatus[] new_statuses = all_providers;
+            ProviderStatus[] old_statuses = all_providers;
             all_providers = new ProviderStatus[len];
 
             for (int i = 0; i < len; i++) {
                 MediationInfo info = infos[i];
                 if (info == null) { continue; }
 
-                if (new_statuses != null) {
-                    for (int j = 0; j < new_statuses.Length; j++) {
-                        ProviderStatus status = new_statuses[j];
+                if (old_statuses != null) {
+                    for (int j = 0; j < old_statuses.Length; j++) {
+                        ProviderStatus status = old_statuses[j];
                         if (status != null) {
                             if (info.Equals(status.info)) {
                                 string s = info.settings;
@@ -115,10 +115,10 @@ namespace OBTAVEL.ADS.Core {
                 }
             }
 
-            int[] ba = settings.Banner;
+            int[] banner = settings.Banner;
             // Each manager receives the previous instance, so state can carry over across a
             // settings reload.
-            if (ba != null && (banner_manager != null || ba.Length > 0)) { banner_manager = new BannerManager(ba, all_providers, banner_manager); }
+            if (banner != null && (banner_manager != null || banner.Length > 0)) { banner_manager = new BannerManager(banner, all_providers, banner_manager); }
 
             int[] inter = settings.Interstitial;
             if (inter != null || (inter != null && inter.Length > 0)) {

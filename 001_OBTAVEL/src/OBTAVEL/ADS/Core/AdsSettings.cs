@@ -128,10 +128,10 @@ namespace OBTAVEL.ADS.Core
                 // A failure on one type is logged and the scan moves on to the next.
                 try
                 {
-                    object[] objs = types[i].GetCustomAttributes(providerAttrType, false);
-                    if (objs.Length > 0 && baseType.IsAssignableFrom(types[i]))
+                    object[] attributes = types[i].GetCustomAttributes(providerAttrType, false);
+                    if (attributes.Length > 0 && baseType.IsAssignableFrom(types[i]))
                     {
-                        AdsProviderNetAttribute providerAttr = objs[0] as AdsProviderNetAttribute;
+                        AdsProviderNetAttribute providerAttr = attributes[0] as AdsProviderNetAttribute;
                         Func<IAdProvider> createMethod = null;
                         string provider_net = providerAttr.network;
                         for (int j = 0; j < providers.Length; j++)
@@ -191,8 +191,7 @@ namespace OBTAVEL.ADS.Core
                 return;
             }
 
-            var platform = Application.platform;
-            if (platform != RuntimePlatform.Android)
+            if (Application.platform != RuntimePlatform.Android)
             {
                 complete(settings);
                 return;
@@ -493,13 +492,13 @@ namespace OBTAVEL.ADS.Core
             if (string.IsNullOrEmpty(jsonData))
                 return false;
 
-            byte lock_children_tagged = children_tagged;
+            byte saved_children_tagged = children_tagged;
             children_tagged = 2;
 
-            byte lock_for_families = for_families;
+            byte saved_for_families = for_families;
             for_families = 2;
 
-            byte lock_ask_consent = ask_consent;
+            byte saved_ask_consent = ask_consent;
             ask_consent = 2;
 
             bool result = false;
@@ -537,11 +536,11 @@ namespace OBTAVEL.ADS.Core
             // 2 means the JSON did not set the flag; if parsing failed, the previous value is put
             // back.
             if (!result && children_tagged == 2)
-                children_tagged = lock_children_tagged;
+                children_tagged = saved_children_tagged;
             if (!result && for_families == 2)
-                for_families = lock_for_families;
+                for_families = saved_for_families;
             if (!result && ask_consent == 2)
-                ask_consent = lock_ask_consent;
+                ask_consent = saved_ask_consent;
 
             return result;
         }
@@ -552,19 +551,19 @@ namespace OBTAVEL.ADS.Core
             childrenTagged = OBTAVELSettings.settings.advanced_ads_children_tagged;
             forFamilies = OBTAVELSettings.settings.advanced_ads_for_families;
 
-            OBTAVELSettingsData.ProviderSettings[] ProviderSettings;
+            OBTAVELSettingsData.ProviderSettings[] provider_settings;
             switch (platform)
             {
                 case RuntimePlatform.Android:
-                    ProviderSettings = OBTAVELSettings.settings.android_provider_settings;
+                    provider_settings = OBTAVELSettings.settings.android_provider_settings;
                     break;
                 case RuntimePlatform.IPhonePlayer:
-                    ProviderSettings = OBTAVELSettings.settings.ios_provider_settings;
+                    provider_settings = OBTAVELSettings.settings.ios_provider_settings;
                     break;
                 default: return false;
             }
 
-            if (ProviderSettings == null || ProviderSettings.Length == 0)
+            if (provider_settings == null || provider_settings.Length == 0)
                 return false;
 
             // Indices 0..3 of advanced map to these entries; the order must stay in sync with the
@@ -581,9 +580,9 @@ namespace OBTAVEL.ADS.Core
                 new GoogleBaseProvider.GoogleAdsParams[mediations.Length];
 
             int count = 0;
-            for (int i = 0; i < ProviderSettings.Length; i++)
+            for (int i = 0; i < provider_settings.Length; i++)
             {
-                string param = ProviderSettings[i].param;
+                string param = provider_settings[i].param;
 
                 GoogleBaseProvider.GoogleAdsParams current;
                 // Params without HIGHGAD, MIDGAD or REWARDED go to the Low slot.
@@ -615,7 +614,7 @@ namespace OBTAVEL.ADS.Core
                         advanced[3] = new GoogleBaseProvider.GoogleAdsParams();
                     }
 
-                    advanced[3].reward_AdUnit = ProviderSettings[i].value;
+                    advanced[3].reward_AdUnit = provider_settings[i].value;
                     continue;
                 }
                 else
@@ -630,9 +629,9 @@ namespace OBTAVEL.ADS.Core
                 }
 
                 if (param.Contains("INTERSTITIAL"))
-                    current.inter_AdUnit = ProviderSettings[i].value;
+                    current.inter_AdUnit = provider_settings[i].value;
                 else if (param.Contains("BANNER"))
-                    current.banner_AdUnit = ProviderSettings[i].value;
+                    current.banner_AdUnit = provider_settings[i].value;
             }
 
 
@@ -646,18 +645,18 @@ namespace OBTAVEL.ADS.Core
 
             for (int i = 0, count_index = 0; i < 4; i++)
             {
-                GoogleBaseProvider.GoogleAdsParams pr = advanced[i];
-                if (pr != null)
+                GoogleBaseProvider.GoogleAdsParams ad_params = advanced[i];
+                if (ad_params != null)
                 {
                     // The entries of mediations are assigned by reference, not copied.
                     providers[count_index] = mediations[i];
-                    providers[count_index].settings = JsonUtility.ToJson(pr);
+                    providers[count_index].settings = JsonUtility.ToJson(ad_params);
 
-                    if (!string.IsNullOrEmpty(pr.banner_AdUnit))
+                    if (!string.IsNullOrEmpty(ad_params.banner_AdUnit))
                         banner_order.Add(count_index);
-                    if (!string.IsNullOrEmpty(pr.inter_AdUnit))
+                    if (!string.IsNullOrEmpty(ad_params.inter_AdUnit))
                         inter_order.Add(count_index);
-                    if (!string.IsNullOrEmpty(pr.reward_AdUnit))
+                    if (!string.IsNullOrEmpty(ad_params.reward_AdUnit))
                         rewarded_order.Add(count_index);
 
                     count_index++;

@@ -329,34 +329,34 @@ namespace OBTAVEL.ADS.Core.Mediation
 			private static InMobiAds.Api.InMobiAdPosition ConvertAdPosition(AdPosition pos)
 			{
 				// Positions with no case below keep this default.
-				InMobiAds.Api.InMobiAdPosition pos_ = InMobiAds.Api.InMobiAdPosition.BottomCenter;
+				InMobiAds.Api.InMobiAdPosition banner_position = InMobiAds.Api.InMobiAdPosition.BottomCenter;
 
 				switch (pos) {
 				case AdPosition.StickyTop:
 				case AdPosition.Top:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopCenter;
+					banner_position = InMobiAds.Api.InMobiAdPosition.TopCenter;
 					break;
 				case AdPosition.StickyTopLeft:
 				case AdPosition.TopLeft:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopLeft;
+					banner_position = InMobiAds.Api.InMobiAdPosition.TopLeft;
 					break;
 				case AdPosition.StickyTopRight:
 				case AdPosition.TopRight:
-					pos_ = InMobiAds.Api.InMobiAdPosition.TopRight;
+					banner_position = InMobiAds.Api.InMobiAdPosition.TopRight;
 					break;
 
 				case AdPosition.Bottom:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomCenter;
+					banner_position = InMobiAds.Api.InMobiAdPosition.BottomCenter;
 					break;
 				case AdPosition.BottomLeft:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomLeft;
+					banner_position = InMobiAds.Api.InMobiAdPosition.BottomLeft;
 					break;
 				case AdPosition.BottomRight:
-					pos_ = InMobiAds.Api.InMobiAdPosition.BottomRight;
+					banner_position = InMobiAds.Api.InMobiAdPosition.BottomRight;
 					break;
 				}
 
-				return pos_;
+				return banner_position;
 			}
 		}
 

@@ -114,34 +114,34 @@ namespace OBTAVEL.ADS.Core.Mediation
 		private static KidozSDK.Kidoz.BANNER_POSITION ConvertAdPosition(AdPosition pos)
 		{
 			// Positions with no case below keep this default.
-			KidozSDK.Kidoz.BANNER_POSITION pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM;
+			KidozSDK.Kidoz.BANNER_POSITION banner_position = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM;
 
 			switch (pos) {
 			case AdPosition.StickyTop:
 			case AdPosition.Top:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP;
+				banner_position = KidozSDK.Kidoz.BANNER_POSITION.TOP;
 				break;
 			case AdPosition.StickyTopLeft:
 			case AdPosition.TopLeft:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP_LEFT;
+				banner_position = KidozSDK.Kidoz.BANNER_POSITION.TOP_LEFT;
 				break;
 			case AdPosition.StickyTopRight:
 			case AdPosition.TopRight:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.TOP_RIGHT;
+				banner_position = KidozSDK.Kidoz.BANNER_POSITION.TOP_RIGHT;
 				break;
 
 			case AdPosition.Bottom:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM;
+				banner_position = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM;
 				break;
 			case AdPosition.BottomLeft:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_LEFT;
+				banner_position = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_LEFT;
 				break;
 			case AdPosition.BottomRight:
-				pos_ = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_RIGHT;
+				banner_position = KidozSDK.Kidoz.BANNER_POSITION.BOTTOM_RIGHT;
 				break;
 			}
 
-			return pos_;
+			return banner_position;
 		}
 
 		protected override void ProcessParams(string json_settings)

@@ -195,8 +195,8 @@ namespace OBTAVEL.ADS.Core.Mediation {
             /// </summary>
             public void OnOrientationChanged()
             {
-                bool orientation_changed = listener.GetSize().Equals(AdSize.Smart_banner) && (ad_loading || IsAdReady());
-                if ( orientation_changed)
+                bool discard_banner = listener.GetSize().Equals(AdSize.Smart_banner) && (ad_loading || IsAdReady());
+                if ( discard_banner)
                 {
                     DisposeAd();
                     AdReadyChanged(false, "Orientation changed");

@@ -98,9 +98,7 @@ namespace OBTAVEL.ADS.Core.Mediation {
 
             if (settings != null && settings.IsValid()) {
                 LogMessage("initializing with " + settings.GetNotEmptyParams(), false);
-                // The second argument is the SDK test-mode flag, passed as a literal rather than
-                // TEST_MODE.
-                Monetization.Initialize(settings.GameID, false);
+                Monetization.Initialize(settings.GameID, TEST_MODE);
                 // The SDK gives no init callback here, so readiness is polled: first after 2
                 // seconds, then every 3 seconds until isInitialized.
                 OBTAVEL.DelayedCallHandler.DelayedCall(OnInitializedDelayed, 2f);

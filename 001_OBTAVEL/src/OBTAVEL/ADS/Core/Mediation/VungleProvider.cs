@@ -219,8 +219,7 @@ namespace OBTAVEL.ADS.Core.Mediation {
             public RewardedAgent(IRewardedListener l, string placement_id) : base(l, placement_id) { }
 
             public override Dictionary<string, object> GetPlayOptions() {
-                Dictionary<string, object> options = base.GetPlayOptions();
-                return options;
+                return base.GetPlayOptions();
             }
 
             public void AdCompleted() { ((IRewardedListener)listener).OnCompleted(); }

@@ -75,10 +75,10 @@ namespace OBTAVEL.ADS.Core.Mediation
 			/// </summary>
 			public string GetNotEmptyParams()
 			{
-				string check = "[";
-				if (!string.IsNullOrEmpty (SDK_KEY)) check += " SDK_KEY ";
-				check += "]";
-				return check;
+				string result = "[";
+				if (!string.IsNullOrEmpty (SDK_KEY)) result += " SDK_KEY ";
+				result += "]";
+				return result;
 			}
 		}
 
@@ -280,10 +280,10 @@ namespace OBTAVEL.ADS.Core.Mediation
 				return is_visible > 0;
 			}
 
-			private void SetOnAir(bool param)
+			private void SetOnAir(bool is_on_air)
 			{
-				Debug.Log ("[AppLovinUnity] Set onAir " + param + " for zone " + zoneID);
-				on_air = param;
+				Debug.Log ("[AppLovinUnity] Set onAir " + is_on_air + " for zone " + zoneID);
+				on_air = is_on_air;
 				// Any running timer is stopped first so two refresh loops never run at once.
 				CoroutineHandler.Stop (refresh_timer);
 				if (on_air) refresh_timer = CoroutineHandler.Start (DelayedRefresh(), false);

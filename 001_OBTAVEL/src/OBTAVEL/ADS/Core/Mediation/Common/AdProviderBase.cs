@@ -150,9 +150,7 @@ public abstract class AdProviderBase : IAdProvider, IAdAgentFactory {
 	public virtual bool IsAdReady(AdType type) {
 		IAdAgent agent = GetAdAgent(type);
 
-		bool is_ready = agent != null && agent.IsAdReady();
-		
-		return is_ready;
+		return agent != null && agent.IsAdReady();
 	}
 
 	public virtual bool RequestAd(AdType type, bool position_changed = true, bool size_changed = true) {

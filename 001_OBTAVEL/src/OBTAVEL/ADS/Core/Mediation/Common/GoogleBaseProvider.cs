@@ -92,15 +92,15 @@ namespace OBTAVEL.ADS.Core.Mediation.Common
         /// </summary>
         public override string GetMediationName(AdType type)
         {
-            string str = string.Empty;
+            string mediation_name = string.Empty;
             try
             {
-                str = base.GetMediationName(type);
+                mediation_name = base.GetMediationName(type);
             }
             catch { }
-            if (string.IsNullOrEmpty(str))
-                str = GetNetwork().ToString();
-            return str;
+            if (string.IsNullOrEmpty(mediation_name))
+                mediation_name = GetNetwork().ToString();
+            return mediation_name;
         }
         [Serializable]
         public class GoogleAdsParams

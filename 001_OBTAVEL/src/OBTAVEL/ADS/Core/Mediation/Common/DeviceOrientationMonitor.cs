@@ -43,10 +43,10 @@ public class DeviceOrientationMonitor
 	private static Orientation GetCurrentOrientation()
 	{
 		// Face up, face down and unknown device states map to Unknown.
-		DeviceOrientation dor = Input.deviceOrientation;
+		DeviceOrientation device_orientation = Input.deviceOrientation;
 		Orientation orientation = Orientation.Unknown;
 
-		switch(dor) {
+		switch(device_orientation) {
 			case DeviceOrientation.LandscapeLeft:
 			case DeviceOrientation.LandscapeRight:
 				orientation = Orientation.Landscape;

@@ -28,14 +28,12 @@ namespace OBTAVEL
 
         public static GameObject AddObject(string name, Transform parent, Vector4 anchors)
         {
-            RectTransform rectTransform;
-            return AddObject(name, parent, out rectTransform, anchors);
+            return AddObject(name, parent, out _, anchors);
         }
 
         public static GameObject AddObject(string name, Transform parent, Vector4 anchors, Rect rect, float pivotX, float pivotY)
         {
-            RectTransform rectTransform;
-            return AddObject(name, parent, out rectTransform, anchors, rect, pivotX, pivotY);
+            return AddObject(name, parent, out _, anchors, rect, pivotX, pivotY);
         }
 
         public static GameObject AddObject(string name, Transform parent, out RectTransform rectTransform, Vector4 anchors, Rect rect, float pivotX, float pivotY)

@@ -29,8 +29,8 @@ namespace OBTAVEL.PopularNotify {
 
         public override bool CanBeShown (string current_scene) {
             // Needs at least two successful missions, because the count must exceed 1.
-            bool has_done_one_level = BufferManager.GetVar<int> (BufferedData.SuccessfulMissionsCount.ToString ()) > 1;
-            return has_done_one_level && base.CanBeShown (current_scene);
+            bool has_done_two_levels = BufferManager.GetVar<int> (BufferedData.SuccessfulMissionsCount.ToString ()) > 1;
+            return has_done_two_levels && base.CanBeShown (current_scene);
         }
 
         public override OfferReply OnShow (string current_scene) {

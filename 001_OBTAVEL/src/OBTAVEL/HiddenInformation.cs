@@ -77,7 +77,7 @@ namespace OBTAVEL
         //---------------------------------------------------------------------
         public static void ShowWindow(string backToSceneName)
         {
-            HiddenWindow wind = new HiddenWindow(backToSceneName);
+            new HiddenWindow(backToSceneName);
 
             SmallBannerAdLifecycle smallBanner = ManagerGoogle.small_banner_lifecycle;
             if (smallBanner != null)
@@ -293,7 +293,7 @@ namespace OBTAVEL
                 //-------------------------------------------------------------
                 {
                     RectTransform lastInfoRect;
-                    GameObject lastInfoObj = AddObject("Last Ad Info", mainContentTran, out lastInfoRect, new Vector4(0, 1, 1, 1), new Rect(0, -contentHeight, 0, 32), 0.5f, 1);
+                    AddObject("Last Ad Info", mainContentTran, out lastInfoRect, new Vector4(0, 1, 1, 1), new Rect(0, -contentHeight, 0, 32), 0.5f, 1);
                     adsEnabledInfo = AddText(lastInfoRect, Vector2.zero, new Vector2(0.25f, 1));
                     SetEnableADSIndicator(ManagerGoogle.IsAdmobEnabled());
                     lastAdInfo = AddText(lastInfoRect, new Vector2(0.25f, 0), Vector2.one);
@@ -302,7 +302,7 @@ namespace OBTAVEL
                 contentHeight += 32;
                 {
                     RectTransform lastRewardedInfoRect;
-                    GameObject lastRewardedInfoObj = AddObject("Last rewarded Info", mainContentTran, out lastRewardedInfoRect, new Vector4(0, 1, 1, 1), new Rect(0, -contentHeight, 0, 32), 0.5f, 1);
+                    AddObject("Last rewarded Info", mainContentTran, out lastRewardedInfoRect, new Vector4(0, 1, 1, 1), new Rect(0, -contentHeight, 0, 32), 0.5f, 1);
                     lastRewardedInfo = AddText(lastRewardedInfoRect, new Vector2(0.25f, 0), Vector2.one);
                 }
                 OnRewardedrResult("Unknown");
@@ -354,7 +354,7 @@ namespace OBTAVEL
                     new NativeNotifications.Builder("Test Title", "Test message");
                 builder.DelaySeconds(10);
                 builder.OpenIntent("NotificationPushAds");
-                builder.StyleType((int)OBTAVELSettings.settings.popul_notify_style);
+                builder.StyleType(OBTAVELSettings.settings.popul_notify_style);
                 builder.Background(OBTAVELSettings.settings.popul_notify_background_res);
                 builder.Build();
                 Application.Quit();

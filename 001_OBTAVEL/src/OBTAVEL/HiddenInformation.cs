@@ -216,9 +216,9 @@ namespace OBTAVEL
                 infoBuilder.Append(ConstSettings.GetApplicationAlias());
                 infoBuilder.Append("\nUnity v: <b>").Append(Application.unityVersion).Append("</b>");
                 infoBuilder.Append(" Prototype v: <b>").Append("5.2.5").Append("</b>");
-                using (NotifyRating ratingMag = NotifyRating.Builder())
+                using (NotifyRating rating = NotifyRating.Builder())
                 {
-                    int popPos = ratingMag.GetLastRatingPosition();
+                    int popPos = rating.GetLastRatingPosition();
                     infoBuilder.Append("\nRating:<b>");
                     if (popPos < 1 || popPos > 7)
                     {
@@ -261,22 +261,22 @@ namespace OBTAVEL
                 }
                 {
                     // THREE LINE
-                    RectTransform fourLineTran = AddHorizontal(secondContentTran);
-                    AddButton(fourLineTran, "Show Interstitial", OnShowInterstitial);
-                    AddButton(fourLineTran, "Show Rewarded", OnShowRewarded);
-                    debugToggle = AddToggle(fourLineTran, "Debug Ads", OBTAVELSettings.settings.ads_manager_debug, ToggleAdsDebug);
+                    RectTransform thirdLineTran = AddHorizontal(secondContentTran);
+                    AddButton(thirdLineTran, "Show Interstitial", OnShowInterstitial);
+                    AddButton(thirdLineTran, "Show Rewarded", OnShowRewarded);
+                    debugToggle = AddToggle(thirdLineTran, "Debug Ads", OBTAVELSettings.settings.ads_manager_debug, ToggleAdsDebug);
                 }
                 {
-                    RectTransform eightLineTran = AddHorizontal(secondContentTran);
-                    AddButton(eightLineTran, "Show Small", OnShowAdBanner);
-                    AddButton(eightLineTran, "Hide Small", OnHideAdBanner);
-                    bannerOrNative = AddToggle(eightLineTran, "Banner/Native", true);
+                    RectTransform fourthLineTran = AddHorizontal(secondContentTran);
+                    AddButton(fourthLineTran, "Show Small", OnShowAdBanner);
+                    AddButton(fourthLineTran, "Hide Small", OnHideAdBanner);
+                    bannerOrNative = AddToggle(fourthLineTran, "Banner/Native", true);
                 }
                 {
-                    RectTransform nineLineTran = AddHorizontal(secondContentTran);
-                    AddButton(nineLineTran, "Left Small", MoveBannerLeft);
-                    AddButton(nineLineTran, "Center Small", MoveBannerCenter);
-                    AddButton(nineLineTran, "Right Small", MoveBannerRight);
+                    RectTransform fifthLineTran = AddHorizontal(secondContentTran);
+                    AddButton(fifthLineTran, "Left Small", MoveBannerLeft);
+                    AddButton(fifthLineTran, "Center Small", MoveBannerCenter);
+                    AddButton(fifthLineTran, "Right Small", MoveBannerRight);
                 }
                 {
                     RectTransform tenLineTran = AddHorizontal(secondContentTran);
@@ -424,10 +424,10 @@ namespace OBTAVEL
                 OnRewardedrResult("Fail");
             }
 
-            private void OnRewardedrResult(string valid)
+            private void OnRewardedrResult(string result)
             {
                 StringBuilder build = new StringBuilder("Last Rewarded: ");
-                build.Append(valid);
+                build.Append(result);
 
                 string network, mediator;
                 AdsInterop.manager.GetLastInfo(AdType.Rewarded, out network, out mediator);
@@ -503,20 +503,20 @@ namespace OBTAVEL
 
                     for (int i = 0; i < statuses.Length; i++)
                     {
-                        OBTAVEL.ADS.IAdStatus tempStatus = statuses[i];
-                        string tempIdent = tempStatus == null ? "empty" : tempStatus.GetIdentifier();
+                        OBTAVEL.ADS.IAdStatus status = statuses[i];
+                        string identifier = status == null ? "empty" : status.GetIdentifier();
                         RectTransform adssToggleRect;
                         GameObject adsToggleObj = AddObject("NetworkOne", parent, out adssToggleRect, new Vector4(0, 1, 1, 1), new Rect(0, -position, 0, 60), 0.5f, 1);
                         adsToggleObj.AddComponent<PointerClickHandler>().OnClick(
                             delegate (PointerEventData pointer)
                             {
-                                if (tempStatus != null) tempStatus.ToggleIgnoreMode();
+                                if (status != null) status.ToggleIgnoreMode();
                             });
-                        RawImage tempImage = adsToggleObj.AddComponent<RawImage>();
-                        tempImage.color = new Color(0.8f, 1, 1, 1);
+                        RawImage background = adsToggleObj.AddComponent<RawImage>();
+                        background.color = new Color(0.8f, 1, 1, 1);
 
                         Text netwotkText = AddText(adssToggleRect, new Vector4(0, 0.5f, 1, 1), new Rect(0, 0, 0, 0), 0.5f, 0.5f);
-                        netwotkText.text = GetStatusInfo(tempStatus);
+                        netwotkText.text = GetStatusInfo(status);
                         adsToggles.Add(netwotkText);
 
                         Text mediatorText = AddText(adssToggleRect, new Vector4(0, 0, 1, 0.5f), new Rect(0, 0, 0, 0), 0.5f, 0.5f);
@@ -525,7 +525,7 @@ namespace OBTAVEL
 
                         for (int iProvider = 0; iProvider < providers.Length; iProvider++)
                         {
-                            if (providers[iProvider].identifier == tempIdent)
+                            if (providers[iProvider].identifier == identifier)
                             {
                                 mediatorText.text = providers[iProvider].settings;
                                 break;
@@ -575,7 +575,7 @@ namespace OBTAVEL
             private void UpdateAdStatus()
             {
                 if (AdsInterop.manager == null) return;
-                int tempToggleId = 0;
+                int toggleIndex = 0;
 
                 Type adTypeType = typeof(AdType);
                 foreach (int type in Enum.GetValues(adTypeType))
@@ -587,7 +587,7 @@ namespace OBTAVEL
                     }
                     for (int i = 0; i < statuses.Length; i++)
                     {
-                        if (tempToggleId == adsToggles.Count)
+                        if (toggleIndex == adsToggles.Count)
                         {
                             // A status came after the window was built: the window is built again with it.
                             UnsubscribeEvents();
@@ -595,8 +595,8 @@ namespace OBTAVEL
                             new HiddenWindow(backToSceneName);
                             return;
                         }
-                        adsToggles[tempToggleId].text = GetStatusInfo(statuses[i]);
-                        tempToggleId += 1;
+                        adsToggles[toggleIndex].text = GetStatusInfo(statuses[i]);
+                        toggleIndex += 1;
                     }
                 }
             }

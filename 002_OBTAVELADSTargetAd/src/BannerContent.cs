@@ -58,7 +58,7 @@ namespace OBTAVEL.ADS.TargetAd {
         private void OnCachePrepared(int code) {
             // Only -1 from the cache preparation means success; any other code is passed straight
             // to the listener as the failure reason.
-            if (code != -1) {
+            if (code != TargetAdManager.CODE_OK) {
                 adapter.OnAdFailedToLoad(code);
                 return;
             }
@@ -101,7 +101,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 if (startSearchContetnIndex == currentSearchIndex) {
                     // Code 3 means no content matched this placement, and code 2 means the
                     // background download failed.
-                    adapter.OnAdFailedToLoad(3);
+                    adapter.OnAdFailedToLoad(TargetAdManager.CODE_NO_FILL);
                     break;
                 }
             }
@@ -116,7 +116,7 @@ namespace OBTAVEL.ADS.TargetAd {
             if (result == HttpStatusCode.OK || result == HttpStatusCode.NotFound) {
                 cachedApp.DownloadIcon(OnContentReady);
             } else {
-                adapter.OnAdFailedToLoad(2);
+                adapter.OnAdFailedToLoad(TargetAdManager.CODE_NETWORK_ERROR);
             }
         }
         /// <summary>
@@ -156,7 +156,7 @@ namespace OBTAVEL.ADS.TargetAd {
             }
             // Once the search has come round to where it began, every entry has been tried.
             if (TargetAdManager.contentData.smallBannerIndex == startSearchContetnIndex) {
-                adapter.OnAdFailedToLoad(3);
+                adapter.OnAdFailedToLoad(TargetAdManager.CODE_NO_FILL);
                 return;
             }
             //Try next frame with next content

@@ -74,7 +74,7 @@ namespace OBTAVEL.ADS.TargetAd {
         /// </summary>
         /// <param name="code">Processed code.</param>
         private void OnCachePrepared(int code) {
-            if (code != -1) {
+            if (code != TargetAdManager.CODE_OK) {
                 adapter.OnAdFailedToLoad(code);
                 return;
             }
@@ -120,7 +120,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 }
                 //Stop if no more content
             } while (startSearchContetnIndex != currentSearchIndex);
-            adapter.OnAdFailedToLoad(3);
+            adapter.OnAdFailedToLoad(TargetAdManager.CODE_NO_FILL);
         }
         /// <summary>
         /// Show loaded interstitial as banner.
@@ -204,7 +204,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 //Try next content
                 NextFrameCall.Add(FindNextCache);
             } else {
-                adapter.OnAdFailedToLoad(2);
+                adapter.OnAdFailedToLoad(TargetAdManager.CODE_NETWORK_ERROR);
             }
         }
         /// <summary>

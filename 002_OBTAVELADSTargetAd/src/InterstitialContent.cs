@@ -136,7 +136,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 view.Destroy();
             }
             // For rewarded ads a delay of 5 is raised to 60; any other delay is used unchanged.
-            int delay = handleComplete && settings.delay == 5 ? 60 : settings.delay;
+            int delay = handleComplete && settings.delay == ServerParams.delayCloseSeconds ? 60 : settings.delay;
             AdContent content = settings.content == AdContent.Uncnow ? appModel.content : settings.content;
             view = new InterstitialView(cachedApp, OnInterstitialClosed, OnInterstitialClicked, delay, content);
             switch (content) {
@@ -177,7 +177,7 @@ namespace OBTAVEL.ADS.TargetAd {
         /// <summary>
         /// Start the load image for video view.
         /// </summary>
-        private void StartLoadImageFtartVideo() {
+        private void StartLoadImageAfterVideo() {
             try {
                 cachedApp.DownloadImage(OnImageLoadedAfterVideo);
             } catch (Exception e) {
@@ -195,7 +195,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 //Video without background
                 if (appModel.content != AdContent.StaticOnly) {
                     //Load background
-                    NextFrameCall.Add(StartLoadImageFtartVideo);
+                    NextFrameCall.Add(StartLoadImageAfterVideo);
                 } else {
                     //Only static content
                     NextFrameCall.Add(adapter.OnAdLoaded);

@@ -168,14 +168,13 @@ namespace OBTAVEL.ADS.TargetAd
 
         public static void AnalyticsLog(string modelName, string type, string state)
         {
-            string key = analitycEvent;
             var param = new System.Collections.Generic.Dictionary<string, object>
             {
                 {"model", modelName},
                 {"ad", type},
                 {"state", state}
             };
-            AnalyticsManager.Log(key, param);
+            AnalyticsManager.Log(analitycEvent, param);
         }
         #endregion
     }

@@ -35,7 +35,7 @@ namespace OBTAVEL.ADS.TargetAd
             {
                 group = OBTAVELSettings.settings.ads_target_group;
             }
-            else if (group == "main")
+            else if (group == ServerParams.mainGroupName)
             {
                 group = string.Empty;
             }
@@ -49,10 +49,9 @@ namespace OBTAVEL.ADS.TargetAd
                     string json = File.ReadAllText(path);
                     contentData = JsonUtility.FromJson<ContentData>(json);
 
-                    long _today = DateTime.Today.ToBinary();
                     // The cache lasts one calendar day: createDate must equal today's
                     // DateTime.Today.ToBinary() value.
-                    if (_today == contentData.createDate)
+                    if (DateTime.Today.ToBinary() == contentData.createDate)
                     {
                         contentData.SetGroup(group);
                         if (result != null)
@@ -117,10 +116,10 @@ namespace OBTAVEL.ADS.TargetAd
         public int SetNextIndex(string model)
         {
             int i = IndexOfModel(model);
-            int x = (index[i] + 1) % Count;
-            index[i] = x;
+            int next = (index[i] + 1) % Count;
+            index[i] = next;
 
-            return x;
+            return next;
         }
 
         public int SetNextBannerIndex()

@@ -129,22 +129,22 @@ namespace OBTAVEL.ADS.TargetAd
             this.complete = complete;
             this.obsoletedData = obsoletedData;
             this.group = group;
-            // On any platform not listed, ePath stays empty and the URL carries no platform part.
-            string ePath = string.Empty;
+            // On any platform not listed, platformPath stays empty and the URL carries no platform part.
+            string platformPath = string.Empty;
             switch (Utils.GetTargetPlatform())
             {
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.Android:
-                    ePath = "Android";
+                    platformPath = "Android";
                     break;
 
                 case RuntimePlatform.OSXEditor:
                 case RuntimePlatform.IPhonePlayer:
-                    ePath = "IOS";
+                    platformPath = "IOS";
                     break;
             }
 
-            var url = $"https://data.example/OBTAVELData/{fileName}{ePath}{group}.json";
+            var url = $"https://data.example/OBTAVELData/{fileName}{platformPath}{group}.json";
             webRequest = UnityWebRequest.Get(url);
             operation = webRequest.SendWebRequest();
         }

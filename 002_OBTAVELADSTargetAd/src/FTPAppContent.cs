@@ -24,8 +24,7 @@ namespace OBTAVEL.ADS.TargetAd
                     break;
                 }
 
-                int l = end - currIndex + 1;
-                str = str.Remove(currIndex, l);
+                str = str.Remove(currIndex, end - currIndex + 1);
 
                 currIndex = str.IndexOf("&#", currIndex);
             }

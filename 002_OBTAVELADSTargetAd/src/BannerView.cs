@@ -45,7 +45,7 @@ namespace OBTAVEL.ADS.TargetAd {
         /// <summary>
         /// The background image aspect.
         /// </summary>
-        private readonly AspectRatioFitter bgAspectFilter;
+        private readonly AspectRatioFitter bgAspectFitter;
 
         /// <summary>
         /// The name text.
@@ -135,11 +135,11 @@ namespace OBTAVEL.ADS.TargetAd {
             // banner rect.
             viewGO.AddComponent<Mask>();
             //Add bg and buttons
-            GameObject bgPanel = CanvasConstructor.AddObject("Background", bannerTran, out bgTran, new Vector4(0, 0, 1, 0), new Rect(0, 0, 0, 10), 0.5f, 0);
+            CanvasConstructor.AddObject("Background", bannerTran, out bgTran, new Vector4(0, 0, 1, 0), new Rect(0, 0, 0, 10), 0.5f, 0);
             GameObject bgGO = CanvasConstructor.AddObject("bg", bgTran, new Vector4(0, 0, 1, 1), Rect.zero, 0.5f, 0);
             bgImage = bgGO.AddComponent<RawImage>();
             bgImage.color = new Color(0.67f, 0.67f, 0.67f);
-            bgAspectFilter = bgGO.AddComponent<AspectRatioFitter>();
+            bgAspectFitter = bgGO.AddComponent<AspectRatioFitter>();
             //Icon
             GameObject iconGo = CanvasConstructor.AddObject("Icon", bannerTran, new Vector4(0.02f, 0.01f, 0.19f, 0.98f), Rect.zero, 0.5f, 0.5f);
             iconImage = iconGo.AddComponent<Image>();
@@ -172,8 +172,6 @@ namespace OBTAVEL.ADS.TargetAd {
                 Debug.LogError("OBTAVEL Target Ads Banner disposed already but you try set anchor");
                 return;
             }
-            // This value is never used below.
-            Vector3 last = bannerTran.position;
             float positionX = 0;
             switch (newPosition) {
                 case AdPosition.Left   : //Left
@@ -258,11 +256,11 @@ namespace OBTAVEL.ADS.TargetAd {
                     // Texture creation may throw on bad bytes; the banner then falls back to
                     // having no background.
                     Texture2D background = Texture2DUtils.Create(backgroundImage, TextureFormat.RGB24);
-                    bgAspectFilter.aspectMode = AspectRatioFitter.AspectMode.EnvelopeParent;
+                    bgAspectFitter.aspectMode = AspectRatioFitter.AspectMode.EnvelopeParent;
                     Vector2 bgSize = background.texelSize;
                     // texelSize is 1/width by 1/height, so y/x equals width/height. For example,
                     // 1/500 divided by 1/1000 gives 2.
-                    bgAspectFilter.aspectRatio = bgSize.y / bgSize.x;
+                    bgAspectFitter.aspectRatio = bgSize.y / bgSize.x;
                     bgImage.texture = background;
                     // A height of 0 means "measure after layout"; -1 means there is no background
                     // to scroll.
@@ -342,10 +340,10 @@ namespace OBTAVEL.ADS.TargetAd {
         /// Sets the height of the background.
         /// </summary>
         private void SetBackgroundHeigh() {
-            if (bgAspectFilter) {
+            if (bgAspectFitter) {
                 // The size is read after the aspect fitter has run. If it is still not positive,
                 // the background stays fixed at -1 so it is not measured again.
-                bgHeight = bgAspectFilter.GetComponent<RectTransform>().sizeDelta.y;
+                bgHeight = bgAspectFitter.GetComponent<RectTransform>().sizeDelta.y;
                 if (bgHeight > 0) {
                     return;
                 }

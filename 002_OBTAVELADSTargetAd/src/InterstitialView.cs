@@ -20,7 +20,7 @@ namespace OBTAVEL.ADS.TargetAd
 
 		public bool disposed = false;
 
-		public VideoPlayer handler;
+		public VideoPlayer videoPlayer;
         public PointerClickHandler closeButton;		
         
         CachedApp cachedApp;
@@ -99,7 +99,7 @@ namespace OBTAVEL.ADS.TargetAd
         {
             restartButtonRect.gameObject.SetActive(false);
             staticMode = false;
-            handler.prepareCompleted += OnVideoRestartCompleted;
+            videoPlayer.prepareCompleted += OnVideoRestartCompleted;
             // A one-second countdown again, so close is blocked briefly after the replay starts.
             this.secondsLeft = 1;
 
@@ -121,7 +121,7 @@ namespace OBTAVEL.ADS.TargetAd
             }
 
             //Заново препаерим
-            handler.Prepare();
+            videoPlayer.Prepare();
         }
         /// <summary>
         /// Sets up the player and the hidden video layers. Playback starts only when the caller
@@ -132,21 +132,21 @@ namespace OBTAVEL.ADS.TargetAd
             if (disposed == true) return;
 
             //Инициализируем плеер
-			handler = rootRect.gameObject.AddComponent<VideoPlayer>();
-            handler.playOnAwake = false;
-            handler.source = VideoSource.Url;
-            handler.renderMode = VideoRenderMode.RenderTexture;
-            handler.errorReceived += OnVideoError;
+			videoPlayer = rootRect.gameObject.AddComponent<VideoPlayer>();
+            videoPlayer.playOnAwake = false;
+            videoPlayer.source = VideoSource.Url;
+            videoPlayer.renderMode = VideoRenderMode.RenderTexture;
+            videoPlayer.errorReceived += OnVideoError;
 
-            handler.url = cachedApp.GetVideoPathOrNull();
-			handler.loopPointReached += OnVideoCompleted;
+            videoPlayer.url = cachedApp.GetVideoPathOrNull();
+			videoPlayer.loopPointReached += OnVideoCompleted;
             this.onRewarded = onRewarded;
             this.onRestart = onRestart;
             this.onShownCallback = onShown;
 
             // The caller learns when the first frame can be shown; Play removes this subscription
             // again.
-            handler.prepareCompleted += onShownCallback;
+            videoPlayer.prepareCompleted += onShownCallback;
 
             RectTransform videoRect;
             //Создаем контейнер для видоса и подложки снизу
@@ -172,8 +172,8 @@ namespace OBTAVEL.ADS.TargetAd
             rawView.raycastTarget = false;
             videoContainerObj.SetActive(false);
 
-            GameObject timerObj = CanvasConstructor.AddObject("progress", rootRect, out progressRect, Vector4.zero, new Rect(0, 0, 0, 7), 0.5f, 0);            
-            RawImage image = timerObj.AddComponent<RawImage>();
+            GameObject progressObj = CanvasConstructor.AddObject("progress", rootRect, out progressRect, Vector4.zero, new Rect(0, 0, 0, 7), 0.5f, 0);            
+            RawImage image = progressObj.AddComponent<RawImage>();
             // Alpha works out to about 0.2 (0.2 * 255 / 255).
             image.color = new Color(0, 0.9f, 1f, 0.2f * 255 * 0.00392f);
 
@@ -188,7 +188,7 @@ namespace OBTAVEL.ADS.TargetAd
             }
 
             // Preparing starts on the next frame rather than inside this call.
-            NextFrameCall.Add(handler.Prepare);
+            NextFrameCall.Add(videoPlayer.Prepare);
 		}
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace OBTAVEL.ADS.TargetAd
                 muteButtonObj.SetActive(false);
             }
             videoContainerObj.SetActive(false);
-            handler.Stop();
+            videoPlayer.Stop();
             progressRect.anchorMax = Vector3.zero;
 
             //Показываем инфу нижней панельки            
@@ -247,7 +247,7 @@ namespace OBTAVEL.ADS.TargetAd
         /// </summary>
         void OnVideoRestartCompleted(VideoPlayer video)
         {
-            handler.prepareCompleted -= OnVideoRestartCompleted;
+            videoPlayer.prepareCompleted -= OnVideoRestartCompleted;
             Screen.sleepTimeout = -1;
 
             //Включаем звук и вапзаем видос
@@ -255,14 +255,14 @@ namespace OBTAVEL.ADS.TargetAd
             {
                 muteButtonObj.SetActive(true);
                 muteButtonIndicatorObj.SetActive(true);
-                handler.SetDirectAudioMute(0, false);
+                videoPlayer.SetDirectAudioMute(0, false);
             }
             
             videoContainerObj.SetActive(true);
-            handler.Play();
+            videoPlayer.Play();
             // The player's texture is assigned after Play, like in Play().
-            rawView.texture = handler.texture;
-            rawBgView.texture = handler.texture;
+            rawView.texture = videoPlayer.texture;
+            rawBgView.texture = videoPlayer.texture;
 
             if (this.onRestart != null)
             {
@@ -288,8 +288,8 @@ namespace OBTAVEL.ADS.TargetAd
             ServiceFade.HideLoadingUI();
 
             //Убираем колбек
-            handler.prepareCompleted -= onShownCallback;
-            handler.Play();
+            videoPlayer.prepareCompleted -= onShownCallback;
+            videoPlayer.Play();
 
             Sprite grayBG = Resources.Load<Sprite>("HomeAds/btnBg");
             Sprite muteGround = Resources.Load<Sprite>("HomeAds/btnMuteGround");
@@ -299,10 +299,10 @@ namespace OBTAVEL.ADS.TargetAd
             {
                 // The hit area is a share of the canvas height; for example 1920 * 0.0822 is about
                 // 158 units in portrait. The visible icon inside is smaller.
-                float root = ServiceContainer.canvas.sizeDelta.y * (isPortrait ? btnSizeYScalePortrait : btnSizeYScaleHorizontal);
-                float offset = root * 0.5f;
+                float buttonSize = ServiceContainer.canvas.sizeDelta.y * (isPortrait ? btnSizeYScalePortrait : btnSizeYScaleHorizontal);
+                float offset = buttonSize * 0.5f;
                 RectTransform muteRect;
-                muteButtonObj = CanvasConstructor.AddObject("MuteVideo", rootRect, out muteRect, new Vector4(0, 1, 0, 1), new Rect(offset, -offset, root, root), 0.5f, 0.5f);
+                muteButtonObj = CanvasConstructor.AddObject("MuteVideo", rootRect, out muteRect, new Vector4(0, 1, 0, 1), new Rect(offset, -offset, buttonSize, buttonSize), 0.5f, 0.5f);
                 RawImage bg = muteButtonObj.AddComponent<RawImage>();
                 bg.color = Color.clear;
                 muteButtonObj.AddComponent<PointerClickHandler>().OnClick(MuteToggle);
@@ -324,7 +324,7 @@ namespace OBTAVEL.ADS.TargetAd
             CreateCloseButton(grayBG);
             videoContainerObj.SetActive(true);
 
-            Texture texture = handler.texture;
+            Texture texture = videoPlayer.texture;
             // The main view fits inside the screen and keeps the video's aspect; the background
             // copy below covers the whole screen with the same aspect.
             AspectRatioFitter fitter = rawView.gameObject.AddComponent<AspectRatioFitter>();
@@ -339,7 +339,7 @@ namespace OBTAVEL.ADS.TargetAd
 
             // Caps the close delay at the video length in whole seconds; for example 300 frames at
             // 30 fps caps it at 10 even if 15 was requested.
-            this.secondsLeft = Math.Min(this.secondsLeft, Mathf.RoundToInt((float)handler.frameCount / handler.frameRate));
+            this.secondsLeft = Math.Min(this.secondsLeft, Mathf.RoundToInt((float)videoPlayer.frameCount / videoPlayer.frameRate));
             UpdateTimer();
 
             mainAction = CoroutineHandler.Start(this);            
@@ -350,14 +350,14 @@ namespace OBTAVEL.ADS.TargetAd
         /// </summary>
         public void CreateCloseButton(Sprite btnGroundSprite)
         {
-            float root = ServiceContainer.canvas.sizeDelta.y * (isPortrait ? btnSizeYScalePortrait : btnSizeYScaleHorizontal);
-            float offset = root * 0.5f;
+            float buttonSize = ServiceContainer.canvas.sizeDelta.y * (isPortrait ? btnSizeYScalePortrait : btnSizeYScaleHorizontal);
+            float offset = buttonSize * 0.5f;
             RectTransform closeBtnRect;
-            GameObject buttons = CanvasConstructor.AddObject("CloseBtn", rootRect, out closeBtnRect, Vector4.one, new Rect(-offset, -offset, root, root), 0.5f, 0.5f);            
-            RawImage bg = buttons.AddComponent<RawImage>();
+            GameObject closeButtonObj = CanvasConstructor.AddObject("CloseBtn", rootRect, out closeBtnRect, Vector4.one, new Rect(-offset, -offset, buttonSize, buttonSize), 0.5f, 0.5f);            
+            RawImage bg = closeButtonObj.AddComponent<RawImage>();
             bg.color = Color.clear;            
 
-            this.closeButton = buttons.AddComponent<PointerClickHandler>();
+            this.closeButton = closeButtonObj.AddComponent<PointerClickHandler>();
             closeButton.OnClick(PressClose);            
             // Clicks are ignored until MoveNext turns this on.
             this.closeButton.enabled = false;
@@ -583,21 +583,21 @@ namespace OBTAVEL.ADS.TargetAd
                     Image marketImage = marketIcon.AddComponent<Image>();
                     marketImage.preserveAspect = true;
                     marketImage.sprite = marketSprite;
-                    string price = null;
+                    string marketName = null;
                     switch (Utils.GetTargetPlatform())
                     {
-                        case RuntimePlatform.IPhonePlayer: price = "App Store"; break;
-                        case RuntimePlatform.Android: price = "Google Play"; break;
+                        case RuntimePlatform.IPhonePlayer: marketName = "App Store"; break;
+                        case RuntimePlatform.Android: marketName = "Google Play"; break;
                         default: break;
                     }
 
-                    if (!string.IsNullOrEmpty(price))
+                    if (!string.IsNullOrEmpty(marketName))
                     {
-                        Text priceText = CanvasConstructor.AddText(marketInfoRect, Vector4.zero, new Rect(0, 0, 150, 0), 0.5f, 0.5f);
-                        priceText.color = Color.white;
-                        priceText.text = price;
-                        priceText.resizeTextMaxSize = 23;
-                        priceText.alignment = TextAnchor.LowerLeft;
+                        Text marketNameText = CanvasConstructor.AddText(marketInfoRect, Vector4.zero, new Rect(0, 0, 150, 0), 0.5f, 0.5f);
+                        marketNameText.color = Color.white;
+                        marketNameText.text = marketName;
+                        marketNameText.resizeTextMaxSize = 23;
+                        marketNameText.alignment = TextAnchor.LowerLeft;
                     }
                 }
             }
@@ -640,8 +640,8 @@ namespace OBTAVEL.ADS.TargetAd
         {
             // The new mute state is the opposite of the current one. The indicator is shown only
             // while sound is on.
-            bool isMutted = !handler.GetDirectAudioMute(0);
-            handler.SetDirectAudioMute(0, isMutted);
+            bool isMutted = !videoPlayer.GetDirectAudioMute(0);
+            videoPlayer.SetDirectAudioMute(0, isMutted);
             muteButtonIndicatorObj.SetActive(!isMutted);
         }
 
@@ -796,7 +796,7 @@ namespace OBTAVEL.ADS.TargetAd
             }
         }
 
-        IEnumerator DOSizeBottomPanelHorizontal(bool visible, float nearOffset)
+        IEnumerator DOSizeBottomPanelHorizontal(bool visible, float height)
         {
             if (!bottomPanelRect) yield break;
             // The right margin of the name and store text moves between the install button width
@@ -804,15 +804,15 @@ namespace OBTAVEL.ADS.TargetAd
             float rightOffset = visible ? btnSizeinstal : 10; //Правый отступ nameRect и marketInfoRect
             float targetRightOffset = visible ? 10 : btnSizeinstal;
             float maxLeftOffset = ServiceContainer.canvas.sizeDelta.x * 0.55f;
-            float multiplierPanelHeigh = 1.0f / 0.7f * Mathf.Abs(bottomPanelRect.sizeDelta.y - nearOffset);
+            float multiplierPanelHeigh = 1.0f / 0.7f * Mathf.Abs(bottomPanelRect.sizeDelta.y - height);
             float currPanelSize = bottomPanelRect.sizeDelta.y;
             
-            closeButton.StartCoroutine(DOMoveInstallButton(true, nearOffset));
+            closeButton.StartCoroutine(DOMoveInstallButton(true, height));
             
-            while (bottomPanelRect.sizeDelta.y != nearOffset)
+            while (bottomPanelRect.sizeDelta.y != height)
             {
                 float delta = Time.unscaledDeltaTime;
-                currPanelSize = Mathf.MoveTowards(currPanelSize, nearOffset, delta * multiplierPanelHeigh);
+                currPanelSize = Mathf.MoveTowards(currPanelSize, height, delta * multiplierPanelHeigh);
 
                 bottomPanelRect.sizeDelta = new Vector2(0, currPanelSize);
                 // The left margin follows the panel height but never goes past 55% of the canvas
@@ -874,15 +874,15 @@ namespace OBTAVEL.ADS.TargetAd
             // Waits a frame so the anchoredPosition read next reflects the re-anchoring.
             yield return null;
 
-            Vector2 tempPos = installButtonRect.anchoredPosition;
+            Vector2 currentPos = installButtonRect.anchoredPosition;
             // As with the panel, the move takes about 0.7 s whatever the distance.
-            float multiplierPositionBtn = 1.0f / 0.7f * Vector2.Distance(tempPos, targetBtnPos);
+            float multiplierPositionBtn = 1.0f / 0.7f * Vector2.Distance(currentPos, targetBtnPos);
             
-            while (tempPos != targetBtnPos)
+            while (currentPos != targetBtnPos)
             {
                 float delta = Time.unscaledDeltaTime;
-                tempPos = Vector2.MoveTowards(tempPos, targetBtnPos, delta * multiplierPositionBtn);
-                installButtonRect.anchoredPosition = tempPos;
+                currentPos = Vector2.MoveTowards(currentPos, targetBtnPos, delta * multiplierPositionBtn);
+                installButtonRect.anchoredPosition = currentPos;
 
                 yield return null;
             }
@@ -890,14 +890,14 @@ namespace OBTAVEL.ADS.TargetAd
 
         IEnumerator DOAlpha(Image target, float alpha, float duration)
         {
-            Color tempColor = target.color;
+            Color currentColor = target.color;
             // Rate is alpha distance over duration; for example 0 to 1 over 0.7 s is about 1.43
             // per second.
-            float multiplier = 1.0f / duration * Math.Abs(tempColor.a - alpha);
-            while (tempColor.a != alpha)
+            float multiplier = 1.0f / duration * Math.Abs(currentColor.a - alpha);
+            while (currentColor.a != alpha)
             {                
-                tempColor.a = Mathf.MoveTowards(tempColor.a, alpha, Time.unscaledDeltaTime * multiplier);
-                target.color = tempColor;         
+                currentColor.a = Mathf.MoveTowards(currentColor.a, alpha, Time.unscaledDeltaTime * multiplier);
+                target.color = currentColor;         
                 yield return null;
             }
         }
@@ -932,7 +932,7 @@ namespace OBTAVEL.ADS.TargetAd
                 // Fraction of the clip played, from time and frame data; for example 5 s at 30 fps
                 // over 300 frames gives 150 / 300 = 0.5, which becomes the right edge of the
                 // progress bar.
-                float progress = ((float)handler.time * handler.frameRate) / handler.frameCount;
+                float progress = ((float)videoPlayer.time * videoPlayer.frameRate) / videoPlayer.frameCount;
                 progressRect.anchorMax = new Vector2(progress, 0);
             }
 

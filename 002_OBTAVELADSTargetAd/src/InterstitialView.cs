@@ -248,7 +248,7 @@ namespace OBTAVEL.ADS.TargetAd
         void OnVideoRestartCompleted(VideoPlayer video)
         {
             videoPlayer.prepareCompleted -= OnVideoRestartCompleted;
-            Screen.sleepTimeout = -1;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
             //Включаем звук и вапзаем видос
             if (muteButtonObj)
@@ -282,7 +282,7 @@ namespace OBTAVEL.ADS.TargetAd
 
             //Выключаем ослик
             screenSleepDelay = Screen.sleepTimeout;
-            Screen.sleepTimeout = -1;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
             //Прячем лоадинг окно
             ServiceFade.HideLoadingUI();
@@ -329,7 +329,7 @@ namespace OBTAVEL.ADS.TargetAd
             // copy below covers the whole screen with the same aspect.
             AspectRatioFitter fitter = rawView.gameObject.AddComponent<AspectRatioFitter>();
             fitter.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
-            fitter.aspectRatio = (float)texture.width / (float)texture.height;
+            fitter.aspectRatio = (float)texture.width / texture.height;
 
             AspectRatioFitter bgFitter = rawBgView.gameObject.AddComponent<AspectRatioFitter>();
             bgFitter.aspectMode = AspectRatioFitter.AspectMode.EnvelopeParent;
@@ -339,7 +339,7 @@ namespace OBTAVEL.ADS.TargetAd
 
             // Caps the close delay at the video length in whole seconds; for example 300 frames at
             // 30 fps caps it at 10 even if 15 was requested.
-            this.secondsLeft = Math.Min(this.secondsLeft, Mathf.RoundToInt((float)videoPlayer.frameCount / videoPlayer.frameRate));
+            this.secondsLeft = Math.Min(this.secondsLeft, Mathf.RoundToInt(videoPlayer.frameCount / videoPlayer.frameRate));
             UpdateTimer();
 
             mainAction = CoroutineHandler.Start(this);            
@@ -684,7 +684,7 @@ namespace OBTAVEL.ADS.TargetAd
             else
             {
                 Texture2D promo;
-                if ((int)cachedApp.imageStatus == 200 && Texture2DUtils.TryLoad(cachedApp.GetImagePathOrNull(), out promo, TextureFormat.RGBA32))
+                if (cachedApp.imageStatus == System.Net.HttpStatusCode.OK && Texture2DUtils.TryLoad(cachedApp.GetImagePathOrNull(), out promo, TextureFormat.RGBA32))
                 {
                     GameObject promoObj = promoRect.gameObject;
                     promoImage = promoObj.AddComponent<Image>();
@@ -715,8 +715,7 @@ namespace OBTAVEL.ADS.TargetAd
             float height = (isPortrait && isPromoImageActive) ? -promoRect.sizeDelta.y : panelSize.y * 0.4f;            
             if (!isPortrait && restartButtonRect)
             {
-                double restartButtonY = ((panelSize.y * 0.3f + (isPromoImageActive ? promoRect.sizeDelta.y : 0)) * 0.5f);
-                restartButtonRect.anchoredPosition = new Vector2(0, (float)restartButtonY);
+                restartButtonRect.anchoredPosition = new Vector2(0, (panelSize.y * 0.3f + (isPromoImageActive ? promoRect.sizeDelta.y : 0)) * 0.5f);
             }
             closeButton.StartCoroutine(DOSizeBottomPanel(true, height));
         }
@@ -736,7 +735,7 @@ namespace OBTAVEL.ADS.TargetAd
             float currSizePanel = bottomPanelRect.sizeDelta.y;
             // Speed is distance over 0.7 s, so the resize always takes about openInterDuration
             // whatever the distance. Unscaled time keeps it running when the game is paused.
-            float multiplierPanelHeigh = 1.0f / 0.7f * Mathf.Abs(currSizePanel - height);
+            float multiplierPanelHeigh = 1.0f / openInterDuration * Mathf.Abs(currSizePanel - height);
             
             Vector2 screenSize = ServiceContainer.canvas.sizeDelta;
             //Вначале бахаем ненужное
@@ -804,7 +803,7 @@ namespace OBTAVEL.ADS.TargetAd
             float rightOffset = visible ? btnSizeinstal : 10; //Правый отступ nameRect и marketInfoRect
             float targetRightOffset = visible ? 10 : btnSizeinstal;
             float maxLeftOffset = ServiceContainer.canvas.sizeDelta.x * 0.55f;
-            float multiplierPanelHeigh = 1.0f / 0.7f * Mathf.Abs(bottomPanelRect.sizeDelta.y - height);
+            float multiplierPanelHeigh = 1.0f / openInterDuration * Mathf.Abs(bottomPanelRect.sizeDelta.y - height);
             float currPanelSize = bottomPanelRect.sizeDelta.y;
             
             closeButton.StartCoroutine(DOMoveInstallButton(true, height));
@@ -876,7 +875,7 @@ namespace OBTAVEL.ADS.TargetAd
 
             Vector2 currentPos = installButtonRect.anchoredPosition;
             // As with the panel, the move takes about 0.7 s whatever the distance.
-            float multiplierPositionBtn = 1.0f / 0.7f * Vector2.Distance(currentPos, targetBtnPos);
+            float multiplierPositionBtn = 1.0f / openInterDuration * Vector2.Distance(currentPos, targetBtnPos);
             
             while (currentPos != targetBtnPos)
             {

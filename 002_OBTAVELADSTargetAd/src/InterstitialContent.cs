@@ -74,7 +74,7 @@ namespace OBTAVEL.ADS.TargetAd {
         /// </summary>
         /// <param name="code">Processed code.</param>
         private void OnCachePrepared(int code) {
-            if (code != -1) {
+            if (code != TargetAdManager.CODE_OK) {
                 adapter.OnAdFailedToLoad(code);
                 return;
             }
@@ -120,7 +120,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 }
                 //Stop if no more content
             } while (startSearchContetnIndex != currentSearchIndex);
-            adapter.OnAdFailedToLoad(3);
+            adapter.OnAdFailedToLoad(TargetAdManager.CODE_NO_FILL);
         }
         /// <summary>
         /// Show loaded interstitial as banner.
@@ -136,7 +136,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 view.Destroy();
             }
             // For rewarded ads a delay of 5 is raised to 60; any other delay is used unchanged.
-            int delay = handleComplete && settings.delay == 5 ? 60 : settings.delay;
+            int delay = handleComplete && settings.delay == ServerParams.delayCloseSeconds ? 60 : settings.delay;
             AdContent content = settings.content == AdContent.Uncnow ? appModel.content : settings.content;
             view = new InterstitialView(cachedApp, OnInterstitialClosed, OnInterstitialClicked, delay, content);
             switch (content) {
@@ -177,7 +177,7 @@ namespace OBTAVEL.ADS.TargetAd {
         /// <summary>
         /// Start the load image for video view.
         /// </summary>
-        private void StartLoadImageFtartVideo() {
+        private void StartLoadImageAfterVideo() {
             try {
                 cachedApp.DownloadImage(OnImageLoadedAfterVideo);
             } catch (Exception e) {
@@ -195,7 +195,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 //Video without background
                 if (appModel.content != AdContent.StaticOnly) {
                     //Load background
-                    NextFrameCall.Add(StartLoadImageFtartVideo);
+                    NextFrameCall.Add(StartLoadImageAfterVideo);
                 } else {
                     //Only static content
                     NextFrameCall.Add(adapter.OnAdLoaded);
@@ -204,7 +204,7 @@ namespace OBTAVEL.ADS.TargetAd {
                 //Try next content
                 NextFrameCall.Add(FindNextCache);
             } else {
-                adapter.OnAdFailedToLoad(2);
+                adapter.OnAdFailedToLoad(TargetAdManager.CODE_NETWORK_ERROR);
             }
         }
         /// <summary>

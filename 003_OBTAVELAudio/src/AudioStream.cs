@@ -113,7 +113,6 @@ namespace OBTAVEL.Audio
 			{
 				// Sequences always run with src.loop off; repeats are handled by the sequence
 				// stream, not by the AudioSource.
-				length = handler.CalculateFullLength();
 				src.loop = false;
 				src.time = 0;
 				sequence_playing = new AudioSequenceStream(this, handler);

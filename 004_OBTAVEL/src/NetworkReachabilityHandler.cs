@@ -58,7 +58,7 @@ namespace OBTAVEL
 
                         if (!IsStillWaitReachable())
                         {
-                            if (needSendResult) SandAnalyticsStatus();
+                            if (needSendResult) SendAnalyticsStatus();
                             yield break;
                         }
 
@@ -84,7 +84,7 @@ namespace OBTAVEL
                         // The player has opted out of Wi-Fi only.
                         if (!isUseWiFiOnly)
                         {
-                            if (needSendResult) SandAnalyticsStatus();
+                            if (needSendResult) SendAnalyticsStatus();
                             yield break;
                         }
 
@@ -113,7 +113,7 @@ namespace OBTAVEL
 
                     // Reachable over a local network.
                     default:
-                        if (needSendResult) SandAnalyticsStatus();
+                        if (needSendResult) SendAnalyticsStatus();
                         yield break;
                 }
             }
@@ -122,7 +122,7 @@ namespace OBTAVEL
         /// <summary>
         /// Logs the state at the moment the wait ends.
         /// </summary>
-        static void SandAnalyticsStatus()
+        static void SendAnalyticsStatus()
         {
             if (analyticsAlreadySend) return;
             analyticsAlreadySend = true;

@@ -30,13 +30,13 @@ namespace OBTAVEL
 
             // The current engine level is the fallback, so with no saved preference nothing
             // changes.
-            int global = QualitySettings.GetQualityLevel();
-            int library = PlayerPrefs.GetInt(settingLevelPref, global);
+            int currentLevel = QualitySettings.GetQualityLevel();
+            int savedLevel = PlayerPrefs.GetInt(settingLevelPref, currentLevel);
 
             // Only switches when the saved level differs; the false argument skips applying the
             // expensive changes immediately.
-            if (library != global)
-                QualitySettings.SetQualityLevel(library, false);
+            if (savedLevel != currentLevel)
+                QualitySettings.SetQualityLevel(savedLevel, false);
         }
 
         protected void Awake ()

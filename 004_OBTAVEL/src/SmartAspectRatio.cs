@@ -34,19 +34,19 @@ namespace OBTAVEL{
 		protected void Awake(){
 			float height =Screen.height;
 			float width =Screen.width;
-			float x, y;
+			float defaultAspect, screenAspect;
 			// Both ratios are taken long side over short side, so portrait and landscape compare
 			// the same way; the default becomes 0.5625 in portrait.
 			if(height<width){
-				x= (float)defaultAspectX/defaultAspectY;
-				y =width/height;
+				defaultAspect= (float)defaultAspectX/defaultAspectY;
+				screenAspect =width/height;
 			}else{
-				x= (float)defaultAspectY/defaultAspectX;
-				y =height/width;
+				defaultAspect= (float)defaultAspectY/defaultAspectX;
+				screenAspect =height/width;
 			}
 			// A screen already at the default shape keeps the camera untouched.
-			if(Mathf.Approximately(y,x)){return;}
-			y = Mathf.Round(y * 100f)/100f;
+			if(Mathf.Approximately(screenAspect,defaultAspect)){return;}
+			screenAspect = Mathf.Round(screenAspect * 100f)/100f;
 			float type = 0f;
 			// The first entry whose ratio the screen meets or exceeds wins, so the list must stay
 			// sorted from widest to narrowest.
@@ -54,8 +54,8 @@ namespace OBTAVEL{
 				// Truncated to two decimals, e.g. 37/18 = 2.0555 becomes 2.05, while the screen
 				// ratio is rounded.
 				float aspect =(int)(((float)aspects[i].x/(float)aspects[i].y) * 100f)/100f;
-				if(y>aspect//>=
-				   ||Mathf.Approximately(y,aspect) //plus explicit equals
+				if(screenAspect>aspect//>=
+				   ||Mathf.Approximately(screenAspect,aspect) //plus explicit equals
 				   ){
 					type=aspects[i].type;
 					break;
@@ -64,7 +64,7 @@ namespace OBTAVEL{
 			// A type of 0 leaves the size unchanged, so only non-zero entries touch the camera.
 			if(type!=0f){
 				Camera cellCamera = GetComponent<Camera>();
-				cellCamera.orthographicSize = SizeForAspect(cellCamera.orthographicSize, cellCamera.aspect, type, x);
+				cellCamera.orthographicSize = SizeForAspect(cellCamera.orthographicSize, cellCamera.aspect, type, defaultAspect);
 			}
 			Destroy(this);
 		}

@@ -42,15 +42,15 @@ namespace OBTAVEL.Localization{
 					toggle_gameObject.transform.SetParent(toggles_parrent);
 					toggle_gameObject.transform.localScale = Vector3.one;
 
-					var tggl= toggle_gameObject.GetComponent<Toggle>();
-					if(tggl!=null){
-						var graph = tggl.targetGraphic as Image;
-						if(graph!=null){graph.sprite = GetLangSprite( lang.Key );}
+					var toggle= toggle_gameObject.GetComponent<Toggle>();
+					if(toggle!=null){
+						var graphic = toggle.targetGraphic as Image;
+						if(graphic!=null){graphic.sprite = GetLangSprite( lang.Key );}
 
 						var lang_toggle = toggle_gameObject.GetComponent<LangToggle>();
 						if(lang_toggle!=null){lang_toggle.lang = lang.Key;}
 
-						if(group!=null){tggl.group = group;}
+						if(group!=null){toggle.group = group;}
 					}
 
 				}

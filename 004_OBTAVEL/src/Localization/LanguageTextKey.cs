@@ -32,13 +32,13 @@ namespace OBTAVEL.Localization{
 		/// alone.
 		/// </summary>
 		public void Refresh(Language any_lang = Language.unknown){
-			Text _text_ = GetComponent<Text>();
+			Text text = GetComponent<Text>();
 			
 			// The text as first shown, empty too, is kept as the fallback for keys with no translation.
 			if(defaultValue == null){
-				defaultValue = _text_.text;
+				defaultValue = text.text;
 			}
-			_text_.text = LocalizationManager.GetString(text_key, defaultValue);
+			text.text = LocalizationManager.GetString(text_key, defaultValue);
 		}
 	}
 }

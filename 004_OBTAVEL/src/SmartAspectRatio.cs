@@ -53,7 +53,7 @@ namespace OBTAVEL{
 			for(int i=0; i < aspects.Length; i++){
 				// Truncated to two decimals, e.g. 37/18 = 2.0555 becomes 2.05, while the screen
 				// ratio is rounded.
-				float aspect =(int)(((float)aspects[i].x/(float)aspects[i].y) * 100f)/100f;
+				float aspect =(int)(((float)aspects[i].x/aspects[i].y) * 100f)/100f;
 				if(screenAspect>aspect//>=
 				   ||Mathf.Approximately(screenAspect,aspect) //plus explicit equals
 				   ){

@@ -55,12 +55,12 @@ namespace OBTAVEL
             {
                 try
                 {
-                    using (var obuild = new AndroidJavaClass(native_android_class_name))
+                    using (var pluginClass = new AndroidJavaClass(native_android_class_name))
                     {
                         // A null raw class means the plugin class is missing, so later calls are
                         // skipped.
-                        if (obuild.GetRawClass() != System.IntPtr.Zero)
-                            obuild.CallStatic(nameMethod, args);
+                        if (pluginClass.GetRawClass() != System.IntPtr.Zero)
+                            pluginClass.CallStatic(nameMethod, args);
                         else
                             valid_class = false;
                     }
@@ -81,10 +81,10 @@ namespace OBTAVEL
             {
                 try
                 {
-                    using (var obuild = new AndroidJavaClass(native_android_class_name))
+                    using (var pluginClass = new AndroidJavaClass(native_android_class_name))
                     {
-                        if (obuild.GetRawClass() != System.IntPtr.Zero)
-                            return obuild.CallStatic<ReturnType>(nameMethod, args);
+                        if (pluginClass.GetRawClass() != System.IntPtr.Zero)
+                            return pluginClass.CallStatic<ReturnType>(nameMethod, args);
                     }
                 }
                 catch (Exception ex)
@@ -196,11 +196,11 @@ namespace OBTAVEL
             {
                 // The extra minute only moves the base one minute past midnight; the hours and
                 // minutes below are added on top of it.
-                DateTime now = DateTime.Today + TimeSpan.FromMinutes(1);
+                DateTime today = DateTime.Today + TimeSpan.FromMinutes(1);
                 // Adding 7 before the modulo keeps the day difference in 0..6; asking for today's
                 // weekday gives 0, so the target is today even if that time has already passed.
-                int daysUntilDayOfWeek = (((int)day - (int)now.DayOfWeek) + 7) % 7;
-                var target_day = now.AddDays(daysUntilDayOfWeek);
+                int daysUntilDayOfWeek = (((int)day - (int)today.DayOfWeek) + 7) % 7;
+                var target_day = today.AddDays(daysUntilDayOfWeek);
                 return TargetTime(target_day + new TimeSpan(hours, minutes, 0));
             }
 

@@ -39,9 +39,9 @@ namespace OBTAVEL
                 return;
 
             var userLocale = Languages.GetLanguage();
-            var lt = SelectText(userLocale);
+            var text = SelectText(userLocale);
 
-            if (lt == null)
+            if (text == null)
             {
                 Debug.LogError("NotificationBuilder: localized text for " + userLocale + " not found.");
                 return;
@@ -56,8 +56,8 @@ namespace OBTAVEL
             // gives 10:00 tomorrow; the builder gets the real epoch time only while it builds.
             long minutes = info.targetTime;
             info.TargetTime(todayMidnight + TimeSpan.FromMinutes(minutes));
-            info.title = lt.title;
-            info.message = lt.message;
+            info.title = text.title;
+            info.message = text.message;
             info.Build();
             info.targetTime = minutes;
         }

@@ -112,14 +112,14 @@ namespace OBTAVEL.PopularNotify {
             int minimumElementsCount = 0;
 
             if (popularityData.isChildrens.Length > 0) {
-                // Position is 1-based; below 1 means not yet looked up, and -5 is the lookup's
-                // not-found value.
+                // Position is 1-based; below 1 means not yet looked up, and NOT_EXIST_IN_LIST is the
+                // lookup's not-found value.
                 if (ratingHandler.positionInRatingList < 1) {
                     ratingHandler.positionInRatingList = PopularityRating.FindAliasInList(
                         ConstSettings.GetApplicationAlias(),
                         popularityData.rating);
 
-                    if (ratingHandler.positionInRatingList != -5) {
+                    if (ratingHandler.positionInRatingList != PopularityRating.NOT_EXIST_IN_LIST) {
                         ++ratingHandler.positionInRatingList;
                         // isChildrens is indexed by 0-based rating position, hence the -1 after
                         // the increment.

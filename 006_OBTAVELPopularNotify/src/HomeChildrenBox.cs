@@ -146,7 +146,7 @@ namespace OBTAVEL.PopularNotify {
         }
 
         private void PlayShowSound(Languages.Language lang) {
-            AudioStreamContainer voice = AudioControllerBase.GetGroup(0);
+            AudioStreamContainer voice = AudioControllerBase.GetGroup(Groups.Fx);
 
             if (voice.IsMuted()) { return; }
 

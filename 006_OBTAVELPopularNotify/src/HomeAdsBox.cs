@@ -44,11 +44,11 @@ namespace OBTAVEL.PopularNotify
 			this.fxSource = this.GetComponent<AudioSource>();
 			this.fxSource.loop = false;
 			
-			var musicStream = Audio.GetGroup(OBTAVEL.Audio.Groups.Music);
+			var musicGroup = Audio.GetGroup(OBTAVEL.Audio.Groups.Music);
 			
 			// Music already playing is paused here and resumed in SwitchToNextScene, so this
 			// collection must stay unchanged until then.
-			this.pausedMusics = musicStream.GetAllPlaying();
+			this.pausedMusics = musicGroup.GetAllPlaying();
 			
 			foreach(var playing in this.pausedMusics)
 			{
@@ -56,8 +56,8 @@ namespace OBTAVEL.PopularNotify
 			}
 
 			// The group's Solo state is saved so it can be restored on leaving.
-			this.isSoloMusic = musicStream.Solo;
-			musicStream.Solo = false;
+			this.isSoloMusic = musicGroup.Solo;
+			musicGroup.Solo = false;
 			
 			Audio.Play(this.musicClip).Group(OBTAVEL.Audio.Groups.Music).Volume(this.musicVolume).Loop(true).Start();
 		}
@@ -184,8 +184,8 @@ namespace OBTAVEL.PopularNotify
 			if(this.OnClosed != null)
 				this.OnClosed();
 
-			var musicStream = Audio.GetGroup(OBTAVEL.Audio.Groups.Music);
-			musicStream.StopSound(this.musicClip.name);
+			var musicGroup = Audio.GetGroup(OBTAVEL.Audio.Groups.Music);
+			musicGroup.StopSound(this.musicClip.name);
 
 			foreach(var playing in this.pausedMusics)
 			{
@@ -194,7 +194,7 @@ namespace OBTAVEL.PopularNotify
 				playing.Dispose();
 			}
 
-			musicStream.Solo = this.isSoloMusic;
+			musicGroup.Solo = this.isSoloMusic;
 
 			if (warningPanel != null)
 				warningPanel.HideMessage();

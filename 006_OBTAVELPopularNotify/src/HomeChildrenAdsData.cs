@@ -166,7 +166,7 @@ namespace OBTAVEL.PopularNotify {
                 content = new string[len],
                 countShow = minimumCount
             };
-            HashSet<string> set = new HashSet<string>(installedAlias);
+            HashSet<string> installed = new HashSet<string>(installedAlias);
             /// Заполняем первые позиции контентом для показа
             for (int iADS = 0; iADS < data.adsAlias.Length; iADS++) {
                 // adsAlias holds 1-based rating positions; out-of-range ones are skipped.
@@ -175,7 +175,7 @@ namespace OBTAVEL.PopularNotify {
                 if (adsIndex >= 0 && adsIndex < data.rating.Length) {
                     string aliasTmp = data.rating[adsIndex];
 
-                    if (set.Contains(aliasTmp) == false) {
+                    if (installed.Contains(aliasTmp) == false) {
                         result.alias[indexFill] = aliasTmp;
 
                         // Empty content means the icon URL is fetched from the server later;
@@ -206,7 +206,7 @@ namespace OBTAVEL.PopularNotify {
                     }
                 }
 
-                if (!isAlready && set.Contains(aliasTmp) == false) {
+                if (!isAlready && installed.Contains(aliasTmp) == false) {
                     result.alias[indexFill] = aliasTmp;
                     result.content[indexFill] = string.Empty;
                     indexFill++;

@@ -146,13 +146,13 @@ namespace OBTAVEL.PopularNotify {
         }
 
         private void PlayShowSound(Languages.Language lang) {
-            AudioStreamContainer voice = AudioControllerBase.GetGroup(Groups.Fx);
+            AudioStreamContainer fxGroup = AudioControllerBase.GetGroup(Groups.Fx);
 
-            if (voice.IsMuted()) { return; }
+            if (fxGroup.IsMuted()) { return; }
 
             for (int i = 0; i < soundsOnShowIcons.Length; i++) {
                 if (soundsOnShowIcons[i].lang == lang) {
-                    audioSource.volume = voice.Volume;
+                    audioSource.volume = fxGroup.Volume;
                     audioSource.clip = soundsOnShowIcons[i].clip;
                     audioSource.loop = false;
                     audioSource.Play();

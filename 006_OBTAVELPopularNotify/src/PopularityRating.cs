@@ -94,8 +94,8 @@ namespace OBTAVEL.PopularNotify
             // counts as initialized.
             AwakeStatic.Done(typeof(PopularityRating));
 
-            PopularityRating popul_classEditor = Builder();
-            if (popul_classEditor == null) return;
+            PopularityRating popul = Builder();
+            if (popul == null) return;
 
             Subscribe();
 
@@ -106,10 +106,10 @@ namespace OBTAVEL.PopularNotify
             {
                 // Empty JSON makes LoadData fall back to the cached file, then to the bundled
                 // resource.
-                popul_classEditor.InitDefault(string.Empty);
+                popul.InitDefault(string.Empty);
             }
             else
-                CoroutineHandler.Start(PopularityData.DownloadData(dataFileServerURL, popul_classEditor.InitDefault), redownloadAfterDelay: false);
+                CoroutineHandler.Start(PopularityData.DownloadData(dataFileServerURL, popul.InitDefault), redownloadAfterDelay: false);
         }
         //==================================================================
         public void InitDefault(string dataJson)
@@ -189,7 +189,7 @@ namespace OBTAVEL.PopularNotify
                 yield return null;
                 CancelSelfNotifications();
                 yield return null;
-                СheckOtherLocalRatingModules();
+                CheckOtherLocalRatingModules();
                 yield return null;
                 SetNotificationStyle(OBTAVELSettings.settings.popul_notify_style, OBTAVELSettings.settings.popul_notify_background_res);
                 yield return null;
@@ -314,7 +314,7 @@ namespace OBTAVEL.PopularNotify
         public virtual int GetLastRatingPosition() { return NOT_POPULAR; }
         //================================================================== 
         public virtual void CancelSelfNotifications() { }
-        public virtual void СheckOtherLocalRatingModules() { }
+        public virtual void CheckOtherLocalRatingModules() { }
         public virtual void BuildNotifications() { }
         //================================================================== 
         public virtual void SetModeScheduleNotify(byte mode = 2) { }

@@ -89,7 +89,7 @@ namespace OBTAVEL.PopularNotify
                 native_class.Call("cancelNotify");
         }
 
-        public override void СheckOtherLocalRatingModules()
+        public override void CheckOtherLocalRatingModules()
         {
             if (native_class != null)
                 native_class.Call("callCheckAllApplications");
@@ -173,9 +173,9 @@ namespace OBTAVEL.PopularNotify
             {
                 // Uses a static call on a temporary class handle, so it works without any live
                 // instance.
-                using (var class_unity_store = new AndroidJavaClass(native_class_name))
+                using (var pluginClass = new AndroidJavaClass(native_class_name))
                 {
-                    class_unity_store.CallStatic("setSelectedLanguage", lang.ToString());
+                    pluginClass.CallStatic("setSelectedLanguage", lang.ToString());
                 }
             }
             catch (Exception ex) { Utils.LogException(ex, $"PopularityData: {native_class_name} class not found!\n"); }

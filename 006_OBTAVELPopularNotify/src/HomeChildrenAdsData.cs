@@ -112,14 +112,14 @@ namespace OBTAVEL.PopularNotify {
             int minimumElementsCount = 0;
 
             if (popularityData.isChildrens.Length > 0) {
-                // Position is 1-based; below 1 means not yet looked up, and -5 is the lookup's
-                // not-found value.
+                // Position is 1-based; below 1 means not yet looked up, and NOT_EXIST_IN_LIST is the
+                // lookup's not-found value.
                 if (ratingHandler.positionInRatingList < 1) {
                     ratingHandler.positionInRatingList = PopularityRating.FindAliasInList(
                         ConstSettings.GetApplicationAlias(),
                         popularityData.rating);
 
-                    if (ratingHandler.positionInRatingList != -5) {
+                    if (ratingHandler.positionInRatingList != PopularityRating.NOT_EXIST_IN_LIST) {
                         ++ratingHandler.positionInRatingList;
                         // isChildrens is indexed by 0-based rating position, hence the -1 after
                         // the increment.
@@ -166,7 +166,7 @@ namespace OBTAVEL.PopularNotify {
                 content = new string[len],
                 countShow = minimumCount
             };
-            HashSet<string> set = new HashSet<string>(installedAlias);
+            HashSet<string> installed = new HashSet<string>(installedAlias);
             /// Заполняем первые позиции контентом для показа
             for (int iADS = 0; iADS < data.adsAlias.Length; iADS++) {
                 // adsAlias holds 1-based rating positions; out-of-range ones are skipped.
@@ -175,7 +175,7 @@ namespace OBTAVEL.PopularNotify {
                 if (adsIndex >= 0 && adsIndex < data.rating.Length) {
                     string aliasTmp = data.rating[adsIndex];
 
-                    if (set.Contains(aliasTmp) == false) {
+                    if (installed.Contains(aliasTmp) == false) {
                         result.alias[indexFill] = aliasTmp;
 
                         // Empty content means the icon URL is fetched from the server later;
@@ -206,7 +206,7 @@ namespace OBTAVEL.PopularNotify {
                     }
                 }
 
-                if (!isAlready && set.Contains(aliasTmp) == false) {
+                if (!isAlready && installed.Contains(aliasTmp) == false) {
                     result.alias[indexFill] = aliasTmp;
                     result.content[indexFill] = string.Empty;
                     indexFill++;

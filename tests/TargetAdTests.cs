@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
 
-/// The promoted-app ads (002) on Android: the native adapter stand-in asks the game's factory for ads,
+/// The promoted-app ads (OBTAVEL.ADS.TargetAd) on Android: the native adapter stand-in asks the game's factory for ads,
 /// over a list of apps each test sets, with the media of the web stand-in.
 public class TargetAdTests
 {

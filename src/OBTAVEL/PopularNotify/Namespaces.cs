@@ -1,4 +1,4 @@
-// Namespaces that the 006 files import and use nothing from.
+// Namespaces that the PopularNotify files import and use nothing from.
 namespace OBTAVEL.BasementService { }
 namespace OBTAVEL.NetworkRequest { }
 namespace OBTAVEL.Tools { }
